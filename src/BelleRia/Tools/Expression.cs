@@ -1,0 +1,183 @@
+namespace BelleRia.Tools
+{
+    using BelleRia.Base;
+    using Newtonsoft.Json;
+    using System;
+    using System.Collections.Generic;
+    using System.Data;
+    using System.Text.RegularExpressions;
+
+    public class Expression : IServerAPIHandler
+    {
+        private int _userID;
+
+        [Code("SYS_Expression_Validate")]
+        public ObteLixResponseData Validate(string DataJson)
+        {
+            ExpressionEntity entity = JsonConvert.DeserializeObject<ExpressionEntity>(DataJson);
+            string str = this.getProcedure(entity.ExpressionText);
+            str = ChineseToEnglish(str);
+            string sql = "select top 1 (" + str + ") a from system_users";
+            return ObteLixPackageUtil.GetResponseData(DataSource.Execute(sql, null));
+        }
+
+        [Code("SYS_Expression_getBusinessField")]
+        public ObteLixResponseData GetBusinessField(string DataJson)
+        {
+            ExpressionEntity entity = JsonConvert.DeserializeObject<ExpressionEntity>(DataJson);
+            DataTable sourceDataTable = this.Query(entity.ModuleName);
+            NSList<ExpressionEntity> list = new NSList<ExpressionEntity>(sourceDataTable);
+            return ObteLixPackageUtil.GetResponseData<ExpressionEntity>(list);
+        }
+
+        public DataTable Query(string ModuleName)
+        {
+            string sql = "select a.* from System_Expression_FieldConfig a where a.ModuleName='" + (ModuleName ?? string.Empty).Replace("'", "''") + "' order by OrderID";
+            DataTable dataTable = new DataTable();
+            DataSource.Query(sql, null, dataTable);
+            return dataTable;
+        }
+
+        private static Dictionary<string, string> GetKeywordMapping()
+        {
+            return new Dictionary<string, string>
+            {
+                { "Else", "否则" },
+                { "When", "如果" },
+                { "Then", "则" },
+                { "And", "并且" },
+                { "Round", "取整" }
+            };
+        }
+
+        public static string EnglishToChinese(string str)
+        {
+            str = str.Trim();
+            str = str.ToLower().Replace("case when", "如果");
+            Dictionary<string, string> keywordMapping = GetKeywordMapping();
+            foreach (KeyValuePair<string, string> pair in keywordMapping)
+            {
+                str = str.ToLower().Replace(pair.Key.ToLower(), pair.Value);
+            }
+            if (str.ToLower().EndsWith("end"))
+            {
+                str = str.Substring(0, str.Length - 3);
+            }
+            return str;
+        }
+
+        public static string ChineseToEnglish(string str)
+        {
+            str = str.Trim();
+            if (str.StartsWith("如果"))
+            {
+                str = str.Remove(0, 2).Insert(0, "Case When");
+            }
+            Dictionary<string, string> keywordMapping = GetKeywordMapping();
+            foreach (KeyValuePair<string, string> pair in keywordMapping)
+            {
+                str = str.ToLower().Replace(pair.Value, pair.Key);
+            }
+            if (str.StartsWith("case when") && !str.EndsWith("end"))
+            {
+                str = str + " end";
+            }
+            return str;
+        }
+
+        public string getProcedure(string expression)
+        {
+            string pattern = @"\[(.*?)\]";
+            HashSet<string> set = new HashSet<string>();
+            foreach (Match match in Regex.Matches(expression, pattern))
+            {
+                set.Add(match.Groups[0].Value);
+            }
+            pattern = @"\'(.*?)\'";
+            HashSet<string> set2 = new HashSet<string>();
+            foreach (Match match2 in Regex.Matches(expression, pattern))
+            {
+                set2.Add(match2.Groups[0].Value);
+            }
+            foreach (string str2 in set)
+            {
+                string oldValue = str2;
+                expression = expression.Replace(oldValue, "1");
+            }
+            foreach (string str3 in set2)
+            {
+                string str4 = str3;
+                expression = expression.Replace(str4, "2");
+            }
+            return expression;
+        }
+
+        int IServerAPIHandler.UserID
+        {
+            get
+            {
+                return this._userID;
+            }
+            set
+            {
+                this._userID = value;
+            }
+        }
+    }
+
+    public class ExpressionEntity : NSEntityBase
+    {
+        private string _moduleName;
+        private string _tableName;
+        private string _fieldName;
+        private string _expressionText;
+
+        public string ModuleName
+        {
+            get
+            {
+                return this._moduleName;
+            }
+            set
+            {
+                this._moduleName = value;
+            }
+        }
+
+        public string TableName
+        {
+            get
+            {
+                return this._tableName;
+            }
+            set
+            {
+                this._tableName = value;
+            }
+        }
+
+        public string FieldName
+        {
+            get
+            {
+                return this._fieldName;
+            }
+            set
+            {
+                this._fieldName = value;
+            }
+        }
+
+        public string ExpressionText
+        {
+            get
+            {
+                return this._expressionText;
+            }
+            set
+            {
+                this._expressionText = value;
+            }
+        }
+    }
+}

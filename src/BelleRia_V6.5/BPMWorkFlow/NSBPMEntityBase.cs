@@ -1,0 +1,143 @@
+using System;
+using BelleRia.Business;
+using BelleRia.Base;
+
+namespace BelleRia.BPMWorkFlow
+{
+    public class NSBPMEntityBase:BelleRia.Base.NSEntityBase
+    {
+        private int _taskID;
+        private string _number;
+        private string _title;
+        private string _departmentID;
+        private string _departmentName;
+        private string _draftPerson;
+        private string _draftAccount;
+        private int _draftUserID;
+        private string _createDate;
+        private DateTime _createDateTime;
+        private string _fileSubject;
+        private string _fileFullName;
+        private int _iMWake;
+        private int _eMailWake;
+        private int _sMSWake;
+        private string _fileID;
+        private string _state;
+        private string _stateName;
+
+
+        #region 属性
+        public int TaskID
+        {
+            get { return _taskID; }
+            set { _taskID = value; }
+        }
+
+        public string Number
+        {
+            get { return _number; }
+            set { _number = value; }
+        }
+
+        public string Title
+        {
+            get { return _title; }
+            set { _title = value; }
+        }
+        public string DepartmentID
+        {
+            get { return _departmentID; }
+            set { _departmentID = value; }
+        }
+
+        public string DepartmentName
+        {
+            get { return _departmentName; }
+            set { _departmentName = value; }
+        }
+
+        public string DraftPerson
+        {
+            get { return _draftPerson; }
+            set { _draftPerson = value; }
+        }
+
+        public string DraftAccount
+        {
+            get { return _draftAccount; }
+            set { _draftAccount = value; }
+        }
+
+        public int DraftUserID
+        {
+            get { return _draftUserID; }
+            set { _draftUserID = value; }
+        }
+
+        public string CreateDate
+        {
+            get { return _createDate; }
+            set { _createDate = value; }
+        }
+        public DateTime CreateDateTime
+        {
+            get
+            {
+                return BelleRia.Base.PublicFuction.CNullToDate(CreateDate);
+            }
+        }
+        public string FileSubject
+        {
+            get { return _fileSubject; }
+            set { _fileSubject = value; }
+        }
+
+        public string FileFullName
+        {
+            get { return _fileFullName; }
+            set { _fileFullName = value; }
+        }
+
+        public int IMWake
+        {
+            get { return _iMWake; }
+            set { _iMWake = value; }
+        }
+
+        public int EMailWake
+        {
+            get { return _eMailWake; }
+            set { _eMailWake = value; }
+        }
+
+        public int SMSWake
+        {
+            get { return _sMSWake; }
+            set { _sMSWake = value; }
+        }
+
+        public string FileID
+        {
+            get { return _fileID; }
+            set { _fileID = value; }
+        }
+
+        public string State
+        {
+            get { return _state; }
+            set { _state = value; }
+        }
+        public string StateName
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(_stateName))
+                {
+                    _stateName = BPMUtility.GetTaskStateName(this._state);
+                }
+                return _stateName;
+            }
+        }
+        #endregion
+    }
+}
