@@ -9,7 +9,6 @@ using System.Threading;
 using BelleRia.Ado;
 
 using System.Net.Sockets;
-using BarcodeLib;
 using System.Drawing;
 using Aspose.Cells;
 

@@ -1,6 +1,3 @@
-using BelleRia.Polices;
-using BelleRia.Utils;
-using BelleRia.BLL;
 
 
 namespace BelleRia.Base

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using BelleRia.Base;
-using BelleRia.Model;
 using System.Web;
 
 namespace BelleRia.Ado

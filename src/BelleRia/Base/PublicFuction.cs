@@ -8,9 +8,7 @@ using System.Data.SqlClient;
 using System.Web;
 using System.Collections;
 using System.Text.RegularExpressions;
-using MileZoSmartWF.Util;
 using System.Xml.XPath;
-using ObteLix.ESBClient;
 
 namespace BelleRia.Base
 {

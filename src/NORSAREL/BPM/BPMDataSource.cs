@@ -6,7 +6,6 @@ using BelleRia.Ado;
 using BelleRia.Base;
 
 using System.Data.SqlClient;
-using BelleRia.Business.Runtime;
 namespace BelleRia.BPMWorkFlow
 {
     public class BPMDataSource

@@ -3,7 +3,6 @@ using System.IO;
 using System.Web;
 using BelleRia.Base;
 using BelleRia.Tools;
-using Grove;
 
 namespace BelleRia.Ado
 {

@@ -4,7 +4,6 @@ using BelleRia.Base;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
-using BelleRia.Entity;
 
 namespace BelleRia.Ado
 {

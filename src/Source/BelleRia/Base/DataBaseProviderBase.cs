@@ -4,9 +4,6 @@ using System.Data.SqlClient;
 using System.Data;
 using BelleRia.Base;
 using log4net;
-using BelleRia.ErrorLog;
-using BelleRia.Business.Runtime;
-using BelleRia.Business.Common;
 
 namespace BelleRia.Base
 {

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Web;
 using BelleRia.Base;
-using Grove;
-using Aliyun.OSS;
 using log4net;
 using System.Text;
 using System.Data.SqlClient;

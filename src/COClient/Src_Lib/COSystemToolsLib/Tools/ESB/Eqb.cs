@@ -4,7 +4,6 @@ using BelleRia.Base;
 using System.Data.SqlClient;
 using System.Data;
 using BelleRia.Ado;
-using BelleRia.BaseModel;
 using System.Collections;
 namespace BelleRia.Tools
 {

@@ -1,0 +1,8 @@
+using System;
+
+namespace BelleRia.Entities.Workflow
+{
+    public class EStepUser
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace BelleRia.BPMWorkFlow
+{
+    public enum NSBPMExceptionType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace NewSee.ESBClient
+{
+    /// <summary>
+    /// ESB 客户端接口
+    /// </summary>
+    public class Interface
+    {
+    }
+}
