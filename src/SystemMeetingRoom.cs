@@ -29,7 +29,7 @@ namespace BelleRia.Ado
         {
             string sql = " SELECT ISNULL(MAX(roomId),0) AS MaxID FROM " + this.TableName;
             DataTable tb = new DataTable();
-            this.DataSource.Query(sql, null, tb);
+            DataSource.Query(sql, null, tb);
             if (tb != null && tb.Rows.Count > 0)
             {
                 return Convert.ToInt64(tb.Rows[0].ItemArray[0]);

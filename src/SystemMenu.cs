@@ -248,7 +248,7 @@ Join  System_ModuleMenu A With(nolock) ON T.MenuID=a.MenuID
             ParameterList pl = new ParameterList();
             pl.addParameter("@Layer", SqlDbType.Int, 0, layer);
             DataTable dt = new DataTable();
-            this.DataSource.Query(sql, pl, dt);
+            DataSource.Query(sql, pl, dt);
             return dt;
         }
 
@@ -271,7 +271,7 @@ where ru.UserID=@UserID and RR.MenuID=@MenuID ";
             p.addParameter("@UserID", SqlDbType.BigInt, 0, userID);
             p.addParameter("@MenuID", SqlDbType.VarChar,1000, MenuID);
             DataTable dt = new DataTable();
-            this.DataSource.Query(sql, p, dt);
+            DataSource.Query(sql, p, dt);
             if (dt != null && dt.Rows.Count > 0)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)

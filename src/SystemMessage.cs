@@ -81,7 +81,7 @@ namespace BelleRia.Ado
             pl.addParameter("@UserID", SqlDbType.VarChar, 20, userId);
 
             DataTable dtMes = new DataTable();
-            this.DataSource.Query(sql, pl, dtMes);
+            DataSource.Query(sql, pl, dtMes);
             if (dtMes != null && dtMes.Rows.Count > 0)
             {
                 return PublicFuction.CNullToInt(dtMes.Rows[0].ItemArray[0]);
@@ -105,7 +105,7 @@ namespace BelleRia.Ado
             ParameterList pl = new ParameterList();
             pl.addParameter("@UserID", SqlDbType.VarChar, 20, userId);
             DataTable dtMes = new DataTable();
-            this.DataSource.Query(sql, pl, dtMes);
+            DataSource.Query(sql, pl, dtMes);
             return dtMes;
         }
 
@@ -123,7 +123,7 @@ namespace BelleRia.Ado
             ParameterList pl = new ParameterList();
             pl.addParameter("@MessageId", SqlDbType.VarChar, 20, id);
             DataTable dtMes = new DataTable();
-            this.DataSource.Query(sql, pl, dtMes);
+            DataSource.Query(sql, pl, dtMes);
             return dtMes;
         }
 
@@ -139,7 +139,7 @@ namespace BelleRia.Ado
 ";
             ParameterList pl = new ParameterList();
             pl.addParameter("@MessageId", SqlDbType.VarChar, 20, id);
-            ReturnCode rc = this.DataSource.Execute(sql, pl);
+            ReturnCode rc = DataSource.Execute(sql, pl);
             return rc.Code;
         }
 
@@ -151,7 +151,7 @@ namespace BelleRia.Ado
         {
             string sql = " SELECT ISNULL(MAX(messageId),0) AS MaxID FROM " + this.TableName;
             DataTable tb = new DataTable();
-            this.DataSource.Query(sql, null, tb);
+            DataSource.Query(sql, null, tb);
             if (tb != null && tb.Rows.Count > 0)
             {
                 return Convert.ToInt64(tb.Rows[0].ItemArray[0]);
@@ -173,7 +173,7 @@ namespace BelleRia.Ado
             pl.addParameter("@UserID", SqlDbType.VarChar, 20, SystemUsers.UserID);
             pl.addParameter("@SendUserID", SqlDbType.VarChar, 20, SendUserID);
             DataTable dt = new DataTable();
-            this.DataSource.RunProc("System_ReadMessage", pl, dt);
+            DataSource.RunProc("System_ReadMessage", pl, dt);
             return dt;
         }
 
@@ -189,7 +189,7 @@ namespace BelleRia.Ado
             ParameterList pl = new ParameterList();
             pl.addParameter("@UserID", SqlDbType.VarChar, 20, userID);
             DataTable dtMes = new DataTable();
-            this.DataSource.Query(sql, pl, dtMes);
+            DataSource.Query(sql, pl, dtMes);
             return dtMes;
         }
 
@@ -222,7 +222,7 @@ namespace BelleRia.Ado
             sql = sql + " ORDER BY IsRead,[DateTime] ";
             ParameterList pl = new ParameterList();
             pl.addParameter("@UserID", SqlDbType.VarChar, 20, userId);
-            this.DataSource.Query(sql, pl, dtMes);
+            DataSource.Query(sql, pl, dtMes);
             return dtMes;
         }
 
@@ -244,7 +244,7 @@ namespace BelleRia.Ado
             ParameterList pl = new ParameterList();
             pl.addParameter("@ToUserID", SqlDbType.VarChar, 20, ToUserID);
             pl.addParameter("@SendUserID", SqlDbType.VarChar, 20, SendUserID);
-            this.DataSource.Query(sql, pl, dtMes);
+            DataSource.Query(sql, pl, dtMes);
             return dtMes;
         }
 
@@ -257,7 +257,7 @@ namespace BelleRia.Ado
         {
             ParameterList pl = PublicFunction.Hashtable2Pl(ht);
             pl.addParameter("@SendUserID", SqlDbType.VarChar, 20, SystemUsers.UserID);
-            return this.DataSource.RunProc("System_SendMessage", pl);
+            return DataSource.RunProc("System_SendMessage", pl);
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ Select @MessageID As MessageID
             pl.addParameter("@ToUserID", SqlDbType.VarChar, 20, toUserId);
             pl.addParameter("@WakeTime", SqlDbType.VarChar, 0, waketime ?? string.Empty);
             DataTable dtMessageID = new DataTable();
-            ReturnCode rc = this.DataSource.Query(sql, pl, dtMessageID);
+            ReturnCode rc = DataSource.Query(sql, pl, dtMessageID);
             messageId1 = dtMessageID.Rows.Count > 0 ? PublicFuction.CNullToInt64(dtMessageID.Rows[0][0]) : 0;
             return rc.Code;
         }

@@ -59,7 +59,7 @@ namespace BelleRia.Base
         {
             string sql = "select ID,ChargeItemName from Wygl_Charge_ChargeItem";
             DataTable ret = new DataTable();
-            DataSource.Query(sql, ret);
+            DataSource.Query(sql, null, ret);
             return ret;
         }
 
@@ -73,7 +73,7 @@ namespace BelleRia.Base
                             UNION
                             select ID,ChargeItemName from Wygl_Charge_ChargeItem";
             DataTable ret = new DataTable();
-            DataSource.Query(sql, ret);
+            DataSource.Query(sql, null, ret);
             return ret;
         }
     }

@@ -23,7 +23,7 @@ namespace BelleRia.Base
         /// logger
         /// </summary>
         private static ILogger logger = new DBLogger();
-        private static ILogger logger_Err = new Logger();
+        private static ILogger logger_Err = new BelleRia.Log.Logger();
 
         private static ServiceLogger logsr = new ServiceLogger();
 
@@ -1216,7 +1216,7 @@ Order by DBAccessID
         /// <param name="connectionString"></param>
         /// <param name="sql"></param>
         /// <param name="e"></param>
-        public static void WriteLog(string fileName, string connectionString, string sql, Exception e)
+        public static void WriteLog(string fileName, string connectionString, string sql, Exception e = null)
         {
             string logUser = string.Empty;
 

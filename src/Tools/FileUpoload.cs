@@ -104,11 +104,7 @@ namespace BelleRia.Tools
             {
                 if (_O2OPath == null)
                 {
-                    _O2OPath = new SystemParamValue().getParamValue("90100511", "10");
-                    if (_O2OPath.Length > 1 && !_O2OPath.Substring(_O2OPath.Length - 1, 1).Equals(@"\"))
-                    {
-                        _O2OPath += @"\";
-                    }
+                    _O2OPath = FormatPath(new SystemParamValue().getParamValue("90100511", "10"));
                 }
                 return _O2OPath;
             }
@@ -1017,7 +1013,7 @@ namespace BelleRia.Tools
                 filename = filename.Replace(@"\\", @"\");
             }
             string tfilename = filename;
-            int fieldpos = filename.LastIndexOf(@"\");
+            int fieldpos = filename.LastIndexOfAny(new char[] { '\\', '/' });
             if (fieldpos > 0)
             {
                 filename = filename.Substring(fieldpos + 1, filename.Length - fieldpos - 1);
@@ -1055,7 +1051,7 @@ namespace BelleRia.Tools
             while (leftFileLen > 0)
             {
                 int readLen = ms.Read(fileBuf, 0, maxValue);
-                if (readLen > 0) Attach.UploadFileOA(FilePath, FileName, fileBuf);
+                if (readLen > 0) Attach.UploadFileOA(FilePath, FileName, readLen < maxValue ? fileBuf.Take(readLen).ToArray() : fileBuf);
                 ms.Flush();
                 leftFileLen -= readLen;
             }
@@ -1081,7 +1077,7 @@ namespace BelleRia.Tools
             while (leftFileLen > 0)
             {
                 int readLen = ms.Read(fileBuf, 0, maxValue);
-                if (readLen > 0) Attach.UploadFileOA(info.FilePath, info.FileName, fileBuf);
+                if (readLen > 0) Attach.UploadFileOA(info.FilePath, info.FileName, readLen < maxValue ? fileBuf.Take(readLen).ToArray() : fileBuf);
                 ms.Flush();
                 leftFileLen -= readLen;
             }

@@ -17,14 +17,14 @@ public enum Flow { Next, Break, Continue, Return }
 public abstract class Sink
 {
     public abstract void Result(ResultSet rs);
-    public abstract void Done(long? count);
+    public abstract void Done(long? count, bool select = false);
     public virtual void Tran(string kind) { }
 }
 public sealed class CaptureSink : Sink
 {
     public List<ResultSet> Sets = new();
     public override void Result(ResultSet rs) => Sets.Add(rs);
-    public override void Done(long? count) { }
+    public override void Done(long? count, bool select) { }
 }
 
 public sealed partial class Session : IDisposable
@@ -166,7 +166,13 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
         }
     }
 
-    public static string Clean(string m) => m.StartsWith("SQLite Error") && m.IndexOf(": ") > 0 ? m.Substring(m.IndexOf(": ") + 2).Trim('\'', ' ', '.') : m;
+    public static string Clean(string m)
+    {
+        if (m.StartsWith("SQLite Error") && m.IndexOf(": ") > 0) m = m.Substring(m.IndexOf(": ") + 2).Trim('\'', ' ', '.');
+        if (m.StartsWith("no such table: ")) return $"Invalid object name '{m.Substring(15).Replace("main.", "")}'.";
+        if (m.StartsWith("no such column: ")) return $"Invalid column name '{m.Substring(16)}'.";
+        return m;
+    }
 
     void Raise(List<Tok> t, Scope sc)
     {
@@ -266,8 +272,11 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
         return l;
     }
 
+    public static readonly bool Trace = Environment.GetEnvironmentVariable("SQLSTUB_TRACE") == "1";
+
     SqliteCommand Command(Sql q, Scope sc)
     {
+        if (Trace) Console.Error.WriteLine("[sqlite] " + q.Text);
         var c = Conn.CreateCommand(); c.CommandText = q.Text;
         foreach (var v in q.Vars)
         {
@@ -327,4 +336,20 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
     }
 
     long LastId() { using var c = Conn.CreateCommand(); c.CommandText = "SELECT last_insert_rowid()"; return (long)c.ExecuteScalar(); }
+}
+
+public sealed partial class Session
+{
+    void RegisterFunctions()
+    {
+        Funcs.Register(this);
+        routinesCache = null;
+        using var c = Conn.CreateCommand(); c.CommandText = "SELECT name, def FROM __procs WHERE kind = 'FN'";
+        var l = new List<(string, string)>();
+        using (var r = c.ExecuteReader()) while (r.Read()) l.Add((r.GetString(0), r.GetString(1)));
+        foreach (var (n, d) in l) RegisterUdf(n, ParseRoutine(d));
+    }
+
+    void RegisterUdf(string name, Routine r) =>
+        Conn.CreateFunction<object>(name.ToLowerInvariant(), args => Conv.Bind(Call(r, args.Select(a => ((string)null, a is DBNull ? null : a)).ToList())), false);
 }

@@ -72,7 +72,7 @@ public sealed partial class Session
         }
         var q = Rewrite(t, sc);
         var res = Query(q, sc, out var aff);
-        if (res != null) { RowCount = res.Rows.Count; Out.Result(res); Out.Done(NoCount ? null : res.Rows.Count); return; }
+        if (res != null) { RowCount = res.Rows.Count; Out.Result(res); Out.Done(NoCount ? null : res.Rows.Count, true); return; }
         RowCount = aff;
         if (w == "INSERT" && aff > 0) Identity = LastId();
         Out.Done(NoCount || w is not ("INSERT" or "UPDATE" or "DELETE" or "WITH" or "MERGE") ? null : aff);
@@ -126,7 +126,7 @@ public sealed partial class Session
         var q = Rewrite(t, sc);
         var res = Query(q, sc, out _, FmtOnly);
         RowCount = res.Rows.Count;
-        Out.Result(res); Out.Done(NoCount ? null : res.Rows.Count);
+        Out.Result(res); Out.Done(NoCount ? null : res.Rows.Count, true);
     }
 
     /// <summary>Creates a table from a SELECT's columns (keeping declared types), then fills it.</summary>
@@ -142,17 +142,17 @@ public sealed partial class Session
 
     public static string Q(string name, bool temp) => (temp ? "temp." : "") + "\"" + name.Replace("\"", "\"\"") + "\"";
 
-    /// <summary>Reads a (multi-part) object name: returns the table name, whether it is a temp table, and the next index.</summary>
-    public (string name, bool temp, int next) Name(List<Tok> t, int i)
+    /// <summary>Reads a (multi-part) object name: returns its last part, whether it is a temp table, and the next index.</summary>
+    public static (string name, bool temp, int next) Name(List<Tok> t, int i)
     {
-        var parts = new List<Tok>();
-        while (i < t.Count)
+        Tok last = null;
+        while (i < t.Count && t[i].Op(".")) i++;
+        while (i < t.Count && t[i].Kind is K.Word or K.QId or K.Temp)
         {
-            if (t[i].Op(".")) { parts.Add(null); i++; continue; }
-            if (t[i].Kind is K.Word or K.QId or K.Temp) { if (parts.Count > 0 && parts[^1] != null) break; parts.RemoveAll(p => p == null && false); parts.Add(t[i]); i++; if (i < t.Count && t[i].Op(".")) { i++; if (i < t.Count && t[i].Op(".")) { i++; parts.Add(null); } continue; } break; }
-            break;
+            last = t[i++];
+            if (i < t.Count && t[i].Op(".")) { while (i < t.Count && t[i].Op(".")) i++; } else break;
         }
-        var last = parts.Last(p => p != null);
+        if (last == null) throw new SqlError("Incorrect syntax: object name expected");
         return (last.V, last.Kind == K.Temp, i);
     }
 
@@ -163,7 +163,7 @@ public sealed partial class Session
     {
         var defs = Args(body, 0);
         var cols = new List<string>(); var cons = new List<string>(); string ident = null, identType = null;
-        var pk = new List<string>();
+        var pk = new List<string>(); var dates = new List<string>();
         foreach (var d in defs)
         {
             if (d.Count == 0) continue;
@@ -183,6 +183,8 @@ public sealed partial class Session
             var ps = new Parser(d) { i = 1 };
             var type = d.Count > 1 ? ps.TypeName() : "sql_variant";
             type = type.Replace("(max)", "(-1)");
+            if (type == "real") type = "single";   // SQLite reports decltype "real" as its storage class name
+            if (type == "text") type = "ntext";
             var sb = new StringBuilder(); bool isId = false;
             for (int k = ps.i; k < d.Count; k++)
             {
@@ -214,12 +216,20 @@ public sealed partial class Session
                 continue;
             }
             var bt = Typing.Base(type);
+            if (bt is "datetime" or "smalldatetime" or "date" or "datetime2") dates.Add(col);
             if (bt is "char" or "varchar" or "nchar" or "nvarchar" or "text" or "ntext" or "sysname" or "uniqueidentifier") sb.Append(" COLLATE NOCASE");
             cols.Add("\"" + col + "\" " + type + sb);
         }
         if (pk.Count > 0 && !(pk.Count == 1 && ident != null && pk[0].Equals(ident, StringComparison.OrdinalIgnoreCase)))
             cons.Add((ident == null ? "PRIMARY KEY (" : "UNIQUE (") + string.Join(", ", pk.Select(n => "\"" + n + "\"")) + ")");
         NonQuery($"CREATE {(temp ? "TEMP " : "")}TABLE {Q(name, temp)} ({string.Join(", ", cols.Concat(cons))})");
+        if (dates.Count > 0)
+        {   // SQL Server converts strings written to datetime columns: keep them in the canonical text form
+            var sets = string.Join(", ", dates.Select(c => $"\"{c}\" = __dt(\"{c}\")"));
+            var trg = $"BEGIN UPDATE \"{name}\" SET {sets} WHERE rowid = new.rowid; END";
+            NonQuery($"CREATE {(temp ? "TEMP " : "")}TRIGGER \"{name}__dti\" AFTER INSERT ON \"{name}\" {trg}");
+            NonQuery($"CREATE {(temp ? "TEMP " : "")}TRIGGER \"{name}__dtu\" AFTER UPDATE OF {string.Join(", ", dates.Select(c => "\"" + c + "\""))} ON \"{name}\" {trg}");
+        }
         if (ident != null)
         {
             if (temp) TempIdent[name] = identType;
@@ -320,7 +330,7 @@ public sealed partial class Session
         var t = Lexer.Lex(tx);
         int i = 1; if (t[1].Is("OR")) i = 3;
         var r = new Routine { Kind = t[i].U is "FUNCTION" ? "FN" : "P" };
-        var nm = new Session().Name(t, i + 1); r.Name = nm.name; i = nm.next;
+        var nm = Name(t, i + 1); r.Name = nm.name; i = nm.next;
         if (i < t.Count && t[i].Op(";")) i += 2;
         bool paren = i < t.Count && t[i].Op("(");
         if (paren) i++;
@@ -443,12 +453,13 @@ public sealed partial class Session
         var outs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         var vals = args.Select(a => (a.name, a.expr.Count == 1 && a.expr[0].Kind == K.Word && !a.expr[0].Is("NULL") ? a.expr[0].V : Eval(a.expr, sc))).ToList();
         var status = CallProc(name, vals, outs);
+        Routine rt = null;
         for (int k = 0; k < args.Count; k++)
         {
             if (!args[k].output || args[k].expr.Count != 1 || args[k].expr[0].Kind != K.Var) continue;
-            var key = args[k].name ?? (k < outs.Count ? outs.Keys.ElementAt(k) : null);
+            var key = args[k].name;
+            if (key == null) { rt ??= FindRoutine(name); key = rt != null && k < rt.Params.Count ? rt.Params[k].Name : null; }
             if (key != null && outs.TryGetValue(key, out var v)) Assign(sc, args[k].expr[0].V, "=", v);
-            else if (args[k].name == null) { var r = FindRoutine(name); if (r != null && k < r.Params.Count && outs.TryGetValue(r.Params[k].Name, out v)) Assign(sc, args[k].expr[0].V, "=", v); }
         }
         if (retVar != null) Assign(sc, retVar, "=", (long)status);
     }
@@ -476,7 +487,7 @@ public sealed partial class Session
                         bool str = Typing.Map(ctype).Kind == TK.Str;
                         rs.Rows.Add(new object[] { cid + 1, cname, str ? Tds.Collation : (object)DBNull.Value, str ? "Chinese_PRC_CI_AS" : (object)DBNull.Value });
                     }
-                    Out.Result(rs); Out.Done(rs.Rows.Count);
+                    Out.Result(rs); Out.Done(rs.Rows.Count, true);
                     return 0;
                 }
             case "sp_reset_connection": Reset(); return 0;

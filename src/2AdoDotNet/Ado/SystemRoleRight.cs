@@ -87,7 +87,7 @@ namespace BelleRia.Ado
            
             string sqlstr = "SELECT count(1) From System_RoleUser a left join System_RoleRight b on a.RoleID=b.RoleID where  a.UserID=@UserID and b.MenuID=@MenuID \n";
             ParameterList Params = new ParameterList();
-            Params.addParameter("@UserID", SqlDbType.BigInt, 8, BelleRia.Base.SystemUsers.UserID);
+            Params.addParameter("@UserID", SqlDbType.BigInt, 8, SystemUsers.UserID);
             Params.addParameter("@MenuID", SqlDbType.NVarChar, -1, MenuID ?? string.Empty);
 
             bool Result = false;

@@ -128,7 +128,7 @@ namespace BelleRia.Ado
             ParameterList List = new ParameterList();
             List.addParameter("@UserID", System.Data.SqlDbType.BigInt, 0, UserID);
             DataTable dt = new DataTable();
-            this.DataSource.Query(strSQL.ToString(), List, dt);
+            DataSource.Query(strSQL.ToString(), List, dt);
             return dt;
         }
 
@@ -150,7 +150,7 @@ namespace BelleRia.Ado
             ParameterList List = new ParameterList();
             List.addParameter("@UserID", System.Data.SqlDbType.BigInt, 0, UserID);
             List.addParameter("@CreateUserID", System.Data.SqlDbType.BigInt, 0, iOpuserid);
-            return this.DataSource.Execute(strSQL.ToString(), List);
+            return DataSource.Execute(strSQL.ToString(), List);
         }
         public int findByUser(string userId)
         {
@@ -174,7 +174,7 @@ namespace BelleRia.Ado
             List.addParameter("@UserID", System.Data.SqlDbType.BigInt, 0, userID);
             List.addParameter("@MenuID", System.Data.SqlDbType.VarChar, 0, menuID);
             DataTable dt = new DataTable();
-            this.DataSource.Query(strSQL.ToString(), List, dt);
+            DataSource.Query(strSQL.ToString(), List, dt);
             if (dt != null)
             {
                 if (dt.Rows.Count > 0)
@@ -196,7 +196,7 @@ namespace BelleRia.Ado
                     sql += " Insert Into System_RoleUser(RoleID,UserID)Values(" + ToIdList(roleIds[i]) + "," + ToIdList(userId) + ") \n";
             }
             sql += "commit transaction\n ";
-            return this.DataSource.Execute(sql, null);
+            return DataSource.Execute(sql, null);
         }
         public ReturnCode addPowerRole(long userId, string RoleIDs)
         {
@@ -210,7 +210,7 @@ namespace BelleRia.Ado
                     + "Select A.F1," + userId + " UserID From dbo.f_splitstr('" + RoleIDs.Replace("'", "''") + "',',') A ";
             }
             sql += "commit transaction\n ";
-            return this.DataSource.Execute(sql, null);
+            return DataSource.Execute(sql, null);
         }
         public int delete(string roleId, string userId)
         {
@@ -240,7 +240,7 @@ namespace BelleRia.Ado
             List.addParameter("@PageIndex", System.Data.SqlDbType.Int, 4, pageIndex);
             List.addParameter("@PageSize", System.Data.SqlDbType.Int, 4, pageSize);
             DataSet ds = new DataSet();
-            ReturnCode RC = this.DataSource.RunProc("System_RoleUser_GetByQuery", List, ds);
+            ReturnCode RC = DataSource.RunProc("System_RoleUser_GetByQuery", List, ds);
             count = PublicFuction.CNullToInt(ds.Tables[1].Rows[0][0]);
             return ds.Tables[0];
         }
@@ -252,7 +252,7 @@ namespace BelleRia.Ado
             ParameterList List = new ParameterList();
             List.addParameter("@RoleIDUserIDStr", System.Data.SqlDbType.NVarChar, -1, roleIDUserIDStr);
             List.addParameter("@OpUserID", SqlDbType.BigInt, 8, userID);
-            return this.DataSource.RunProc("System_RoleUser_Delete", List);
+            return DataSource.RunProc("System_RoleUser_Delete", List);
         }
         /// <summary>
         /// 删除指定角色下的所有权限用户
@@ -263,7 +263,7 @@ namespace BelleRia.Ado
             List.addParameter("@RoleIDUserIDStr", System.Data.SqlDbType.NVarChar, -1, "All");
             List.addParameter("@RoleID", System.Data.SqlDbType.Int, 4, RoleID);
             List.addParameter("@OpUserID", SqlDbType.BigInt, 8, SystemUsers.UserID);
-            return this.DataSource.RunProc("System_RoleUser_Delete", List);
+            return DataSource.RunProc("System_RoleUser_Delete", List);
         }
         /// <summary>
         /// 添加
@@ -274,7 +274,7 @@ namespace BelleRia.Ado
             List.addParameter("@RoleID", System.Data.SqlDbType.Int, 4, roleID);
             List.addParameter("@UserIDs", System.Data.SqlDbType.NVarChar, -1, userIDs);
             List.addParameter("@OpUserID", SqlDbType.BigInt, 8, userID);
-            return this.DataSource.RunProc("System_RoleUser_Add", List);
+            return DataSource.RunProc("System_RoleUser_Add", List);
         }
         /// <summary>
         /// 添加
@@ -285,7 +285,7 @@ namespace BelleRia.Ado
             List.addParameter("@RoleID", System.Data.SqlDbType.Int, 4, RoleID);
             List.addParameter("@UserIDs", System.Data.SqlDbType.NVarChar, -1, "All");
             List.addParameter("@OpUserID", SqlDbType.BigInt, 8, SystemUsers.UserID);
-            return this.DataSource.RunProc("System_RoleUser_Add", List);
+            return DataSource.RunProc("System_RoleUser_Add", List);
         }
         /// <summary>
         /// 更新指定用户的指定角色的维度权限
@@ -300,7 +300,7 @@ namespace BelleRia.Ado
             List.addParameter("@UserID", SqlDbType.BigInt, 8, UserID);
             List.addParameter("@DepartmentIDList", SqlDbType.NVarChar, -1, DepIdList);
 
-            return this.DataSource.RunProc("System_RoleUserDep_Update", List);
+            return DataSource.RunProc("System_RoleUserDep_Update", List);
         }
     }
 }

@@ -34,7 +34,7 @@ namespace BelleRia.Base
             parema.addParameter("@ID", SqlDbType.BigInt, 0, id);
 
             DataTable queryData = new DataTable();
-            this.DataSource.Query(sql, parema, queryData);
+            DataSource.Query(sql, parema, queryData);
             if (queryData.Rows.Count > 0)
             {
                 returnEntity.FillPropertyValueAuto(queryData.Rows[0], returnEntity);
@@ -70,7 +70,7 @@ namespace BelleRia.Base
             string sql = string.Format("select * from {0} as a where 1=1 {1} {2}", this._tableName, condition, orderBy);
 
             DataTable queryData = new DataTable();
-            this.DataSource.Query(sql, null, queryData);
+            DataSource.Query(sql, null, queryData);
             queryList = new NSList<T>(queryData);
             return queryList;
         }
@@ -109,7 +109,7 @@ namespace BelleRia.Base
             ParameterList parema = new ParameterList();
             parema.addParameter("@ID", SqlDbType.BigInt, 0, id);
 
-            returnCode = this.DataSource.Execute(sql, parema);
+            returnCode = DataSource.Execute(sql, parema);
 
             return returnCode;
         }
@@ -125,7 +125,7 @@ namespace BelleRia.Base
             ReturnCode returnCode = new ReturnCode();
 
             string sql = string.Format("delete  {0} where 1=1 " + condition, this._tableName);
-            returnCode = this.DataSource.Execute(sql, null);
+            returnCode = DataSource.Execute(sql, null);
 
             return returnCode;
         }

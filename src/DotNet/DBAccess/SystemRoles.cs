@@ -305,7 +305,7 @@ WHERE   b.UserID = @userid
         /// <returns></returns>
         public bool SpecialRole(string typeid) 
         {
-            DataTable dt= GetSpecialRole(typeid,this.SystemUsers.UserID);
+            DataTable dt= GetSpecialRole(typeid,SystemUsers.UserID);
             bool result = false;
             foreach (DataRow dr in dt.Rows)
             {

@@ -146,8 +146,8 @@ namespace BelleRia.Business.Workflow
 						string strSql = string.Format("SELECT * FROM  dbo.WF_SubProgress WITH(nolock) WHERE progressId={0} and subProgressId<{1} and flowId={2} and stepId={3} ORDER BY progressId,subProgressId DESC", info.ProgressID, info.SubProgressID, preStep.Info.FlowID, preStep.Info.StepID);
 						DataTable dt = new DataTable();
 						DataSource.Query(strSql, null, dt);
-						List<ESubProgress> lsInfo = dt.GetEntityFromDataTable<ESubProgress>();
-						if (lsInfo != null)
+						List<ESubProgress> lsInfo = PublicFunction.GetEntityFromDataTable<ESubProgress>(dt);
+						if (lsInfo.Count > 0)
 						{
 							buff.Add(new Activity(lsInfo[0]));
 						}
@@ -178,9 +178,9 @@ namespace BelleRia.Business.Workflow
 						string strSql = string.Format("SELECT * FROM  dbo.WF_SubProgress WITH(nolock) WHERE progressId={0} and subProgressId>{1} and flowId={2} AND stepId={3} ORDER BY progressId,subProgressId DESC", info.ProgressID, info.SubProgressID, aftStep.Info.FlowID, aftStep.Info.StepID);
 						DataTable dt = new DataTable();
 						DataSource.Query(strSql, null, dt);
-						List<ESubProgress> lsInfo = dt.GetEntityFromDataTable<ESubProgress>();
+						List<ESubProgress> lsInfo = PublicFunction.GetEntityFromDataTable<ESubProgress>(dt);
 						ESubProgress eInfo = new ESubProgress();
-						if (lsInfo != null)
+						if (lsInfo.Count > 0)
 						{
 							eInfo = lsInfo[0];
 							buff.Add(new Activity(eInfo));
@@ -229,8 +229,8 @@ namespace BelleRia.Business.Workflow
 							string strSql = string.Format("SELECT * FROM  WF_StepAction WITH(nolock) where flowId={0} and stepId={1} and actionFlag ={2}", preact.Info.FlowID, preact.Info.StepID, ((short)StepActionType.begins));
 							DataTable dt = new DataTable();
 							DataSource.Query(strSql, null, dt);
-							List<EStepAction> lsInfo = dt.GetEntityFromDataTable<EStepAction>();
-							buff = lsInfo == null ? false : true;
+							List<EStepAction> lsInfo = PublicFunction.GetEntityFromDataTable<EStepAction>(dt);
+							buff = lsInfo.Count > 0;
 						}
 						else if (preact.Status != OperatorStatusType.Finish)
 						{
@@ -238,8 +238,8 @@ namespace BelleRia.Business.Workflow
 							string strSql = "SELECT * FROM  WF_StepAction WITH(nolock) where " + strWhere;
 							DataTable dt = new DataTable();
 							DataSource.Query(strSql, null, dt);
-							List<EStepAction> lsInfo = dt.GetEntityFromDataTable<EStepAction>();
-							buff = (lsInfo == null) ? false : (lsInfo[0].Relationship == '0');
+							List<EStepAction> lsInfo = PublicFunction.GetEntityFromDataTable<EStepAction>(dt);
+							buff = (lsInfo.Count == 0) ? false : (lsInfo[0].Relationship == '0');
 						}
 						//如果发现有一个条件不成,就中断循环
 						if (!buff) return buff;
@@ -315,7 +315,7 @@ namespace BelleRia.Business.Workflow
 			string sql = string.Format("SELECT * FROM dbo.WF_StepAction WITH(nolock) WHERE FlowId={0} AND JumpStep={1} AND ActionType<>3", item.FlowID, item.StepID);
 			DataTable dt = new DataTable();
 			DataSource.Query(sql, null, dt);
-			List<EStepAction> list = dt.GetEntityFromDataTable<EStepAction>();
+			List<EStepAction> list = PublicFunction.GetEntityFromDataTable<EStepAction>(dt);
 			if (list != null)
 			{
 				foreach (EStepAction l in list.AsEnumerable())
@@ -420,7 +420,7 @@ namespace BelleRia.Business.Workflow
 				string condition = string.Format("select * from  wf_subprogress with(nolock) where progressid={0} and  subprogressid <>{1} and operatorstatus in (1,2,3)", info.ProgressID, info.SubProgressID);
 				DataTable table = new DataTable();
 				DataSource.Query(condition, null, table);
-				List<ESubProgress> dataList = table.GetEntityFromDataTable<ESubProgress>();
+				List<ESubProgress> dataList = PublicFunction.GetEntityFromDataTable<ESubProgress>(table);
 				if (dataList != null)
 				{
 					foreach (ESubProgress item in dataList)
@@ -438,8 +438,8 @@ namespace BelleRia.Business.Workflow
 				condition = string.Format("select * from WF_StepAction with(nolock) where flowId={0} and StepID={1} and ActionId={2} order by jumpStep", info.FlowID, info.StepID, actionId);
 				table = new DataTable();
 				DataSource.Query(condition, null, table);
-				List<EStepAction> actList = table.GetEntityFromDataTable<EStepAction>();
-				if (actList != null)
+				List<EStepAction> actList = PublicFunction.GetEntityFromDataTable<EStepAction>(table);
+				if (actList.Count > 0)
 				{
 					foreach (EStepAction item in actList)
 					{
@@ -470,7 +470,7 @@ namespace BelleRia.Business.Workflow
 				string condition = string.Format("select * from  wf_subprogress with(nolock) where progressid={0} and  subprogressid <>{1} and operatorstatus in (1,2,3)", info.ProgressID, info.SubProgressID);
 				DataTable table = new DataTable();
 				DataSource.Query(condition, null, table);
-				List<ESubProgress> dataList = table.GetEntityFromDataTable<ESubProgress>();
+				List<ESubProgress> dataList = PublicFunction.GetEntityFromDataTable<ESubProgress>(table);
 				if (dataList != null)
 				{
 					foreach (ESubProgress item in dataList)
@@ -488,8 +488,8 @@ namespace BelleRia.Business.Workflow
 				condition = string.Format("select * from WF_StepAction with(nolock) where flowId={0} and StepID={1} and ActionId={2} order by jumpStep", info.FlowID, info.StepID, actionId);
 				table = new DataTable();
 				DataSource.Query(condition, null, table);
-				List<EStepAction> actList = table.GetEntityFromDataTable<EStepAction>();
-				if (actList != null)
+				List<EStepAction> actList = PublicFunction.GetEntityFromDataTable<EStepAction>(table);
+				if (actList.Count > 0)
 				{
 					foreach (EStepAction item in actList)
 					{
@@ -766,7 +766,7 @@ namespace BelleRia.Business.Workflow
 							"WHERE progressId={0} and subProgressId in (select isnull(max(subProgressId),0) as subProgressId from wf_subprogress WITH(NOLOCK) where progressid={0})", info.ProgressID);
 			DataTable dt = new DataTable();
 			DataSource.Query(strSql, null, dt);
-			List<ESubProgress> lsInfo = dt.GetEntityFromDataTable<ESubProgress>();
+			List<ESubProgress> lsInfo = PublicFunction.GetEntityFromDataTable<ESubProgress>(dt);
 			if (lsInfo != null && lsInfo.Count > 0)
 			{
 				return lsInfo[0].SubProgressID;

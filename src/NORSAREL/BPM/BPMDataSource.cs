@@ -216,7 +216,7 @@ namespace BelleRia.BPMWorkFlow
         }
     }
 
-    internal class SqlTextPart
+    public class SqlTextPart
     {
         private string _selecColumn;    //查询列
         private string _mainTableJoin;  //查询表

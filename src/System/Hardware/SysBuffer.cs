@@ -11,7 +11,8 @@ namespace BelleRia.Base
 			Structure			= 0,
 			ParamterType		= 1,
 			ParamterValue		= 2,
-			Menu				= 3
+			Menu				= 3,
+			Kind				= 4
 		}
 
 		private static string[] tableName = new string[]
@@ -19,7 +20,8 @@ namespace BelleRia.Base
 			"Structure",
 			"ParamterType",		   
 			"ParamterValue" ,
-			"Menu"
+			"Menu",
+			"Kind"
 		};	     
 		
 		private static string[] getBufferSql = new string[]
@@ -45,7 +47,9 @@ namespace BelleRia.Base
 
 				"SELECT ID,paramTypeID,paramValueID,paramValueName,paramValue  FROM System_ParamValue with(nolock) ORDER BY paramTypeID,paramValueID",	
 				
-				"SELECT id,menuID,menuName,fatherMenuID,url,layer,isLeaf,iconIndex,orderID,hotKey FROM System_Menu with(nolock) ORDER BY menuID"
+				"SELECT id,menuID,menuName,fatherMenuID,url,layer,isLeaf,iconIndex,orderID,hotKey FROM System_Menu with(nolock) ORDER BY menuID",
+
+				"SELECT ID,KindId,KindName,PageURL,Layer,IsLeaf,Flag,Parent FROM WEB_ResourceKind with(nolock) ORDER BY KindId"
 				
 		
 		};

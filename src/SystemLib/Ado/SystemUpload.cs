@@ -26,10 +26,10 @@ namespace BelleRia.Ado
                     {
                         string uploadFileName = DateTime.Now.ToString("yyyyMMddhhmmss");
                         uploadFileName += DateTime.Now.Millisecond.ToString() + i.ToString();
-                        string uploadPath = FileUoload.ServerPath+"\\upload";
+                        string uploadPath = FileUoload.ServerPath+"/upload";
                         if (!Directory.Exists(uploadPath)) Directory.CreateDirectory(uploadPath);
-                        string destnationfile = uploadPath + "\\" + uploadFileName;
-                        arrUploadFile[i] = "upload\\" + uploadFileName;
+                        string destnationfile = uploadPath + "/" + uploadFileName;
+                        arrUploadFile[i] = "upload/" + uploadFileName;
                         FileUoload.SaveAsFile(file, destnationfile);
                         uploadFileNums++;
                     }

@@ -37,7 +37,7 @@ WHERE (a.PrecinctID = @PrecinctID OR @PrecinctID = 0) AND (a.Status = @Status OR
             pm.addParameter("@end", SqlDbType.Int, 4, end);
             NSList<SystemFeedbackEntiy> dt = new NSList<SystemFeedbackEntiy>();
             DataSet ds = new DataSet();
-            this.DataSource.QueryDataSet(sql, pm, ds);
+            DataSource.QueryDataSet(sql, pm, ds);
             if (ds.Tables.Count == 2)
             {
                 dt = new NSList<SystemFeedbackEntiy>(ds.Tables[0]);
@@ -58,7 +58,7 @@ WHERE ID = @ID";
             pm.addParameter("@ID", SqlDbType.BigInt, 8, id);
             pm.addParameter("@Status", SqlDbType.Int, 4, status);
             pm.addParameter("@UserID", SqlDbType.BigInt, 8, SystemUsers.UserID);
-            ReturnCode rc = this.DataSource.Execute(sql, pm);
+            ReturnCode rc = DataSource.Execute(sql, pm);
             return rc;
         }
     }

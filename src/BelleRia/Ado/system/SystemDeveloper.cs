@@ -55,7 +55,7 @@ namespace BelleRia.Ado
                 sql = sql + Condition;
             }
             DataTable dt = new DataTable();
-            this.DataSource.Query(sql, null, dt);
+            DataSource.Query(sql, null, dt);
             return dt;
         }
 
@@ -75,7 +75,7 @@ namespace BelleRia.Ado
                 sql = sql + Condition;
             }
             DataTable dt = new DataTable();
-            this.DataSource.Query(sql, null, dt);
+            DataSource.Query(sql, null, dt);
             return dt;
         }
         /// <summary>

@@ -32,7 +32,7 @@ namespace BelleRia.Ado
 ";
             sql = sql + " And DevloperID IN(" + DeveloperID.ToString() + ")";
             DataTable dt = new DataTable();
-            this.DataSource.Query(sql, null, dt);
+            DataSource.Query(sql, null, dt);
             return dt;
         }
 
@@ -50,7 +50,7 @@ namespace BelleRia.Ado
 ";
             sql = sql + Condition;
             DataTable dt = new DataTable();
-            this.DataSource.Query(sql, null, dt);
+            DataSource.Query(sql, null, dt);
             return dt;
         }
 

@@ -30,7 +30,7 @@ namespace BelleRia.Ado
             string sql = @" select ID,DirID,space((isNull(layer,0)-2)*2)+dirName as DirName,FatherDirID,Layer,IsLeaf,FileSum,Type,LinkID,KeyWords,Summary FROM " + this.TableName + @"
  where type in(1,2) 
 ";
-            this.DataSource.Query(sql,null,dt);
+            DataSource.Query(sql,null,dt);
             return dt;
         }
         public DataTable Query(string Condition)
@@ -44,7 +44,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
                 sql += Condition;
             sql += " Order By A.OrderStr \n";
             DataTable dt = new DataTable();
-            this.DataSource.Query(sql, null, dt);
+            DataSource.Query(sql, null, dt);
 
             return dt;
         }
@@ -73,7 +73,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
             string sql = @" select * From System_Directory 
  Where FatherDirID In ( Select DirID From System_Directory Where KeyWords='★') 
 ";
-            this.DataSource.Query(sql, null, dt);
+            DataSource.Query(sql, null, dt);
             return dt;
         }
 
@@ -87,7 +87,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
 
             DataTable dt = new DataTable();
             string sql = " select * From System_Directory \n Where FatherDirID In (" + DirID + ") \n";
-            this.DataSource.Query(sql, null, dt);
+            DataSource.Query(sql, null, dt);
             if (dt.Rows.Count > 0)
             {
                 return false;
@@ -119,7 +119,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
  select * from #temp 
  drop table #temp 
 ";
-            this.DataSource.Query(sql, null, dt);
+            DataSource.Query(sql, null, dt);
             return dt;
         }
 
@@ -134,7 +134,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
  SELECT @layer = layer + 1 FROM " + TableName + " WHERE dirId = " + fatherDirID + @"
  SELECT dirId = @dirId ,layer = @layer";
             DataTable dt = new DataTable();
-            ReturnCode code = this.DataSource.Query(sql, null, dt);
+            ReturnCode code = DataSource.Query(sql, null, dt);
             int a = code.Code;
             if (a > 0)
             {
@@ -165,7 +165,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
                 if (a > 0)
                 {
                     sql = " UPDATE " + this.TableName + " SET FileSum= ISNULL(FileSum,0)+1 WHERE DirId = " + fatherDirID;
-                    code = this.DataSource.Execute(sql, null);
+                    code = DataSource.Execute(sql, null);
                     a = code.Code;
                 }
             }

@@ -4,7 +4,7 @@ using BelleRia.Ado;
 using System.Data;
 using BelleRia.Base;
 
-namespace BelleRia.Business.Workflow
+namespace BelleRia.Business.Workflow.Propeller
 {
     /// <summary>
     /// 积分流程回调类

@@ -215,7 +215,7 @@ namespace BelleRia.Business
         public void load()
 		{
             KindItem item = null;
-            DataTable table = Runtime.Buffer.getBuffer(BufferType.Kind);
+            DataTable table = Runtime.Buffer.getBuffer(SysBuffer.BufferType.Kind);
             if (table== null) return;
             int count = table.Rows.Count;
             for (int i = 0; i < count; i++)

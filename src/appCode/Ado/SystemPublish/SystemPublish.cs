@@ -48,7 +48,7 @@ namespace BelleRia.Ado
             {
                 sql += " AND title LIKE '%" + title.Replace("'", "''") + "%' ";
             }
-            return this.submit(sql);
+            return this.submit(sql, OperatorType.Select);
         }
         /// <summary>
         /// 按时间筛选
@@ -120,7 +120,7 @@ namespace BelleRia.Ado
             Parameters.addParameter("@fileId", PublicFuction.CNullToStr(fileId));
 
             Int64 i = 0;
-            i = this.submit();
+            i = this.submit(OperatorType.Insert);
             if (i >= 0)
             {
                 outFileId = fileId;
@@ -159,7 +159,7 @@ namespace BelleRia.Ado
             }
 
             Int64 i = 0;
-            i = this.submit();
+            i = this.submit(OperatorType.Update);
             if (i >= 0)
             {
 
@@ -214,7 +214,7 @@ namespace BelleRia.Ado
             string sql = " SELECT A.*,CONVERT(VARCHAR(10),A.PublishDateTime,120) AS FPublishDateTime,CONVERT(VARCHAR(10),A.StartData,120) AS FStartData, B.ParamValueName AS TypeName FROM " + this.TableName + " A  " +
                          " INNER JOIN System_ParamValue B ON A.Type = B.ParamValue AND B.ParamTypeID='23' " +
                          " Order By StartData  Desc ";
-            return this.submit(sql);
+            return this.submit(sql, OperatorType.Select);
         }
 
         /// <summary>

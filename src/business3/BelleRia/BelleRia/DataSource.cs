@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.Threading.Tasks;
 using BelleRia.Base;
 using BelleRia.Log;
+using BelleRia.BPMWorkFlow;
 
 using System.Collections;
 

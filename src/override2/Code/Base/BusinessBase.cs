@@ -295,7 +295,22 @@ namespace BelleRia
         {
             None=0,
             OlnyError=1,
-            All=2
+            All=2,
+            no_log = None,
+            INVISIBLE = None,
+            custom = None,
+            VISIBLE = All,
+            GENERAL = All,
+            More = All,
+            Detail = All,
+            Single = All,
+            Log = All,
+            Add = All,
+            Required = All,
+            SystemRole = All,
+            ChangeMainType = All,
+            TraceLogType = All,
+            RELATION_UPDATE = All
         }
 
         public enum OperatorType : short
@@ -303,7 +318,23 @@ namespace BelleRia
             Select=0,
             Insert=1,
             Update=2,
-            Delete=3
+            Delete=3,
+            SELECT = Select,
+            select = Select,
+            Query = Select,
+            QUERY = Select,
+            None = Select,
+            none = Select,
+            INSERT = Insert,
+            Inserted = Insert,
+            Add = Insert,
+            add = Insert,
+            UPDATE = Update,
+            update = Update,
+            mod = Update,
+            DELETE = Delete,
+            delete = Delete,
+            del = Delete
         }
     }
 }

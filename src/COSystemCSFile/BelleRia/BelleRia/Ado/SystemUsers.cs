@@ -125,7 +125,7 @@ namespace BelleRia.Ado
                 {
                     string sql = "Select UserName From System_Users WITH(NOLOCK) Where UserID=" + UserID;
                     DataTable dtUser = new DataTable();
-                    BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                    BelleRia.DataSource.Query(sql, null, dtUser);
                     if (dtUser.Rows.Count > 0)
                         HttpContext.Current.Session["UserName"] = dtUser.Rows[0][0].ToString();
                     else
@@ -147,7 +147,7 @@ namespace BelleRia.Ado
                 {
                     string sql = "Select MobilePhone From System_Users WITH(NOLOCK) Where UserID=" + UserID;
                     DataTable dtUser = new DataTable();
-                    BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                    BelleRia.DataSource.Query(sql, null, dtUser);
                     HttpContext.Current.Session["Phone"] = dtUser != null && dtUser.Rows.Count > 0 ? dtUser.Rows[0][0].ToString() : string.Empty;
                 }
                 return HttpContext.Current.Session["Phone"] != null ? HttpContext.Current.Session["Phone"].ToString() : string.Empty;
@@ -166,7 +166,7 @@ namespace BelleRia.Ado
                 {
                     string sql = "Select CertificateName From System_Users WITH(NOLOCK) Where UserID=" + UserID;
                     DataTable dtUser = new DataTable();
-                    BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                    BelleRia.DataSource.Query(sql, null, dtUser);
                     if (dtUser.Rows.Count > 0)
                     {
                         _certificateName = dtUser.Rows[0][0].ToString();
@@ -188,7 +188,7 @@ namespace BelleRia.Ado
                 {
                     string sql = "Select Sex From System_Users WITH(NOLOCK) Where UserID=" + UserID;
                     DataTable dtUser = new DataTable();
-                    BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                    BelleRia.DataSource.Query(sql, null, dtUser);
                     HttpContext.Current.Session["Gender"] = dtUser != null && dtUser.Rows.Count > 0 ? PublicFuction.CNullToInt(dtUser.Rows[0][0]) : 0;
                 }
                 return HttpContext.Current.Session["Gender"] != null ? PublicFuction.CNullToInt(HttpContext.Current.Session["Gender"]) : 0;
@@ -211,7 +211,7 @@ FROM System_Users U WITH (NOLOCK)
 LEFT JOIN System_Department D WITH (NOLOCK) ON U.DepartmentID=D.DepartmentID
 WHERE U.UserID=" + UserID;
                     DataTable dtUser = new DataTable();
-                    BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                    BelleRia.DataSource.Query(sql, null, dtUser);
                     HttpContext.Current.Session["DepartmentName"] = dtUser != null && dtUser.Rows.Count > 0 ? dtUser.Rows[0][0].ToString() : string.Empty;
                 }
                 return HttpContext.Current.Session["DepartmentName"] != null ? HttpContext.Current.Session["DepartmentName"].ToString() : string.Empty;
@@ -232,7 +232,7 @@ FROM System_Users U WITH (NOLOCK)
 LEFT JOIN System_Department D WITH (NOLOCK) ON U.DepartmentID=D.DepartmentID
 WHERE U.UserID=" + UserID;
                     DataTable dtUser = new DataTable();
-                    BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                    BelleRia.DataSource.Query(sql, null, dtUser);
                     HttpContext.Current.Session["AncestorName"] = dtUser != null && dtUser.Rows.Count > 0 ? dtUser.Rows[0][0].ToString() : string.Empty;
                 }
                 return HttpContext.Current.Session["AncestorName"] != null ? HttpContext.Current.Session["AncestorName"].ToString() : string.Empty;
@@ -255,7 +255,7 @@ WHERE U.UserID=" + UserID;
                 if (PublicFuction.CNullToInt64(SessionDepartmentID) > 0) return PublicFuction.CNullToInt64(SessionDepartmentID);
                 string sql = "Select DepartmentID From System_Users WITH(NOLOCK) Where UserID=" + UserID;
                 DataTable dtUser = new DataTable();
-                BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                BelleRia.DataSource.Query(sql, null, dtUser);
                 return dtUser.Rows.Count > 0 ? PublicFuction.CNullToInt64(dtUser.Rows[0][0]) : 0;
             }
         }
@@ -272,7 +272,7 @@ WHERE U.UserID=" + UserID;
                 {
                     string sql = "Select Account From System_Users WITH(NOLOCK) Where UserID=" + UserID;
                     DataTable dtUser = new DataTable();
-                    BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                    BelleRia.DataSource.Query(sql, null, dtUser);
                     return dtUser.Rows.Count > 0 ? dtUser.Rows[0][0].ToString() : string.Empty;
                 }
             }
@@ -290,7 +290,7 @@ WHERE U.UserID=" + UserID;
                 {
                     string sql = "Select AgentID From System_Users WITH(NOLOCK) Where UserID=" + UserID;
                     DataTable dtUser = new DataTable();
-                    BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                    BelleRia.DataSource.Query(sql, null, dtUser);
                     return dtUser.Rows.Count > 0 ? dtUser.Rows[0][0].ToString() : string.Empty;
                 }
             }
@@ -309,7 +309,7 @@ WHERE U.UserID=" + UserID;
                 {
                     string sql = "Select AccountForThirdSystem From System_Users WITH(NOLOCK) Where UserID=" + UserID;
                     DataTable dtUser = new DataTable();
-                    BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                    BelleRia.DataSource.Query(sql, null, dtUser);
                     return dtUser.Rows.Count > 0 ? dtUser.Rows[0][0].ToString() : string.Empty;
                 }
             }
@@ -493,7 +493,7 @@ u.Sex, U.UserID,U.Account,U.UserName,u.MobilePhone,u.Business,D.DepartmentID,D.D
                 {
                     string sql = string.Format("Select GradeLevel From System_Users WITH(NOLOCK) Where UserID={0}", UserID);
                     DataTable dtUser = new DataTable();
-                    BelleRia.Base.DataSource.Query(sql, null, dtUser);
+                    BelleRia.DataSource.Query(sql, null, dtUser);
                     SessionGradeLevel = dtUser.Rows.Count > 0 ? PublicFuction.CNullToInt64(dtUser.Rows[0][0]) : 0;
                     return SessionGradeLevel;
                 }

@@ -32,9 +32,9 @@ namespace BelleRia.Business.Workflow
             string str_p = "progressId = " + progressId;
             string sql = @"SELECT * FROM  WF_MainProgress WITH(nolock) where " + str_p;
             DataTable dt = new DataTable();
-            BelleRia.Ado.DataSource.Query(sql, null, dt);
+            BelleRia.DataSource.Query(sql, null, dt);
             System.Collections.Generic.List<EMainProgress> MainPrograms = PublicFunction.GetEntityFromDataTable<EMainProgress>(dt);
-            if (MainPrograms != null)
+            if (MainPrograms.Count > 0)
                 info = MainPrograms[0];
 
             if (info == null)
@@ -110,7 +110,7 @@ namespace BelleRia.Business.Workflow
                     string whereClause = "progressid=" + info.ProgressID + " and OperatorStatus=" + (short)OperatorStatusType.Repeat;
                     string sql = @"SELECT * FROM  WF_SubProgress WITH(nolock) where " + whereClause;
                     DataTable dt = new DataTable();
-                    BelleRia.Ado.DataSource.Query(sql, null, dt);
+                    BelleRia.DataSource.Query(sql, null, dt);
                     System.Collections.ArrayList list = DataArrayList(dt);
                     return (list != null ? list.Count : 0);
 				}
@@ -139,8 +139,8 @@ namespace BelleRia.Business.Workflow
                     string orderBy = "progressId,subProgressId";
                     string sql = @"SELECT * FROM  WF_SubProgress WITH(nolock) where " + whereClause + " order by " + orderBy;
                     DataTable dt = new DataTable();
-                    BelleRia.Ado.DataSource.Query(sql, null, dt);
-                    System.Collections.ArrayList list = DataArrayList(dt);
+                    BelleRia.DataSource.Query(sql, null, dt);
+                    System.Collections.ArrayList list = new System.Collections.ArrayList(PublicFunction.GetEntityFromDataTable<ESubProgress>(dt));
                     if (list != null && list.Count>0)
 					{
 						Activity[] acts= new Activity[list.Count];
@@ -168,9 +168,9 @@ namespace BelleRia.Business.Workflow
                     string orderBy = "progressId,subProgressId";
                     string sql = @"SELECT * FROM  WF_SubProgress WITH(nolock) where " + whereClause + " order by " + orderBy;
                     DataTable dt = new DataTable();
-                    BelleRia.Ado.DataSource.Query(sql, null, dt); 
+                    BelleRia.DataSource.Query(sql, null, dt); 
                     System.Collections.Generic.List<ESubProgress> list = PublicFunction.GetEntityFromDataTable<ESubProgress>(dt);
-                    if (list != null)
+                    if (list.Count > 0)
                     {
                         return new Activity(list[0]);
                     }
@@ -192,8 +192,8 @@ namespace BelleRia.Business.Workflow
                     string orderBy = "progressId,subProgressId";
                     string sql = @"select * from  wf_subprogress with(nolock) where " + whereClause + " Order By " +orderBy;
                     DataTable dt = new DataTable();
-                    BelleRia.Ado.DataSource.Query(sql, null, dt);
-                    System.Collections.ArrayList list = DataArrayList(dt);
+                    BelleRia.DataSource.Query(sql, null, dt);
+                    System.Collections.ArrayList list = new System.Collections.ArrayList(PublicFunction.GetEntityFromDataTable<ESubProgress>(dt));
                     if (list != null && list.Count>0)
 					{
 						Activity[] acts= new Activity[list.Count];
@@ -236,8 +236,8 @@ namespace BelleRia.Business.Workflow
                         string orderBy = "progressId,subProgressId";
                         string sql = @"SELECT * FROM  WF_SubProgress WITH(nolock) where " + whereClause + " order by " + orderBy;
                         DataTable dt = new DataTable();
-                        BelleRia.Ado.DataSource.Query(sql, null, dt);
-                        System.Collections.ArrayList list = DataArrayList(dt);
+                        BelleRia.DataSource.Query(sql, null, dt);
+                        System.Collections.ArrayList list = new System.Collections.ArrayList(PublicFunction.GetEntityFromDataTable<ESubProgress>(dt));
                         if (list != null && list.Count>0)
 						{
 							acts = new Activity[list.Count];
@@ -264,7 +264,7 @@ namespace BelleRia.Business.Workflow
                 ECatalogURL eCatalogURL = Runtime.GetFactory().GetObject(typeof(ECatalogURL), whereClause) as ECatalogURL;
                 string sql = @"select closeFlag from " + eCatalogURL.DBTableName + " where " + eCatalogURL.DBKey + "=" + info.BusinessID;
                 DataTable dt = new DataTable();
-                BelleRia.Ado.DataSource.Query(sql, null, dt);
+                BelleRia.DataSource.Query(sql, null, dt);
                
                 if (dt != null && dt.Rows != null && dt.Rows.Count>0)
                 {
@@ -543,7 +543,7 @@ namespace BelleRia.Business.Workflow
             DataTable dtService = new DataTable();
             ParameterList paraService = new ParameterList();
             paraService.addParameter("@ID", SqlDbType.BigInt, 0, ID);
-            BelleRia.Ado.DataSource.Query(sql, paraService, dtService);
+            BelleRia.DataSource.Query(sql, paraService, dtService);
             if (dtService.Rows.Count > 0)
             {
                 switch (PublicFuction.CNullToInt(dtService.Rows[0]["ServiceState"]))
@@ -588,7 +588,7 @@ namespace BelleRia.Business.Workflow
         {
             string sql = string.Format("Select StepName From WF_FlowStep with(nolock) Where FlowID={0} And StepID={1} \n", info.FlowID, StepID);
             DataTable dtTable = new DataTable();
-            BelleRia.Ado.DataSource.Query(sql, null, dtTable);
+            BelleRia.DataSource.Query(sql, null, dtTable);
             if (dtTable.Rows.Count > 0)
                 return dtTable.Rows[0][0].ToString();
             else
@@ -617,7 +617,7 @@ namespace BelleRia.Business.Workflow
             DataTable dtService = new DataTable();
             string RelateServiceID = "";//工单链接服务流水号
             string sql = string.Format("select RelateID,servicesid,NWCode from SR_Services with(nolock)  where ID={0} or RelateID={1} order by ID Asc", info.BusinessID, info.BusinessID);
-            BelleRia.Ado.DataSource.Query(sql, null, dtService);
+            BelleRia.DataSource.Query(sql, null, dtService);
             if (dtService != null && dtService.Rows.Count > 0)
             {
                 RelateServiceID = PublicFuction.CNullToStr(dtService.Rows[0]["RelateID"]);
@@ -625,7 +625,7 @@ namespace BelleRia.Business.Workflow
                 {//该单是预约单
                     isBuild = true;
                     dtService = new DataTable();
-                    BelleRia.Ado.DataSource.Query("select count(*) from SR_Services where ID=" + RelateServiceID + "and NWCode='2520'", null, dtService);
+                    BelleRia.DataSource.Query("select count(*) from SR_Services where ID=" + RelateServiceID + "and NWCode='2520'", null, dtService);
                     if (dtService != null && dtService.Rows.Count <= 0) return;
                 }
                 else if (dtService.Rows.Count > 1 && PublicFuction.CNullToInt64(dtService.Rows[1]["RelateID"]) > 0)
@@ -650,7 +650,7 @@ namespace BelleRia.Business.Workflow
                     sql = string.Format(@"select * from  SR_Services with (nolock)  where (RelateID={0} or ID={0} ) and ServiceState!=7 and ServiceState!=3 and ServiceState!=8 and ServiceState!=4", info.BusinessID);
                 }
                 dtService = new DataTable();
-                BelleRia.Ado.DataSource.Query(sql, null, dtService);
+                BelleRia.DataSource.Query(sql, null, dtService);
                 if (dtService != null && dtService.Rows.Count > 0)
                 {//此时预约单关联未完成的单子
                     //送水维修
@@ -689,14 +689,14 @@ namespace BelleRia.Business.Workflow
 
             #region 客户描述
             dtService = new DataTable();
-            BelleRia.Ado.DataSource.Query("select Content,ServiceState from SR_Services where ID=" + info.BusinessID.ToString(), null, dtService);
+            BelleRia.DataSource.Query("select Content,ServiceState from SR_Services where ID=" + info.BusinessID.ToString(), null, dtService);
             if (dtService != null && dtService.Rows.Count > 0)
             {
                 //客户反馈
                 if (PublicFuction.CNullToStr(dtService.Rows[0]["ServiceState"]) == "3")
                 {
                     dtService = new DataTable();
-                    BelleRia.Ado.DataSource.Query("select CustomerIdea,Satisfaction from SR_Feedback where ServiceID=" + info.BusinessID.ToString(), null, dtService);
+                    BelleRia.DataSource.Query("select CustomerIdea,Satisfaction from SR_Feedback where ServiceID=" + info.BusinessID.ToString(), null, dtService);
                     if (dtService != null && dtService.Rows.Count > 0)
                     {
                         esbProgress.Remark += dtService.Rows[0]["CustomerIdea"];
@@ -804,7 +804,7 @@ namespace BelleRia.Business.Workflow
                     sql_Whole = " declare @tablename varchar(100),@dbkey varchar(100),@businessstatus varchar(2) \n select @tablename=dbtablename,@dbkey = dbkey from System_Style a  with(nolock), wf_flow b with(nolock), wf_catalogurl c  with(nolock) \n where a.styleid = b.styleid and a.stylecatalog = c.stylecatalog and b.flowid = " + info.FlowID.ToString() + " \n if exists(select * from SysObjects a left join SysColumns b on a.id = b.id where a.name = @tablename and b.Name='businessstatus') \n  begin \n     exec ( 'update '+ @tablename + ' set businessstatus = ''' +'" + bstatus.Replace("'", "") + "' + '''  where ' + @dbkey + '= ' + '" + info.BusinessID.ToString() + " ' )\n end";
                     ReturnCode ret = new ReturnCode();
 
-                    ret = DataSource.Execute(sql_Whole);
+                    ret = DataSource.Execute(sql_Whole, null);
                     if (!(ret.Code > 0))
                         throw new Exception(ret.Summary);                    
                 }
@@ -905,7 +905,7 @@ namespace BelleRia.Business.Workflow
         {
             string sql = "Select * From WF_ProgressUser with(nolock) Where  ProgressID=" + ProgressID + " and StepID=" + StepID + " ";
             DataTable td = new DataTable();
-            BelleRia.Ado.DataSource.Query(sql, null, td);
+            BelleRia.DataSource.Query(sql, null, td);
             return td;
         }
         public System.Collections.Generic.List<long> BindUsersID(long ProgressID, long StepID)
@@ -913,7 +913,7 @@ namespace BelleRia.Business.Workflow
             System.Collections.Generic.List<long> ret = new System.Collections.Generic.List<long>();
             string sql = "Select * From WF_ProgressUser with(nolock) Where  ProgressID=" + ProgressID + " and StepID=" + StepID + " ";
             DataTable td = new DataTable();
-            BelleRia.Ado.DataSource.Query(sql, null, td);
+            BelleRia.DataSource.Query(sql, null, td);
             if (td.Rows.Count > 0)
             {
                 foreach (DataRow dr in td.Rows)
@@ -929,7 +929,7 @@ namespace BelleRia.Business.Workflow
             {
                 string sql = "Select * From WF_ProgressUser with(nolock) Where  ProgressID=" + ProgressID + " and StepID=" + StepID + " And UserID=" + UserID+" ";
                 DataTable td = new DataTable();
-                BelleRia.Ado.DataSource.Query(sql, null, td);
+                BelleRia.DataSource.Query(sql, null, td);
                 if (td != null && td.Rows.Count > 0)
                 {
                     return true;

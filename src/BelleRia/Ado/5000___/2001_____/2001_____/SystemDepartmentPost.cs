@@ -41,7 +41,7 @@ namespace BelleRia.Ado
 ";
 
             DataTable dt = new DataTable();
-            this.DataSource.Query(sql, null, dt);
+            DataSource.Query(sql, null, dt);
 
             return dt;
         }

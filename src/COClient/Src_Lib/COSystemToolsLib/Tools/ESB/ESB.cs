@@ -173,7 +173,7 @@ namespace BelleRia.Tools
             try
             {
                 //同步开始 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+                HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(url);
                 request.Method = "POST";
                 request.ContentLength = (long)data.Length;
                 request.ContentType = "text/xml";

@@ -36,7 +36,7 @@ namespace BelleRia.Tools
                 ht.Remove("ID");
             }
             string sql = string.Format("Update {0} Set {1} Where {2}", TableName, PublicFunction.HashTable2UpdateSql(ht), sWhere);
-            return DataSource.Execute(sql);
+            return DataSource.Execute(sql, null);
         }
         public DataTable GetJoinRecord(long TaskID)
         {
@@ -122,7 +122,7 @@ Where E.TaskID=@TaskID", s);
             ht.Add("UpdateUserID", SystemUsers.UserID);
             ht.Add("UpdateTime", "GetDate()");
             string sql = PublicFunction.GetUpdateSql(ht, "HR_Contract_Sign", string.Format(" And ID={0} ", ID));
-            return DataSource.Execute(sql);
+            return DataSource.Execute(sql, null);
         }
         /// <summary>
         /// 添加电子合同信息
@@ -135,7 +135,7 @@ Where E.TaskID=@TaskID", s);
             ht.Add("UpdateUserID", SystemUsers.UserID);
             ht.Add("UpdateTime", "GetDate()");
             string sql = PublicFunction.GetInsertSql1(ht, "HR_Contract_Sign");
-            return DataSource.Execute(sql);
+            return DataSource.Execute(sql, null);
         }
         public static ReturnCode SaveContract(long TaskID, Hashtable ht)
         {
@@ -153,7 +153,7 @@ Begin
     {2}
 End
 ", TaskID, PublicFunction.GetUpdateSql(ht, "HR_Contract_Sign", string.Format(" And TaskID={0} And TemplateID='{1}' ", TaskID,TemplateIDSql)), PublicFunction.GetInsertSql1(ht, "HR_Contract_Sign"),TemplateIDSql);
-            return DataSource.Execute(sql);
+            return DataSource.Execute(sql, null);
         }
     }
 }

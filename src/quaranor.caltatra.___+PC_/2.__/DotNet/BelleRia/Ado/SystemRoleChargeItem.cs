@@ -20,7 +20,7 @@ namespace BelleRia.Ado
         #endregion
         public override int findAll()
         {
-            return submit(SystemRoleChargeItem.selectText);
+            return submit(SystemRoleChargeItem.selectText, OperatorType.Select);
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace BelleRia.Ado
             string tmpS = SystemRoleChargeItem.selectText;
             if (roleId != null && !roleId.Equals(""))
                 tmpS += " WHERE A.roleId = " + toIdList(roleId);
-            return submit(tmpS);
+            return submit(tmpS, OperatorType.Select);
         }
         /// <summary>
         /// 根据角色Id查询角色的项目Id
@@ -98,7 +98,7 @@ namespace BelleRia.Ado
                 strSql.AppendLine("insert into System_RoleChargeItem(RoleID,ChargeItemId)");
                 strSql.AppendLine("select " + roleId + ", id from Wygl_Charge_ChargeItem a where a.id in(" + toIdList(chargeItemIds) + ")");
             }
-            return DataSource.Execute(strSql.ToString());
+            return DataSource.Execute(strSql.ToString(), null);
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ end");
                 strSql.AppendLine("insert into System_RoleChargeDepositItem(RoleID,ChargeItemId)");
                 strSql.AppendLine("select " + roleId + ", ParamValue from System_ParamValue a where a.ParamTypeID='30350004' and a.ParamValue in(" + toIdList(chargeItemIds) + ")");
             }
-            return DataSource.Execute(strSql.ToString());
+            return DataSource.Execute(strSql.ToString(), null);
         }
 
         public DataTable GetChargeDepositValue(long roleId)

@@ -1,0 +1,1 @@
+<%@ Application Inherits="BelleRia.Base.Global" Language="C#" %>

@@ -1,0 +1,11 @@
+namespace BelleRia.Base
+{
+    /// <summary>
+    /// 分区数据库类型（System_DBModule.DBType）
+    /// </summary>
+    public enum DBTypeEnum
+    {
+        固定资产信息系统 = 1,
+        资源资产管理系统 = 2
+    }
+}
