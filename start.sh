@@ -3,11 +3,11 @@
 # fastcgi-mono-server4 (site/) and nginx on 127.0.0.1, and prints the site's address.
 #   ./start.sh               runs until Ctrl-C, then stops them all
 #   ./start.sh --background  returns once the site answers; ./start.sh --stop stops it
-# Ports: PORT (site, 8080), FCGI_PORT (9001), DB_PORT (14330, as in site/Web.config).
+# Ports: PORT (site, 8080), FCGI_PORT (9001); the stand-in listens on the port of site/Web.config's ConnectionString.
 set -e
 cd "$(dirname "$0")"
 ROOT=$PWD RUN=$PWD/run
-PORT=${PORT:-8080} FCGI_PORT=${FCGI_PORT:-9001} DB_PORT=${DB_PORT:-14330}
+PORT=${PORT:-8080} FCGI_PORT=${FCGI_PORT:-9001} DB_PORT=$(grep -o '127.0.0.1,[0-9]*' site/Web.config | head -1 | cut -d, -f2)
 
 stop() {
   for p in nginx fastcgi sqlserver; do
@@ -34,6 +34,10 @@ mkdir -p "$RUN/db" "$RUN/log" "$RUN/nginx"
 trap stop EXIT; trap 'exit 130' INT TERM
 dotnet $SQLDLL "$DB_PORT" "$RUN/db" db/*.sql >"$RUN/log/sqlserver.log" 2>&1 &
 echo $! >"$RUN/sqlserver.pid"
+until (echo >/dev/tcp/127.0.0.1/$DB_PORT) 2>/dev/null; do
+  kill -0 "$(cat "$RUN/sqlserver.pid")" 2>/dev/null || { echo "BelleRia: the SQL Server stand-in stopped, see run/log/sqlserver.log" >&2; exit 1; }
+  sleep 0.5
+done
 fastcgi-mono-server4 /applications=/:"$ROOT/site" /socket=tcp:127.0.0.1:$FCGI_PORT >"$RUN/log/fastcgi.log" 2>&1 &
 echo $! >"$RUN/fastcgi.pid"
 cat >"$RUN/nginx.conf" <<EOF

@@ -89,7 +89,7 @@ BEGIN
     INSERT INTO System_CurrentLimit (UserID, URL, [SQL], BeginTime) VALUES (@UserID, @URL, @SQL, GETDATE())
     SET @ID = SCOPE_IDENTITY()
     SET @MSG = ''
-    RETURN 0
+    RETURN 100
 END
 GO
 CREATE PROCEDURE System_CurrentLimit_End

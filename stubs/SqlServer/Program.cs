@@ -16,8 +16,10 @@ for (int i = 2; i < args.Length; i++)
     else if (args[i] == "--keep") keep = true;
     else files.Add(args[i]);
 }
+bool kept = keep && Directory.Exists(Session.DataDir) && Directory.EnumerateFiles(Session.DataDir, "*.sqlite").Any();
 if (!keep && Directory.Exists(Session.DataDir)) Directory.Delete(Session.DataDir, true);
 Directory.CreateDirectory(Session.DataDir);
+if (kept) { Console.WriteLine("--keep: the data folder already holds databases; the .sql files are not loaded again"); files.Clear(); }
 
 foreach (var f in files)
 {

@@ -293,8 +293,26 @@ public sealed partial class Session
             var sql = Column($"SELECT sql FROM sqlite_temp_master WHERE name = '{tmp}'")[0];
             NonQuery("DROP TABLE temp.\"" + tmp + "\"");
             var coldef = sql.Substring(sql.IndexOf('(') + 1); coldef = coldef.Substring(0, coldef.Length - 1);
-            NonQuery($"ALTER TABLE {Q(name, temp)} ADD COLUMN {coldef}");
+            try { NonQuery($"ALTER TABLE {Q(name, temp)} ADD COLUMN {coldef}"); }
+            catch (SqliteException e) when (e.Message.Contains("default")) { Rebuild(name, temp, coldef); }
         }
+    }
+
+    /// <summary>Adds a column SQLite cannot add in place (e.g. DEFAULT GETDATE()): rebuilds the table with it.</summary>
+    void Rebuild(string name, bool temp, string coldef)
+    {
+        var master = temp ? "sqlite_temp_master" : "sqlite_master"; var n = name.Replace("'", "''");
+        var sql = Column($"SELECT sql FROM {master} WHERE type = 'table' AND name = '{n}' COLLATE NOCASE")[0];
+        var others = Column($"SELECT sql FROM {master} WHERE type IN ('index', 'trigger') AND tbl_name = '{n}' COLLATE NOCASE AND sql IS NOT NULL");
+        var cols = string.Join(", ", TableInfo(name, temp).Select(c => "\"" + c.name + "\""));
+        var tmp = "__rebuild_" + (++seq);
+        var create = sql.Substring(0, sql.LastIndexOf(')')) + ", " + coldef + ")";
+        create = "CREATE " + (temp ? "TEMP " : "") + "TABLE \"" + tmp + "\"" + create.Substring(create.IndexOf('(') - 1);
+        NonQuery(create);
+        NonQuery($"INSERT INTO \"{tmp}\" ({cols}) SELECT {cols} FROM {Q(name, temp)}");
+        NonQuery("DROP TABLE " + Q(name, temp));
+        NonQuery($"ALTER TABLE {(temp ? "temp." : "")}\"{tmp}\" RENAME TO \"{name}\"");
+        foreach (var o in others) NonQuery(o);
     }
 
     // ---------------------------------------------------------------- routines

@@ -823,7 +823,8 @@ namespace BelleRia.Ado
             {
                 if (_MaxRequestLength > 0) return _MaxRequestLength;
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-                doc.Load(Path.Combine(HttpContext.Current.Request.PhysicalApplicationPath, "web.config"));
+                string config = Path.Combine(HttpContext.Current.Request.PhysicalApplicationPath, "web.config");
+                doc.Load(File.Exists(config) ? config : Path.Combine(HttpContext.Current.Request.PhysicalApplicationPath, "Web.config"));
                 System.Xml.XmlNode node = doc.SelectSingleNode("configuration/system.web/httpRuntime/@maxRequestLength");
                 _MaxRequestLength = node != null && node.Value != null ? PublicFuction.CStrToInt64(node.Value) : 1024;
                 return Math.Min(_MaxRequestLength, Int32.MaxValue);

@@ -1,0 +1,65 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using BelleRia.Base;
+
+namespace BelleRia.Tests
+{
+    /// <summary>
+    /// Starts the SQL Server stand-in (stubs/SqlServer) once per test run, on a free port with a fresh data folder
+    /// loaded from db/*.sql, and points the program's connection string (SysConfig) at it.
+    /// </summary>
+    public static class TestDatabase
+    {
+        public static readonly string Root = FindRoot();
+        public static string ConnectionString { get; private set; }
+        public static int Port { get; private set; }
+        private static Process server;
+        private static readonly object gate = new object();
+
+        public static void Ensure()
+        {
+            lock (gate)
+            {
+                if (server != null) return;
+                string dll = Path.Combine(Root, "stubs", "SqlServer", "bin", "Release", "net10.0", "SqlServer.dll");
+                if (!File.Exists(dll)) Run("dotnet", "build -c Release \"" + Path.Combine(Root, "stubs", "SqlServer") + "\"");
+                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                Port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                string data = Path.Combine(Path.GetTempPath(), "belleria-test-" + Port);
+                string sql = string.Join(" ", Directory.GetFiles(Path.Combine(Root, "db"), "*.sql").OrderBy(f => f).Select(f => "\"" + f + "\""));
+                ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + Port + " \"" + data + "\" " + sql)
+                {
+                    UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+                };
+                server = Process.Start(psi);
+                string line;
+                while ((line = server.StandardOutput.ReadLine()) != null && !line.Contains("ready")) { }
+                if (line == null) throw new Exception("SQL Server stand-in did not start: " + server.StandardError.ReadToEnd());
+                server.ErrorDataReceived += (s, e) => { };
+                server.BeginErrorReadLine();
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch { } };
+                ConnectionString = "Data Source=127.0.0.1," + Port + ";Initial Catalog=BelleRia;User ID=sa;Password=sa;Encrypt=false";
+                SysConfig.ConnectionString = ConnectionString;
+            }
+        }
+
+        private static void Run(string file, string args)
+        {
+            Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false });
+            p.WaitForExit();
+        }
+
+        private static string FindRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (dir != null && !File.Exists(Path.Combine(dir, "BelleRia.csproj"))) dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+    }
+}
