@@ -260,7 +260,7 @@ INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamV
 GO
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (90100511, 3, N'附件存文件服务', '0')
 GO
-INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (90100511, 4, N'文件服务地址', 'http://127.0.0.1:8093/WebService/Attach.asmx')
+INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (90100511, 4, N'文件服务地址', 'http://127.0.0.1:8080/WebService/Attach.asmx')
 GO
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (90100511, 5, N'存文件服务后仍存本地', '1')
 GO

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using BelleRia.Base;
 
 namespace BelleRia.Tests
@@ -32,7 +33,7 @@ namespace BelleRia.Tests
                 Port = ((IPEndPoint)l.LocalEndpoint).Port;
                 l.Stop();
                 string data = Path.Combine(Path.GetTempPath(), "belleria-test-" + Port);
-                string sql = string.Join(" ", Directory.GetFiles(Path.Combine(Root, "db"), "*.sql").OrderBy(f => f).Select(f => "\"" + f + "\""));
+                string sql = string.Join(" ", Directory.GetFiles(Path.Combine(Root, "db"), "*.sql").OrderBy(f => Path.GetFileName(f) == "core.sql" ? "" : f).Select(f => "\"" + f + "\""));
                 ProcessStartInfo psi = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + Port + " \"" + data + "\" " + sql)
                 {
                     UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
@@ -57,9 +58,8 @@ namespace BelleRia.Tests
 
         private static string FindRoot()
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (dir != null && !File.Exists(Path.Combine(dir, "BelleRia.csproj"))) dir = Path.GetDirectoryName(dir);
-            return dir;
+            return Path.GetFullPath(typeof(TestDatabase).Assembly.GetCustomAttributes(typeof(AssemblyMetadataAttribute), false)
+                .Cast<AssemblyMetadataAttribute>().First(a => a.Key == "Root").Value);
         }
     }
 }

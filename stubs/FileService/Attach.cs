@@ -1,7 +1,7 @@
 // Stands in for the SOAP attachment file service (Attach.asmx, namespace http://tempuri.org/) that
 // BelleRia.WebService.Attach calls: UploadFileOA, DownloadFileOA, IsExistsFileOA, DeleteFileOA.
 // Files are kept under appSettings "FileServiceRoot", else ~/App_Data/FileService; a file's key is FilePath + FileName.
-// Host it like the site: Attach.asmx holds <%@ WebService Class="FileService.Attach, FileService" %>.
+// The site serves it as site/WebService/Attach.asmx (<%@ WebService Class="FileService.Attach, FileService" %>).
 using System;
 using System.Configuration;
 using System.IO;

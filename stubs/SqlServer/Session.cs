@@ -190,6 +190,7 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
         int k = 0;
         msg = System.Text.RegularExpressions.Regex.Replace(msg, @"%[-+ 0#]*\d*(\.\d+)?[a-zA-Z]+", m => k < fmtArgs.Length ? Conv.Str(fmtArgs[k++]) : m.Value);
         if (sev > 10) throw new SqlError(msg);
+        if (Trace) Console.Error.WriteLine("[info] " + msg);
     }
 
     /// <summary>Splits "( a, b, c )" or "a, b, c" starting at index into argument token lists.</summary>
@@ -292,6 +293,7 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
             };
             c.Parameters.AddWithValue(v, Conv.Bind(val));
         }
+        if (Trace && q.Vars.Count > 0) Console.Error.WriteLine("[params] " + string.Join(", ", c.Parameters.Cast<SqliteParameter>().Select(p => p.ParameterName + "=" + p.Value)));
         return c;
     }
 

@@ -380,6 +380,7 @@ Where A.UserStatus=1
 
         public ReturnCode UserLogin(long userID, string ClientMode)
         {
+            HttpContext.Current.Session["UserID"] = userID;
             ParameterList pl = new ParameterList();
             pl.addParameter("@UserID", SqlDbType.VarChar, 20, userID);
             pl.addParameter("@ClientMode", SqlDbType.VarChar, 20, ClientMode);

@@ -15,7 +15,7 @@ namespace BelleRia.WebService
     {
         public Attach()
         {
-            this.Url = "http://127.0.0.1/WebService/Attach.asmx";
+            this.Url = "http://127.0.0.1:8080/WebService/Attach.asmx";
         }
 
         /// <summary>追加写入文件块</summary>

@@ -3042,6 +3042,8 @@ Where A.[DirectSupervisor] ={0}", UserID);
             pl.addParameter("@Account", SqlDbType.VarChar, 200, PublicFuction.CNullToStr(account));
             pl.addParameter("@Password", SqlDbType.VarChar, 100, PublicFuction.CNullToStr(password));
             DataSource.Query(sql, pl, dt);
+            if (dt.Rows.Count > 0 && HttpContext.Current != null && HttpContext.Current.Session != null)
+                foreach (string key in new string[] { "UserID", "UserName", "DepartmentID", "AgentID", "SpecialFunction", "AccountForThirdSystem" }) HttpContext.Current.Session[key] = dt.Rows[0][key];
             return dt;
         }
 
