@@ -18,8 +18,8 @@ stop() {
 [ "$1" = "--stop" ] && { stop; exit 0; }
 stop
 
-command -v mono >/dev/null && command -v fastcgi-mono-server4 >/dev/null && command -v nginx >/dev/null ||
-  { apt-get update && apt-get install -y mono-complete mono-fastcgi-server4 nginx-light; }
+command -v mono >/dev/null && command -v fastcgi-mono-server4 >/dev/null && command -v nginx >/dev/null && command -v curl >/dev/null ||
+  { apt-get update && apt-get install -y mono-complete mono-fastcgi-server4 nginx-light curl; }
 
 # Build when site/bin is missing or older than the sources.
 if [ ! -f site/bin/BelleRia.dll ] || [ -n "$(find src stubs BelleRia.csproj -newer site/bin/BelleRia.dll \( -name '*.cs' -o -name '*.csproj' \) -not -path 'stubs/SqlServer/*' 2>/dev/null | head -1)" ]; then
@@ -32,7 +32,7 @@ fi
 
 mkdir -p "$RUN/db" "$RUN/log" "$RUN/nginx"
 trap stop EXIT; trap 'exit 130' INT TERM
-dotnet $SQLDLL "$DB_PORT" "$RUN/db" db/*.sql >"$RUN/log/sqlserver.log" 2>&1 &
+dotnet $SQLDLL "$DB_PORT" "$RUN/db" db/core.sql $(ls db/*.sql | grep -v db/core.sql) >"$RUN/log/sqlserver.log" 2>&1 &
 echo $! >"$RUN/sqlserver.pid"
 until (echo >/dev/tcp/127.0.0.1/$DB_PORT) 2>/dev/null; do
   kill -0 "$(cat "$RUN/sqlserver.pid")" 2>/dev/null || { echo "BelleRia: the SQL Server stand-in stopped, see run/log/sqlserver.log" >&2; exit 1; }
@@ -55,9 +55,9 @@ EOF
 nginx -c "$RUN/nginx.conf" -p "$RUN/nginx" -e "$RUN/log/nginx-error.log" >>"$RUN/log/nginx-error.log" 2>&1 &
 echo $! >"$RUN/nginx.pid"
 
-# Mono compiles the site on the first request: wait until newseeserver.aspx answers.
+# Mono starts the application on the first request: wait until it answers (nginx says 502 until then).
 for i in $(seq 120); do
-  curl -sf -o /dev/null -d '{}' "http://127.0.0.1:$PORT/newseeserver.aspx" && break
+  case $(curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:$PORT/") in 000|502|504) ;; *) break ;; esac
   [ $i = 120 ] && { echo "BelleRia: the site does not answer, see run/log" >&2; exit 1; }
   sleep 1
 done

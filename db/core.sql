@@ -10,6 +10,8 @@ CREATE TABLE System_ParamType (
     ParamTypeFlag   int NULL DEFAULT (0),
     ModifyFlag      int NULL DEFAULT (1),
     ParamKind       int NULL DEFAULT (0),
+    ManageLevel     int NULL DEFAULT (0),
+    Flag            int NULL DEFAULT (0),
     Status          int NULL DEFAULT (1)
 )
 GO

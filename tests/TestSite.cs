@@ -16,6 +16,7 @@ namespace BelleRia.Tests
             // the site's folder: Mono's ASP.NET reads its configuration from Web.config there
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            log4net.Config.XmlConfigurator.Configure(); // as Global.Application_Start
             SysConfig.OnApplicationStart(AppDomain.CurrentDomain.BaseDirectory);
             TestDatabase.Ensure();
         }

@@ -80,7 +80,14 @@ CREATE VIEW IF NOT EXISTS sys_procedures AS SELECT name, id AS object_id FROM sy
 CREATE VIEW IF NOT EXISTS information_schema_tables AS SELECT 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, CASE xtype WHEN 'U' THEN 'BASE TABLE' ELSE 'VIEW' END AS TABLE_TYPE FROM sysobjects WHERE xtype IN ('U','V');
 CREATE VIEW IF NOT EXISTS information_schema_columns AS SELECT 'dbo' AS TABLE_SCHEMA, m.name AS TABLE_NAME, p.name AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION, lower(p.type) AS DATA_TYPE, CASE p.""notnull"" WHEN 1 THEN 'NO' ELSE 'YES' END AS IS_NULLABLE
   FROM sqlite_master m, pragma_table_info(m.name) p WHERE m.type = 'table' AND m.name NOT LIKE '\_\_%' ESCAPE '\';
-CREATE VIEW IF NOT EXISTS syscolumns AS SELECT c.COLUMN_NAME AS name, __objid(c.TABLE_NAME) AS id, c.ORDINAL_POSITION AS colid FROM information_schema_columns c;
+CREATE VIEW IF NOT EXISTS systypes AS SELECT column1 AS name, column2 AS xtype, column3 AS length FROM (VALUES ('bigint',127,8),('int',56,4),('smallint',52,2),('tinyint',48,1),('bit',104,1),('decimal',106,17),('numeric',108,17),('money',60,8),('float',62,8),('real',59,4),('datetime',61,8),('smalldatetime',58,4),('date',40,3),('char',175,1),('varchar',167,1),('nchar',239,2),('nvarchar',231,2),('text',35,16),('ntext',99,16),('uniqueidentifier',36,16),('binary',173,1),('varbinary',165,1),('image',34,16),('sysname',231,256));
+CREATE VIEW IF NOT EXISTS syscolumns AS SELECT c.name, c.id, c.colid, c.colid AS colorder, t.xtype, t.xtype AS xusertype,
+  CASE WHEN c.arg = 'max' THEN -1 WHEN c.arg <> '' AND t.length <= 2 THEN CAST(c.arg AS INTEGER) * t.length ELSE t.length END AS length,
+  CASE WHEN instr(c.arg, ',') > 0 THEN CAST(substr(c.arg, instr(c.arg, ',') + 1) AS INTEGER) ELSE 0 END AS xscale, c.isnullable
+  FROM (SELECT COLUMN_NAME AS name, __objid(TABLE_NAME) AS id, ORDINAL_POSITION AS colid, IS_NULLABLE = 'YES' AS isnullable,
+    CASE DATA_TYPE WHEN 'integer' THEN coalesce((SELECT lower(type) FROM __ident WHERE tbl = TABLE_NAME AND col = COLUMN_NAME), 'int') ELSE trim(substr(DATA_TYPE, 1, instr(DATA_TYPE || '(', '(') - 1)) END AS base,
+    CASE WHEN instr(DATA_TYPE, '(') > 0 THEN trim(substr(DATA_TYPE, instr(DATA_TYPE, '(') + 1, length(DATA_TYPE) - instr(DATA_TYPE, '(') - 1)) ELSE '' END AS arg
+    FROM information_schema_columns) c LEFT JOIN systypes t ON t.name = c.base AND t.name <> 'sysname';
 CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS column_id FROM syscolumns;";
             c.CreateFunction("__objid", (string n) => (long?)null);
             cmd.ExecuteNonQuery();

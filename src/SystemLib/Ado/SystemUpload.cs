@@ -50,5 +50,11 @@ namespace BelleRia.Ado
         public SystemUpload()
         {
         }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (Request.Files.Count > 0) uploadFile();
+        }
     }
 }

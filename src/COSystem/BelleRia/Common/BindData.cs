@@ -140,7 +140,7 @@ namespace BelleRia
                     this.GeneralTopCode(DataCode, ddlTmp, "System_ParamValue", "ParamValueName", "ParamValue", "Convert(VARCHAR(20),ParamTypeID)", onlyTop);
                     break;
                 case 2:
-                    this.GeneralCode(DataCode, ddlTmp, "System_Rools", "RoleName", "RoleID", null);
+                    this.GeneralCode(DataCode, ddlTmp, "System_Roles", "RoleName", "RoleID", null);
                     break;
                 case 3:
                     this.GeneralCode(DataCode, ddlTmp, "WF_Flow", "FlowName", "FlowCatalog", "Convert(VARCHAR(20),FlowCatalog)");
@@ -197,7 +197,7 @@ namespace BelleRia
                     this.GeneralCode(DataCode, ddlTmp, "System_ParamValue", "ParamValueName", "ParamValue", "Convert(VARCHAR(20),ParamTypeID)");
                     break;
                 case 2:
-                    this.GeneralCode(DataCode, ddlTmp, "System_Rools", "RoleName", "RoleID", null);
+                    this.GeneralCode(DataCode, ddlTmp, "System_Roles", "RoleName", "RoleID", null);
                     break;
                 case 3:
                     this.GeneralCode(DataCode, ddlTmp, "WF_Flow", "FlowName", "FlowCatalog", "Convert(VARCHAR(20),FlowCatalog)");
@@ -755,7 +755,7 @@ namespace BelleRia
                     this.GeneralTopCode(DataCode, ddlTmp, "System_ParamValue", "ParamValueName", "ParamValue", "Convert(VARCHAR(20),ParamTypeID)", Precincts, onlyTop);
                     break;
                 case 2:
-                    this.GeneralCode(DataCode, ddlTmp, "System_Rools", "RoleName", "RoleID", null);
+                    this.GeneralCode(DataCode, ddlTmp, "System_Roles", "RoleName", "RoleID", null);
                     break;
                 case 3:
                     this.GeneralCode(DataCode, ddlTmp, "WF_Flow", "FlowName", "FlowCatalog", "Convert(VARCHAR(20),FlowCatalog)");

@@ -1,0 +1,494 @@
+-- Users area (J01-J06, J33, J34): employees, passwords, login, online, personal settings, in SQL Server's own T-SQL (GO-separated).
+
+CREATE TABLE System_Users (
+    ID                    bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID                bigint NOT NULL,
+    Account               varchar(200) NULL,
+    AgentID               varchar(2000) NULL,
+    Password              varchar(100) NULL,
+    UserName              nvarchar(100) NULL,
+    PostTitle             nvarchar(200) NULL,
+    DepartmentID          bigint NULL,
+    UserStatus            varchar(2) NULL DEFAULT ('1'),
+    ValidityDate          datetime NULL,
+    ChargePwdDate         datetime NULL,
+    Underlings            varchar(4000) NULL,
+    UnderlingName         nvarchar(4000) NULL,
+    IsDifficulty          int NULL DEFAULT (1),
+    CompanyID             varchar(100) NULL,
+    AccountForThirdSystem varchar(200) NULL,
+    ShowState             int NULL DEFAULT (0),
+    OwnerCompanyID        varchar(100) NULL,
+    OwnerGroupID          varchar(100) NULL,
+    IDType                varchar(50) NULL,
+    DocSendUserNames      nvarchar(2000) NULL,
+    DocSendUserID         varchar(2000) NULL,
+    DisCountQuota         decimal(18,2) NULL,
+    CertificateName       varchar(100) NULL,
+    CertificateNum        varchar(100) NULL,
+    SpecialFunction       varchar(2000) NULL,
+    Sex                   int NULL DEFAULT (0),
+    Birthday              datetime NULL,
+    MobilePhone           varchar(100) NULL,
+    HomePhone             varchar(100) NULL,
+    Email                 varchar(200) NULL,
+    Business              int NULL DEFAULT (0),
+    Post                  varchar(50) NULL,
+    WorkType              varchar(50) NULL,
+    SalaryLevel           varchar(50) NULL,
+    EduLevel              varchar(50) NULL,
+    GradeLevel            int NULL DEFAULT (0),
+    WorkDate              datetime NULL,
+    BeginWorkDate         datetime NULL,
+    OrderID               int NULL DEFAULT (0),
+    PhotoID               bigint NULL,
+    EmployeePicPath       varchar(500) NULL,
+    FlowStatus            varchar(20) NULL,
+    isIDM                 int NULL DEFAULT (0),
+    Height                varchar(20) NULL,
+    Weight                varchar(20) NULL,
+    HomeAddress           nvarchar(500) NULL,
+    Remark                nvarchar(2000) NULL,
+    CreateTime            datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE INDEX IX_System_Users_UserID ON System_Users (UserID)
+GO
+-- per-user rights and login state (CheckCode*: the forgotten-password SMS code)
+CREATE TABLE System_UserPermission (
+    ID                   bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID               bigint NOT NULL,
+    Type                 varchar(10) NULL,
+    DirectSupervisor     bigint NULL,
+    DepartmentsID        varchar(4000) NULL,
+    ManageDepartmentsID  varchar(4000) NULL,
+    DocDepartmentsID     varchar(4000) NULL,
+    UserUnitIds          varchar(4000) NULL,
+    Skin                 varchar(50) NULL,
+    LastSkin             varchar(50) NULL,
+    NavShowType          int NULL,
+    DBAccessID           bigint NULL,
+    LoginError           int NULL DEFAULT (0),
+    CheckCode            varchar(20) NULL,
+    CheckCodeTime        datetime NULL,
+    CheckCodeRun         int NULL DEFAULT (0),
+    ExecPowerTime        datetime NULL
+)
+GO
+CREATE TABLE System_UserDepartment (
+    ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID        bigint NOT NULL,
+    DepartmentID  bigint NOT NULL,
+    BusinessID    int NULL DEFAULT (0)
+)
+GO
+-- login accounts (one row per account of a user)
+CREATE TABLE System_UserAccount (
+    ID                     bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID                 bigint NOT NULL,
+    AgentID                varchar(2000) NULL,
+    Account                varchar(200) NULL,
+    AccountForThirdSystem  varchar(200) NULL,
+    UserName               nvarchar(100) NULL,
+    Password               varchar(100) NULL,
+    ValidityDate           datetime NULL,
+    DepartmentID           bigint NULL,
+    CertificateName        varchar(100) NULL,
+    UserStatus             varchar(2) NULL DEFAULT ('1'),
+    ManageDepartmentType   int NULL,
+    ChargePwdDate          datetime NULL,
+    UnderLings             varchar(4000) NULL,
+    SpecialFunction        varchar(2000) NULL,
+    DBAccessID             bigint NULL,
+    LoginError             int NULL DEFAULT (0),
+    MobilePhone            varchar(100) NULL,
+    DepartmentName         nvarchar(200) NULL,
+    AncestorName           nvarchar(2000) NULL
+)
+GO
+CREATE TABLE System_LoginLog (
+    ID          bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID      bigint NULL,
+    Account     varchar(200) NULL,
+    IP          varchar(50) NULL,
+    ClientMode  varchar(20) NULL,
+    UserUA      nvarchar(200) NULL,
+    Status      int NULL DEFAULT (1),
+    Remark      nvarchar(500) NULL,
+    LoginTime   datetime NULL DEFAULT (getdate()),
+    LogoutTime  datetime NULL,
+    Action      varchar(200) NULL
+)
+GO
+-- who is online: one row per user (Status 1 online, 9 offline)
+CREATE TABLE System_Online (
+    ID         bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID     bigint NOT NULL,
+    LogID      bigint NULL,
+    IP         varchar(50) NULL,
+    Status     varchar(10) NULL DEFAULT ('1'),
+    LoginDate  datetime NULL DEFAULT (getdate()),
+    URL        nvarchar(2000) NULL
+)
+GO
+CREATE TABLE System_Users_History (
+    ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID        bigint NULL,
+    OpUserID      bigint NULL,
+    FieldName     varchar(100) NULL,
+    FieldValue    nvarchar(2000) NULL,
+    ChangeType    int NULL,
+    ChangeTag     varchar(100) NULL,
+    ChangeRemark  nvarchar(2000) NULL,
+    CreateTime    datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE System_Users_AccountChangeLog (
+    ID          bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID      bigint NULL,
+    OldAccount  varchar(200) NULL,
+    NewAccount  varchar(200) NULL,
+    CreateTime  datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE System_UserBelongSystem (
+    ID           bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID       bigint NULL,
+    BelongSystem varchar(50) NULL
+)
+GO
+CREATE TABLE System_UserChoiceHistory (
+    ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CreateUserID  bigint NULL,
+    UserID        bigint NULL,
+    CreateDate    datetime NULL DEFAULT (getdate())
+)
+GO
+-- headcount per department and post (posts: System_ParamValue type 30)
+CREATE TABLE System_DepartmentPost (
+    ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    DepartmentID  bigint NULL,
+    PostID        varchar(50) NULL,
+    PeopleNumber  int NULL DEFAULT (0),
+    ShijiNum      int NULL DEFAULT (0),
+    Remark        nvarchar(500) NULL
+)
+GO
+CREATE TABLE System_UserSetting (
+    ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID        bigint NOT NULL,
+    SettingName   varchar(200) NULL,
+    SettingValue  nvarchar(500) NULL,
+    LastDate      datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE System_UserDeskWork (
+    ID       bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID   bigint NOT NULL,
+    MenuID   bigint NOT NULL,
+    DeskID   varchar(100) NULL,
+    OrderID  int NULL DEFAULT (0)
+)
+GO
+CREATE TABLE System_User_FavoriteMenu (
+    ID              bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID          bigint NOT NULL,
+    MenuID          bigint NOT NULL,
+    FatherMenuID    bigint NULL,
+    MenuName        nvarchar(200) NULL,
+    CreateDateTime  datetime NULL DEFAULT (getdate())
+)
+GO
+CREATE TABLE Grid_Columns (
+    ID        bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    MenuID    bigint NOT NULL,
+    GridID    varchar(100) NULL,
+    ColumnEN  varchar(100) NULL,
+    ColumnCN  nvarchar(100) NULL,
+    IsShow    int NULL DEFAULT (1),
+    OrderID   int NULL
+)
+GO
+CREATE TABLE Grid_UserColumns (
+    ID        bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID    bigint NOT NULL,
+    ColumnID  bigint NOT NULL,
+    IsShow    int NULL DEFAULT (1),
+    OrderID   int NULL
+)
+GO
+
+-- 修改登录密码（@Password 已编码）
+CREATE PROCEDURE System_Users_UpdatePassword
+    @UserID bigint, @Password varchar(100), @PasswordNoEnt varchar(100), @chargePwdDate datetime, @Optype smallint, @opUserID bigint
+AS
+BEGIN
+    SET NOCOUNT ON
+    UPDATE System_Users SET Password = @Password, ChargePwdDate = @chargePwdDate WHERE UserID = @UserID
+    IF @@ROWCOUNT = 0 RETURN -100
+    UPDATE System_UserPermission SET CheckCodeRun = 1 WHERE UserID = @UserID AND @Optype = 1
+    INSERT INTO System_OperationLog (UserID, Summary, TypeID) VALUES (@opUserID,
+        CASE @Optype WHEN 2 THEN '重置员工' ELSE '修改员工' END + CAST(@UserID AS varchar(20)) + '的登录密码', 'Password')
+    RETURN 100
+END
+GO
+-- 员工变更历史
+CREATE PROCEDURE System_Users_HistoryInsert
+    @OpUserID bigint, @FieldName varchar(100), @FieldValue varchar(2000), @ChangeType int, @ChangeTag varchar(100), @ChangeRemark varchar(2000), @UserID bigint
+AS
+BEGIN
+    SET NOCOUNT ON
+    INSERT INTO System_Users_History (UserID, OpUserID, FieldName, FieldValue, ChangeType, ChangeTag, ChangeRemark)
+    VALUES (@UserID, @OpUserID, @FieldName, @FieldValue, @ChangeType, @ChangeTag, @ChangeRemark)
+    RETURN 100
+END
+GO
+-- 保存员工（帐号、部门、角色、权限范围）并记日志
+CREATE PROCEDURE System_Users_UpdateAndLog
+    @UserID bigint, @UserName varchar(100), @Account varchar(200), @AgentID varchar(2000), @Password varchar(100), @PasswordNoEnt varchar(100),
+    @DepartmentID varchar(16), @RoleIDs nvarchar(4000), @UserStatus varchar(2), @ValidityDate datetime = NULL, @DirectSupervisorUserID bigint,
+    @Underlings nvarchar(4000), @DepartmentIDs nvarchar(max), @ManageDepartmentIDs nvarchar(max), @DocDepartmentIDs nvarchar(max),
+    @TrainingClassIDs nvarchar(4000), @SpecialFunction varchar(2000), @opIP varchar(50), @OpUserID bigint
+AS
+BEGIN
+    SET NOCOUNT ON
+    IF EXISTS (SELECT 1 FROM System_Users WHERE Account = @Account AND ISNULL(@Account, '') <> '' AND UserID <> @UserID) RETURN -101
+    UPDATE System_Users SET UserName = @UserName, Account = @Account, AgentID = @AgentID, Password = @Password, DepartmentID = @DepartmentID,
+        UserStatus = @UserStatus, ValidityDate = @ValidityDate, Underlings = @Underlings, SpecialFunction = @SpecialFunction
+    WHERE UserID = @UserID
+    IF @@ROWCOUNT = 0 RETURN -100
+    DELETE FROM System_RoleUser WHERE UserID = @UserID
+    INSERT INTO System_RoleUser (RoleID, UserID) SELECT F1, @UserID FROM dbo.f_splitstr(@RoleIDs, ',') WHERE F1 <> ''
+    IF NOT EXISTS (SELECT 1 FROM System_UserPermission WHERE UserID = @UserID)
+        INSERT INTO System_UserPermission (UserID, Type) VALUES (@UserID, '1')
+    UPDATE System_UserPermission SET DirectSupervisor = NULLIF(@DirectSupervisorUserID, 0), DepartmentsID = @DepartmentIDs,
+        ManageDepartmentsID = @ManageDepartmentIDs, DocDepartmentsID = @DocDepartmentIDs
+    WHERE UserID = @UserID
+    INSERT INTO System_OperationLog (UserID, Summary, IP, TypeID, BusinessID) VALUES (@OpUserID, '修改员工' + @UserName, @opIP, 'User', @UserID)
+    RETURN 100
+END
+GO
+-- 删除员工：结果集 NS_Code, NS_Summary
+CREATE PROCEDURE System_Users_DelUser
+    @DelID bigint, @IP varchar(200), @UserID bigint
+AS
+BEGIN
+    SET NOCOUNT ON
+    DELETE FROM System_RoleUser WHERE UserID = @DelID
+    DELETE FROM System_UserDepartment WHERE UserID = @DelID
+    DELETE FROM System_UserDepartmentRight WHERE UserID = @DelID
+    DELETE FROM System_UserPermission WHERE UserID = @DelID
+    DELETE FROM System_Users WHERE UserID = @DelID
+    INSERT INTO System_OperationLog (UserID, Summary, IP, TypeID, BusinessID) VALUES (@UserID, '删除员工' + CAST(@DelID AS varchar(20)), @IP, 'User', @DelID)
+    SELECT 100 AS NS_Code, '删除成功' AS NS_Summary
+    RETURN 100
+END
+GO
+-- 职员加入本人（@AUserID）所属部门
+CREATE PROCEDURE HR_User_Join
+    @UserID bigint, @AUserID bigint
+AS
+BEGIN
+    SET NOCOUNT ON
+    INSERT INTO System_UserDepartment (UserID, DepartmentID)
+    SELECT @UserID, A.DepartmentID FROM System_Users A
+    WHERE A.UserID = @AUserID AND NOT EXISTS (SELECT 1 FROM System_UserDepartment D WHERE D.UserID = @UserID AND D.DepartmentID = A.DepartmentID)
+    RETURN 100
+END
+GO
+-- 清除员工的单元授权
+CREATE PROCEDURE HR_DepUserUnitIds_Clear
+    @BusinessCode varchar(20), @UserID varchar(20), @OpUserID bigint
+AS
+BEGIN
+    SET NOCOUNT ON
+    UPDATE System_UserPermission SET UserUnitIds = '' WHERE UserID = @UserID
+    INSERT INTO System_OperationLog (UserID, Summary, TypeID, BusinessID) VALUES (@OpUserID, '清除员工单元授权' + ISNULL(@BusinessCode, ''), 'User', @UserID)
+    RETURN 100
+END
+GO
+-- 重建员工可见部门：本部门、挂接部门、管理部门及其下级
+CREATE PROCEDURE System_Department_UserRight
+    @UserID bigint, @CreateUserID bigint = 0, @CheckMode bigint = 0
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @ids varchar(8000)
+    SELECT @ids = ',' + CAST(ISNULL(U.DepartmentID, 0) AS varchar(20)) + ',' + ISNULL(P.ManageDepartmentsID, '') + ',' + ISNULL(P.DepartmentsID, '') + ','
+    FROM System_Users U LEFT JOIN System_UserPermission P ON P.UserID = U.UserID WHERE U.UserID = @UserID
+    SELECT @ids = @ids + CAST(DepartmentID AS varchar(20)) + ',' FROM System_UserDepartment WHERE UserID = @UserID
+    DELETE FROM System_UserDepartmentRight WHERE UserID = @UserID
+    INSERT INTO System_UserDepartmentRight (UserID, DepartmentID)
+    SELECT @UserID, D.DepartmentID FROM System_Department D
+    WHERE EXISTS (SELECT 1 FROM dbo.f_splitstr(@ids, ',') S WHERE S.F1 <> ''
+                  AND (D.DepartmentID = S.F1 OR D.AncestorID LIKE '%|' + S.F1 + '|%'))
+    UPDATE System_UserPermission SET ExecPowerTime = GETDATE() WHERE UserID = @UserID
+    RETURN 100
+END
+GO
+-- 登录：记登录日志、在线表；返回 LogID, UpdatePowerTime, ExecPowerTime
+CREATE PROCEDURE System_UserLogin
+    @UserID varchar(20), @ClientMode varchar(20), @UserUA varchar(200), @IP varchar(20), @LastAddDepartmentTime varchar(50)
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @LogID bigint
+    INSERT INTO System_LoginLog (UserID, Account, IP, ClientMode, UserUA)
+    SELECT @UserID, Account, @IP, @ClientMode, @UserUA FROM System_Users WHERE UserID = @UserID
+    SET @LogID = SCOPE_IDENTITY()
+    DELETE FROM System_Online WHERE UserID = @UserID
+    INSERT INTO System_Online (UserID, LogID, IP, Status, LoginDate) VALUES (@UserID, @LogID, @IP, '1', GETDATE())
+    UPDATE System_UserPermission SET LoginError = 0 WHERE UserID = @UserID
+    SELECT @LogID AS LogID, GETDATE() AS UpdatePowerTime, ISNULL(P.ExecPowerTime, '1900-01-01') AS ExecPowerTime
+    FROM (SELECT 1 AS X) A LEFT JOIN System_UserPermission P ON P.UserID = @UserID
+    RETURN 100
+END
+GO
+-- 在线心跳：刷新在线时间和所在页面
+CREATE PROCEDURE System_Online_Time
+    @UserID varchar(20) = NULL, @IP varchar(20) = NULL, @LogID varchar(20), @URL varchar(max)
+AS
+BEGIN
+    SET NOCOUNT ON
+    UPDATE System_Online SET LoginDate = GETDATE(), Status = '1', URL = @URL, IP = ISNULL(@IP, IP)
+    WHERE LogID = @LogID OR (UserID = @UserID AND ISNULL(@LogID, '0') = '0')
+    RETURN 100
+END
+GO
+-- 本次登录的在线时长（分钟）
+CREATE PROCEDURE System_OnlineTime
+    @UserID varchar(20), @IP varchar(20)
+AS
+BEGIN
+    SET NOCOUNT ON
+    SELECT L.LoginTime, DATEDIFF(minute, L.LoginTime, GETDATE()) AS OnlineMinutes, O.IP, O.Status
+    FROM System_Online O INNER JOIN System_LoginLog L ON L.ID = O.LogID WHERE O.UserID = @UserID
+    RETURN 100
+END
+GO
+-- 用户当前的提醒消息（@Flag 0 全部, 1 消息, 2 提示）
+CREATE PROCEDURE System_UserMessage
+    @UserID varchar(20), @Flag int
+AS
+BEGIN
+    SET NOCOUNT ON
+    SELECT ID, Title, Link, TypeID, WakeTime FROM System_TimeMessage
+    WHERE UserID = @UserID AND IsRead = 0 AND IsFinish = 0 AND ISNULL(WakeTime, GETDATE()) <= GETDATE()
+    ORDER BY WakeTime
+    RETURN 100
+END
+GO
+-- 退出：下线并记退出时间
+CREATE PROCEDURE System_UserUnLogin
+    @UserID bigint, @LogID bigint, @IP varchar(50), @Action varchar(200)
+AS
+BEGIN
+    SET NOCOUNT ON
+    UPDATE System_LoginLog SET LogoutTime = GETDATE(), Action = @Action
+    WHERE ID = (SELECT MAX(ID) FROM System_LoginLog WHERE UserID = @UserID AND (ID = @LogID OR @LogID = 0))
+    UPDATE System_Online SET Status = '9' WHERE UserID = @UserID
+    RETURN 100
+END
+GO
+-- 常用联系人：记下所选帐号
+CREATE PROCEDURE System_Users_ChoiceHistory
+    @Accounts varchar(8000), @UserID bigint
+AS
+BEGIN
+    SET NOCOUNT ON
+    DELETE FROM System_UserChoiceHistory WHERE CreateUserID = @UserID
+        AND UserID IN (SELECT U.UserID FROM System_Users U INNER JOIN dbo.f_splitstr(@Accounts, ',') S ON S.F1 = U.Account)
+    INSERT INTO System_UserChoiceHistory (CreateUserID, UserID)
+    SELECT @UserID, U.UserID FROM System_Users U INNER JOIN dbo.f_splitstr(@Accounts, ',') S ON S.F1 = U.Account
+    RETURN 100
+END
+GO
+-- 手机端按姓名找人
+CREATE PROCEDURE System_Users_GetByUserName_PDA
+    @UserName varchar(50)
+AS
+BEGIN
+    SET NOCOUNT ON
+    SELECT A.UserID, A.UserName, A.Account, A.MobilePhone, A.DepartmentID, D.DepartmentName
+    FROM System_Users A LEFT JOIN System_Department D ON D.DepartmentID = A.DepartmentID
+    WHERE A.UserStatus = '1' AND A.UserName LIKE '%' + @UserName + '%'
+    ORDER BY A.OrderID
+    RETURN 100
+END
+GO
+
+-- the company (System_Company, read by login and new employees; company area extends it)
+CREATE TABLE System_Company (
+    ID           bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CompanyID    int NULL,
+    CompanyName  nvarchar(200) NULL,
+    SysTitle     nvarchar(200) NULL,
+    Title        nvarchar(200) NULL,
+    Logo         varchar(500) NULL,
+    SysLogo      varchar(500) NULL
+)
+GO
+INSERT INTO System_Company (CompanyID, CompanyName, SysTitle, Title) VALUES (1, N'BelleRia', N'BelleRia OA', N'BelleRia OA')
+GO
+-- the administrator (UserID 1, password 123456 encoded) in the head office
+INSERT INTO System_Department (DepartmentID, FatherDepartmentID, DepartmentName, AncestorID, AncestorName, Layer, OrderStr)
+VALUES (1, 0, N'总部', '|', N'总部', 1, '001')
+GO
+INSERT INTO System_Users (UserID, Account, Password, UserName, DepartmentID, UserStatus, IsDifficulty, MobilePhone, Email)
+VALUES (1, 'admin', 'hsoxURzO2oM=', N'管理员', 1, '1', 1, '13800000001', 'admin@localhost')
+GO
+INSERT INTO System_UserPermission (UserID, Type, ManageDepartmentsID) VALUES (1, '1', '1')
+GO
+INSERT INTO System_UserDepartmentRight (UserID, DepartmentID) VALUES (1, 1)
+GO
+-- parameters read by the users area
+INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue, ParamText) VALUES
+ (901001, 25, N'登录出错次数上限', '5', NULL),
+ (901001, 23, N'忘记密码短信模板', N'校验码：{Code}，重新设置【{UserName}】登录密码', NULL),
+ (10400513, 4, N'新员工直接启用', '1', NULL),
+ (90100580, 10, N'会话超时（分钟）', '20', NULL),
+ (30, 1, N'经理', '1', NULL),
+ (30, 2, N'专员', '2', NULL),
+ (24, 1, N'在线超时（秒）', '600', NULL),
+ (18, 1, N'在线', '1', NULL),
+ (18, 9, N'离线', '9', NULL),
+ (9010058001, 1, N'SMTP 用户', 'oa', NULL),
+ (9010058001, 2, N'SMTP 密码', 'oa', NULL),
+ (9010058001, 3, N'SMTP 服务器', '127.0.0.1', NULL),
+ (9010058001, 4, N'SMTP 端口', '2525', NULL),
+ (9010058001, 5, N'SMTP SSL', '0', NULL),
+ (9010058001, 6, N'发件地址', 'oa@localhost', NULL),
+ (9010058001, 7, N'发件人', N'BelleRia OA', NULL)
+GO
+-- the employee number rule 10400502 (System_CodeRole: numbering area extends it)
+CREATE TABLE System_CodeRole (
+    ID               bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CodeTypeID       varchar(50) NOT NULL,
+    Prefix           varchar(50) NULL DEFAULT (''),
+    Length           int NULL DEFAULT (4),
+    Postfix          varchar(50) NULL DEFAULT (''),
+    BeginNo          bigint NULL DEFAULT (1),
+    CodeRole         int NULL DEFAULT (2),
+    LastGetCodeDate  datetime NULL
+)
+GO
+INSERT INTO System_CodeRole (CodeTypeID, Prefix, Length, Postfix, BeginNo, CodeRole) VALUES ('10400502', '', 6, '', 1001, 2)
+GO
+-- the SMS queue (CRM_MessageSend: messaging area extends it); rows wait for the outside sender
+CREATE TABLE CRM_MessageSend (
+    ID              bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Destination     varchar(20) NULL,
+    MessageContent  nvarchar(2000) NULL,
+    LinkName        nvarchar(100) NULL,
+    MessageType     int NULL,
+    BusinessType    int NULL,
+    BusinessID      bigint NULL,
+    BusinessStepID  int NULL,
+    BusinessUserType int NULL,
+    CreateUserID    bigint NULL,
+    PrecinctID      bigint NULL,
+    HouseInfo       nvarchar(500) NULL,
+    SendFlag        int NULL DEFAULT (0),
+    CreateTime      datetime NULL DEFAULT (getdate())
+)
+GO
