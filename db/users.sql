@@ -49,6 +49,11 @@ CREATE TABLE System_Users (
     Weight                varchar(20) NULL,
     HomeAddress           nvarchar(500) NULL,
     Remark                nvarchar(2000) NULL,
+    State                 varchar(20) NULL,
+    City                  varchar(20) NULL,
+    County                varchar(20) NULL,
+    bankState             varchar(20) NULL,
+    bankCity              varchar(20) NULL,
     CreateTime            datetime NULL DEFAULT (getdate())
 )
 GO
@@ -226,7 +231,6 @@ BEGIN
     SET NOCOUNT ON
     UPDATE System_Users SET Password = @Password, ChargePwdDate = @chargePwdDate WHERE UserID = @UserID
     IF @@ROWCOUNT = 0 RETURN -100
-    UPDATE System_UserPermission SET CheckCodeRun = 1 WHERE UserID = @UserID AND @Optype = 1
     INSERT INTO System_OperationLog (UserID, Summary, TypeID) VALUES (@opUserID,
         CASE @Optype WHEN 2 THEN '重置员工' ELSE '修改员工' END + CAST(@UserID AS varchar(20)) + '的登录密码', 'Password')
     RETURN 100
@@ -417,29 +421,28 @@ BEGIN
 END
 GO
 
--- the company (System_Company, read by login and new employees; company area extends it)
-CREATE TABLE System_Company (
-    ID           bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    CompanyID    int NULL,
-    CompanyName  nvarchar(200) NULL,
-    SysTitle     nvarchar(200) NULL,
-    Title        nvarchar(200) NULL,
-    Logo         varchar(500) NULL,
-    SysLogo      varchar(500) NULL
-)
+-- the administrator (UserID 1, password 123456 encoded) in the head office, and two employees of the sales department
+INSERT INTO System_Department (DepartmentID, FatherDepartmentID, DepartmentName, AncestorID, AncestorName, Layer, OrderStr) VALUES
+ (1, '', N'总部', '|', N'总部', 1, '001'),
+ (2, '1', N'销售部', '|1|', N'总部/销售部', 2, '001002')
 GO
-INSERT INTO System_Company (CompanyID, CompanyName, SysTitle, Title) VALUES (1, N'BelleRia', N'BelleRia OA', N'BelleRia OA')
+INSERT INTO System_Users (UserID, Account, Password, UserName, DepartmentID, UserStatus, IsDifficulty, Post, MobilePhone, Email) VALUES
+ (1, 'admin', 'hsoxURzO2oM=', N'管理员', 1, '1', 1, '1', '13800000001', 'admin@localhost'),
+ (2, 'lisi', 'hsoxURzO2oM=', N'李四', 2, '1', 1, '2', '13800000002', 'lisi@localhost'),
+ (3, 'wangwu', 'hsoxURzO2oM=', N'王五', 2, '1', 1, '2', '13800000003', 'wangwu@localhost')
 GO
--- the administrator (UserID 1, password 123456 encoded) in the head office
-INSERT INTO System_Department (DepartmentID, FatherDepartmentID, DepartmentName, AncestorID, AncestorName, Layer, OrderStr)
-VALUES (1, 0, N'总部', '|', N'总部', 1, '001')
+INSERT INTO System_UserPermission (UserID, Type, ManageDepartmentsID) VALUES (1, '1', '1'), (2, '1', ''), (3, '1', '')
 GO
-INSERT INTO System_Users (UserID, Account, Password, UserName, DepartmentID, UserStatus, IsDifficulty, MobilePhone, Email)
-VALUES (1, 'admin', 'hsoxURzO2oM=', N'管理员', 1, '1', 1, '13800000001', 'admin@localhost')
+INSERT INTO System_UserDepartmentRight (UserID, DepartmentID) VALUES (1, 1), (1, 2)
 GO
-INSERT INTO System_UserPermission (UserID, Type, ManageDepartmentsID) VALUES (1, '1', '1')
+-- the administrator's role, one menu on it and that menu's grid columns
+INSERT INTO System_RoleUser (RoleID, UserID) VALUES (1, 1)
 GO
-INSERT INTO System_UserDepartmentRight (UserID, DepartmentID) VALUES (1, 1)
+INSERT INTO System_Menu (MenuID, MenuName, FatherMenuID, URL) VALUES (101, N'职员管理', 0, 'HR/UserList.aspx')
+GO
+INSERT INTO System_RoleRight (RoleID, MenuID, MenuRight) VALUES (1, 101, '1111')
+GO
+INSERT INTO Grid_Columns (MenuID, GridID, ColumnEN, ColumnCN, IsShow, OrderID) VALUES (101, 'Users', 'UserName', N'姓名', 1, 1), (101, 'Users', 'Account', N'帐号', 1, 2)
 GO
 -- parameters read by the users area
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue, ParamText) VALUES
@@ -459,36 +462,4 @@ INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamV
  (9010058001, 5, N'SMTP SSL', '0', NULL),
  (9010058001, 6, N'发件地址', 'oa@localhost', NULL),
  (9010058001, 7, N'发件人', N'BelleRia OA', NULL)
-GO
--- the employee number rule 10400502 (System_CodeRole: numbering area extends it)
-CREATE TABLE System_CodeRole (
-    ID               bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    CodeTypeID       varchar(50) NOT NULL,
-    Prefix           varchar(50) NULL DEFAULT (''),
-    Length           int NULL DEFAULT (4),
-    Postfix          varchar(50) NULL DEFAULT (''),
-    BeginNo          bigint NULL DEFAULT (1),
-    CodeRole         int NULL DEFAULT (2),
-    LastGetCodeDate  datetime NULL
-)
-GO
-INSERT INTO System_CodeRole (CodeTypeID, Prefix, Length, Postfix, BeginNo, CodeRole) VALUES ('10400502', '', 6, '', 1001, 2)
-GO
--- the SMS queue (CRM_MessageSend: messaging area extends it); rows wait for the outside sender
-CREATE TABLE CRM_MessageSend (
-    ID              bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    Destination     varchar(20) NULL,
-    MessageContent  nvarchar(2000) NULL,
-    LinkName        nvarchar(100) NULL,
-    MessageType     int NULL,
-    BusinessType    int NULL,
-    BusinessID      bigint NULL,
-    BusinessStepID  int NULL,
-    BusinessUserType int NULL,
-    CreateUserID    bigint NULL,
-    PrecinctID      bigint NULL,
-    HouseInfo       nvarchar(500) NULL,
-    SendFlag        int NULL DEFAULT (0),
-    CreateTime      datetime NULL DEFAULT (getdate())
-)
 GO

@@ -449,7 +449,7 @@ Begin
 Select 100
 End
 ";
-                DataSource.Query(strSql, oPs, dtSys);
+                DataSource.Query(strSql, oPs, dtSys = new DataTable());
 
                 if (dtSys.Rows.Count > 0)
                     return 100;
