@@ -10,12 +10,13 @@ ROOT=$PWD RUN=$PWD/run
 PORT=${PORT:-8080} FCGI_PORT=${FCGI_PORT:-9001} DB_PORT=$(grep -o '127.0.0.1,[0-9]*' site/Web.config | head -1 | cut -d, -f2)
 
 stop() {
-  for p in nginx fastcgi sqlserver; do
+  for p in nginx fastcgi sqlserver smtp O2OServer PropertyApi JavaEventService; do
     [ -f "$RUN/$p.pid" ] && kill "$(cat "$RUN/$p.pid")" 2>/dev/null || true
     rm -f "$RUN/$p.pid"
   done
 }
-[ "$1" = "--stop" ] && { stop; exit 0; }
+MODE=$1
+[ "$MODE" = "--stop" ] && { stop; exit 0; }
 stop
 
 command -v mono >/dev/null && command -v fastcgi-mono-server4 >/dev/null && command -v nginx >/dev/null && command -v curl >/dev/null ||
@@ -38,6 +39,16 @@ until (echo >/dev/tcp/127.0.0.1/$DB_PORT) 2>/dev/null; do
   kill -0 "$(cat "$RUN/sqlserver.pid")" 2>/dev/null || { echo "BelleRia: the SQL Server stand-in stopped, see run/log/sqlserver.log" >&2; exit 1; }
   sleep 0.5
 done
+# The outside servers the jobs call (their addresses are in db/*.sql settings and site/Server.config); mail goes to a
+# debugging SMTP server that prints each mail into run/log/smtp.log.
+for s in "O2OServer 8094" "PropertyApi 8095 belleria belleria belleria belleria" "JavaEventService 8096"; do
+  set -- $s; DLL=stubs/$1/bin/Release/net10.0/$1.dll
+  [ -f $DLL ] || dotnet build stubs/$1/$1.csproj -c Release >/dev/null
+  dotnet $DLL "${@:2}" >"$RUN/log/$1.log" 2>&1 &
+  echo $! >"$RUN/$1.pid"
+done
+python3 -m smtpd -n -c DebuggingServer 127.0.0.1:2525 >"$RUN/log/smtp.log" 2>&1 &
+echo $! >"$RUN/smtp.pid"
 fastcgi-mono-server4 /applications=/:"$ROOT/site" /socket=tcp:127.0.0.1:$FCGI_PORT >"$RUN/log/fastcgi.log" 2>&1 &
 echo $! >"$RUN/fastcgi.pid"
 cat >"$RUN/nginx.conf" <<EOF
@@ -62,5 +73,5 @@ for i in $(seq 120); do
   sleep 1
 done
 echo "BelleRia: http://127.0.0.1:$PORT/  (server API: http://127.0.0.1:$PORT/newseeserver.aspx, logs in run/log)"
-if [ "$1" = "--background" ]; then trap - EXIT; exit 0; fi
+if [ "$MODE" = "--background" ]; then trap - EXIT; exit 0; fi
 wait

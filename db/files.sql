@@ -258,7 +258,7 @@ INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamV
 GO
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (90100511, 1, N'附件存储根目录(空=站点目录)', '')
 GO
-INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (90100511, 3, N'附件存文件服务', '0')
+INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (90100511, 3, N'附件存文件服务', '1')
 GO
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (90100511, 4, N'文件服务地址', 'http://127.0.0.1:8080/WebService/Attach.asmx')
 GO

@@ -31,6 +31,10 @@ CREATE TABLE System_Department (
     Status              int NULL DEFAULT (1),
     IsDelete            int NULL DEFAULT (0),
     WorkEndDate         datetime NULL,
+    SalaryDepartmentID  varchar(50) NULL,   -- Eqb.GetJoinRecord (J70)
+    Address             nvarchar(500) NULL,
+    LegalUnitId         bigint NULL,
+    ManagerUserID       bigint NULL,
     CreateTime          datetime NULL DEFAULT (getdate()),
     UpdateTime          datetime NULL
 )
@@ -386,23 +390,6 @@ CREATE TABLE crm_HouseInfo (
     AncestorID    varchar(2000) NULL DEFAULT ('|0|'),
     DepartmentID  bigint NULL,
     OrderStr      varchar(200) NULL
-)
-GO
-CREATE TABLE Wygl_Res_Precinct (
-    ID                 bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    HouseID            bigint NULL,
-    Address            nvarchar(500) NULL,
-    RectorID           bigint NULL,
-    ZipCode            varchar(20) NULL,
-    CommunityBelong    nvarchar(200) NULL,
-    SubDistrictBelong  nvarchar(200) NULL
-)
-GO
-CREATE TABLE CRM_OperatorHouse (
-    ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    OperatorCode  bigint NULL,
-    HouseID       bigint NULL,
-    AncestorID    varchar(2000) NULL
 )
 GO
 CREATE TABLE CRM_OperatorHouseBak (
@@ -882,7 +869,12 @@ BEGIN
 END
 GO
 
+-- the administrators' role (its member, the administrator, is seeded in db/users.sql)
+INSERT INTO System_Roles (RoleID, RoleName, Status, HomePage, OrderID) VALUES (1, N'系统管理员', 1, '1', 1)
+GO
 -- ===== settings the org jobs read =====
+INSERT INTO System_ParamType (ParamTypeID, ParamTypeName, ParamKind) VALUES (901011, N'主界面链接', 1)
+GO
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue, ParamText) VALUES
  (90104001, 1, N'职能部门', '1', NULL),
  (90104001, 2, N'业务部门', '2', NULL),

@@ -1,6 +1,27 @@
 -- Settings area (J20-J32, J80, J81): company, parameters, security, reference and office data, in SQL Server's own T-SQL (GO-separated).
 
 -- 公司资料 (SystemCompany, J20)
+CREATE TABLE System_Company (
+    ID              bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CompanyID       int NULL,
+    CompanyName     nvarchar(200) NULL,
+    CompanyNameEng  nvarchar(200) NULL,
+    Title           nvarchar(200) NULL,
+    SysTitle        nvarchar(200) NULL,
+    Logo            nvarchar(500) NULL,
+    SysLogo         nvarchar(500) NULL,
+    Address         nvarchar(500) NULL,
+    Contact         nvarchar(100) NULL,
+    ContactPhone    varchar(100) NULL,
+    ContactEmail    varchar(200) NULL,
+    Register        varchar(500) NULL,
+    RegDate         datetime NULL,
+    ValidityDate    datetime NULL,
+    AppLogoFileID   varchar(50) NULL
+)
+GO
+INSERT INTO System_Company (CompanyID, CompanyName, SysTitle, Title) VALUES (1, N'BelleRia', N'BelleRia OA', N'BelleRia OA')
+GO
 CREATE TABLE System_Company_Setting (
     ID                  bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
     Title               nvarchar(200) NULL,
@@ -41,7 +62,7 @@ CREATE PROCEDURE System_Config
     @Contact      varchar(1000) = NULL
 AS
 BEGIN
-    SET NOCOUNT ON
+    SET NOCOUNT ON;
     UPDATE System_Company SET CompanyName = ISNULL(@CompanyName, CompanyName), Title = ISNULL(@Title, Title),
         SysTitle = ISNULL(@SysTitle, SysTitle), Address = ISNULL(@Address, Address), Contact = ISNULL(@Contact, Contact)
     RETURN 100
@@ -144,7 +165,7 @@ CREATE PROCEDURE HR_Knowledge_Dir
     @Action  varchar(20) = 'View'
 AS
 BEGIN
-    SET NOCOUNT ON
+    SET NOCOUNT ON;
     SELECT ID, DirID, DirName, FatherDirID, Layer - 2 AS Layer, IsLeaf, FileSum, Type, LinkID, KeyWords, Summary
     FROM System_Directory WHERE Type IN (1, 2) AND (ISNULL(@Key, '') = '' OR DirName LIKE '%' + @Key + '%')
     ORDER BY Layer, OrderStr
@@ -198,7 +219,7 @@ CREATE PROCEDURE System_Version_Add
     @VersionFeature    nvarchar(1000)
 AS
 BEGIN
-    SET NOCOUNT ON
+    SET NOCOUNT ON;
     DECLARE @ID bigint
     INSERT INTO System_Version (SoftName, VersionName, SystemType, VersionNumber, NeedForcedUpdate, VersionFeature, IsCanceled, CreateUserID, CreateDate)
     VALUES (@SoftName, @VersionName, @SystemType, 1, @NeedForcedUpdate, @VersionFeature, 0, @UserID, GETDATE())
@@ -221,7 +242,7 @@ CREATE PROCEDURE System_Version_Update
     @VersionFeature    nvarchar(1000)
 AS
 BEGIN
-    SET NOCOUNT ON
+    SET NOCOUNT ON;
     UPDATE System_Version SET SoftName = @SoftName, VersionName = @VersionName, SystemType = @SystemType, NeedForcedUpdate = @NeedForcedUpdate,
         VersionFeature = @VersionFeature, UpdateUserID = @UserID, UpdateDate = GETDATE()
     WHERE ID = @ID AND IsCanceled = 0
@@ -268,7 +289,7 @@ CREATE PROCEDURE HomePage_Overview
     @UserID bigint
 AS
 BEGIN
-    SET NOCOUNT ON
+    SET NOCOUNT ON;
     SELECT (SELECT COUNT(*) FROM System_Publish WHERE DATEADD(day, ValidData, StartData) >= CONVERT(varchar(10), GETDATE(), 120)) AS PublishCount,
            (SELECT COUNT(*) FROM System_WakeSetup W INNER JOIN System_RoleUser R ON CAST(R.RoleID AS varchar(50)) = W.Roles WHERE R.UserID = @UserID) AS WakeCount
     RETURN 100
@@ -317,7 +338,7 @@ GO
 CREATE PROCEDURE Sr_FindParameter
 AS
 BEGIN
-    SET NOCOUNT ON
+    SET NOCOUNT ON;
     SELECT ParamValueID, ParamValueName, ParamValue FROM System_ParamValue WHERE ParamTypeID = 90100711 AND Status = 1 ORDER BY OrderID
     SELECT ParamValueID, ParamValueName, ParamValue FROM System_ParamValue WHERE ParamTypeID = 90100712 AND Status = 1 ORDER BY OrderID
     SELECT ParamValueID, ParamValueName, ParamValue, ParamText FROM System_ParamValue WHERE ParamTypeID = 90100713 AND Status = 1 ORDER BY OrderID

@@ -67,7 +67,8 @@ GO
 CREATE TABLE Wygl_Res_Precinct (
     ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
     HouseID       bigint NOT NULL,
-    PrecinctName  nvarchar(200) NULL
+    PrecinctName  nvarchar(200) NULL,
+    Address nvarchar(500) NULL, RectorID bigint NULL, ZipCode varchar(20) NULL, CommunityBelong nvarchar(200) NULL, SubDistrictBelong nvarchar(200) NULL
 )
 GO
 -- Operator's rights on houses
@@ -76,6 +77,7 @@ CREATE TABLE CRM_OperatorHouse (
     OperatorCode  bigint NOT NULL,
     HouseID       bigint NOT NULL,
     DBID          int NULL DEFAULT (1),
+    AncestorID    varchar(2000) NULL,
     CreateTime    datetime NULL DEFAULT (getdate())
 )
 GO

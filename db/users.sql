@@ -9,7 +9,7 @@ CREATE TABLE System_Users (
     UserName              nvarchar(100) NULL,
     PostTitle             nvarchar(200) NULL,
     DepartmentID          bigint NULL,
-    UserStatus            varchar(2) NULL DEFAULT ('1'),
+    UserStatus            int NULL DEFAULT (1),
     ValidityDate          datetime NULL,
     ChargePwdDate         datetime NULL,
     Underlings            varchar(4000) NULL,
@@ -48,6 +48,7 @@ CREATE TABLE System_Users (
     Height                varchar(20) NULL,
     Weight                varchar(20) NULL,
     HomeAddress           nvarchar(500) NULL,
+    NowPlaceAddress       nvarchar(500) NULL,   -- Eqb.GetJoinRecord (J70)
     Remark                nvarchar(2000) NULL,
     State                 varchar(20) NULL,
     City                  varchar(20) NULL,
@@ -99,7 +100,7 @@ CREATE TABLE System_UserAccount (
     ValidityDate           datetime NULL,
     DepartmentID           bigint NULL,
     CertificateName        varchar(100) NULL,
-    UserStatus             varchar(2) NULL DEFAULT ('1'),
+    UserStatus             int NULL DEFAULT (1),
     ManageDepartmentType   int NULL,
     ChargePwdDate          datetime NULL,
     UnderLings             varchar(4000) NULL,
@@ -190,7 +191,7 @@ GO
 CREATE TABLE System_UserDeskWork (
     ID       bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
     UserID   bigint NOT NULL,
-    MenuID   bigint NOT NULL,
+    MenuID   varchar(50) NOT NULL,
     DeskID   varchar(100) NULL,
     OrderID  int NULL DEFAULT (0)
 )
@@ -198,8 +199,8 @@ GO
 CREATE TABLE System_User_FavoriteMenu (
     ID              bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
     UserID          bigint NOT NULL,
-    MenuID          bigint NOT NULL,
-    FatherMenuID    bigint NULL,
+    MenuID          varchar(50) NOT NULL,
+    FatherMenuID    varchar(50) NULL,
     MenuName        nvarchar(200) NULL,
     CreateDateTime  datetime NULL DEFAULT (getdate())
 )
@@ -228,7 +229,6 @@ CREATE PROCEDURE System_Users_UpdatePassword
     @UserID bigint, @Password varchar(100), @PasswordNoEnt varchar(100), @chargePwdDate datetime, @Optype smallint, @opUserID bigint
 AS
 BEGIN
-    SET NOCOUNT ON
     UPDATE System_Users SET Password = @Password, ChargePwdDate = @chargePwdDate WHERE UserID = @UserID
     IF @@ROWCOUNT = 0 RETURN -100
     INSERT INTO System_OperationLog (UserID, Summary, TypeID) VALUES (@opUserID,
@@ -241,7 +241,6 @@ CREATE PROCEDURE System_Users_HistoryInsert
     @OpUserID bigint, @FieldName varchar(100), @FieldValue varchar(2000), @ChangeType int, @ChangeTag varchar(100), @ChangeRemark varchar(2000), @UserID bigint
 AS
 BEGIN
-    SET NOCOUNT ON
     INSERT INTO System_Users_History (UserID, OpUserID, FieldName, FieldValue, ChangeType, ChangeTag, ChangeRemark)
     VALUES (@UserID, @OpUserID, @FieldName, @FieldValue, @ChangeType, @ChangeTag, @ChangeRemark)
     RETURN 100
@@ -255,7 +254,6 @@ CREATE PROCEDURE System_Users_UpdateAndLog
     @TrainingClassIDs nvarchar(4000), @SpecialFunction varchar(2000), @opIP varchar(50), @OpUserID bigint
 AS
 BEGIN
-    SET NOCOUNT ON
     IF EXISTS (SELECT 1 FROM System_Users WHERE Account = @Account AND ISNULL(@Account, '') <> '' AND UserID <> @UserID) RETURN -101
     UPDATE System_Users SET UserName = @UserName, Account = @Account, AgentID = @AgentID, Password = @Password, DepartmentID = @DepartmentID,
         UserStatus = @UserStatus, ValidityDate = @ValidityDate, Underlings = @Underlings, SpecialFunction = @SpecialFunction
@@ -277,7 +275,6 @@ CREATE PROCEDURE System_Users_DelUser
     @DelID bigint, @IP varchar(200), @UserID bigint
 AS
 BEGIN
-    SET NOCOUNT ON
     DELETE FROM System_RoleUser WHERE UserID = @DelID
     DELETE FROM System_UserDepartment WHERE UserID = @DelID
     DELETE FROM System_UserDepartmentRight WHERE UserID = @DelID
@@ -293,7 +290,6 @@ CREATE PROCEDURE HR_User_Join
     @UserID bigint, @AUserID bigint
 AS
 BEGIN
-    SET NOCOUNT ON
     INSERT INTO System_UserDepartment (UserID, DepartmentID)
     SELECT @UserID, A.DepartmentID FROM System_Users A
     WHERE A.UserID = @AUserID AND NOT EXISTS (SELECT 1 FROM System_UserDepartment D WHERE D.UserID = @UserID AND D.DepartmentID = A.DepartmentID)
@@ -305,7 +301,6 @@ CREATE PROCEDURE HR_DepUserUnitIds_Clear
     @BusinessCode varchar(20), @UserID varchar(20), @OpUserID bigint
 AS
 BEGIN
-    SET NOCOUNT ON
     UPDATE System_UserPermission SET UserUnitIds = '' WHERE UserID = @UserID
     INSERT INTO System_OperationLog (UserID, Summary, TypeID, BusinessID) VALUES (@OpUserID, '清除员工单元授权' + ISNULL(@BusinessCode, ''), 'User', @UserID)
     RETURN 100
@@ -316,7 +311,6 @@ CREATE PROCEDURE System_Department_UserRight
     @UserID bigint, @CreateUserID bigint = 0, @CheckMode bigint = 0
 AS
 BEGIN
-    SET NOCOUNT ON
     DECLARE @ids varchar(8000)
     SELECT @ids = ',' + CAST(ISNULL(U.DepartmentID, 0) AS varchar(20)) + ',' + ISNULL(P.ManageDepartmentsID, '') + ',' + ISNULL(P.DepartmentsID, '') + ','
     FROM System_Users U LEFT JOIN System_UserPermission P ON P.UserID = U.UserID WHERE U.UserID = @UserID
@@ -335,7 +329,6 @@ CREATE PROCEDURE System_UserLogin
     @UserID varchar(20), @ClientMode varchar(20), @UserUA varchar(200), @IP varchar(20), @LastAddDepartmentTime varchar(50)
 AS
 BEGIN
-    SET NOCOUNT ON
     DECLARE @LogID bigint
     INSERT INTO System_LoginLog (UserID, Account, IP, ClientMode, UserUA)
     SELECT @UserID, Account, @IP, @ClientMode, @UserUA FROM System_Users WHERE UserID = @UserID
@@ -353,7 +346,6 @@ CREATE PROCEDURE System_Online_Time
     @UserID varchar(20) = NULL, @IP varchar(20) = NULL, @LogID varchar(20), @URL varchar(max)
 AS
 BEGIN
-    SET NOCOUNT ON
     UPDATE System_Online SET LoginDate = GETDATE(), Status = '1', URL = @URL, IP = ISNULL(@IP, IP)
     WHERE LogID = @LogID OR (UserID = @UserID AND ISNULL(@LogID, '0') = '0')
     RETURN 100
@@ -364,7 +356,6 @@ CREATE PROCEDURE System_OnlineTime
     @UserID varchar(20), @IP varchar(20)
 AS
 BEGIN
-    SET NOCOUNT ON
     SELECT L.LoginTime, DATEDIFF(minute, L.LoginTime, GETDATE()) AS OnlineMinutes, O.IP, O.Status
     FROM System_Online O INNER JOIN System_LoginLog L ON L.ID = O.LogID WHERE O.UserID = @UserID
     RETURN 100
@@ -375,7 +366,6 @@ CREATE PROCEDURE System_UserMessage
     @UserID varchar(20), @Flag int
 AS
 BEGIN
-    SET NOCOUNT ON
     SELECT ID, Title, Link, TypeID, WakeTime FROM System_TimeMessage
     WHERE UserID = @UserID AND IsRead = 0 AND IsFinish = 0 AND ISNULL(WakeTime, GETDATE()) <= GETDATE()
     ORDER BY WakeTime
@@ -387,9 +377,9 @@ CREATE PROCEDURE System_UserUnLogin
     @UserID bigint, @LogID bigint, @IP varchar(50), @Action varchar(200)
 AS
 BEGIN
-    SET NOCOUNT ON
-    UPDATE System_LoginLog SET LogoutTime = GETDATE(), Action = @Action
-    WHERE ID = (SELECT MAX(ID) FROM System_LoginLog WHERE UserID = @UserID AND (ID = @LogID OR @LogID = 0))
+    DECLARE @ID bigint
+    SELECT @ID = MAX(ID) FROM System_LoginLog WHERE UserID = @UserID AND (ID = @LogID OR @LogID = 0)
+    UPDATE System_LoginLog SET LogoutTime = GETDATE(), Action = @Action WHERE ID = @ID
     UPDATE System_Online SET Status = '9' WHERE UserID = @UserID
     RETURN 100
 END
@@ -399,7 +389,6 @@ CREATE PROCEDURE System_Users_ChoiceHistory
     @Accounts varchar(8000), @UserID bigint
 AS
 BEGIN
-    SET NOCOUNT ON
     DELETE FROM System_UserChoiceHistory WHERE CreateUserID = @UserID
         AND UserID IN (SELECT U.UserID FROM System_Users U INNER JOIN dbo.f_splitstr(@Accounts, ',') S ON S.F1 = U.Account)
     INSERT INTO System_UserChoiceHistory (CreateUserID, UserID)
@@ -412,7 +401,6 @@ CREATE PROCEDURE System_Users_GetByUserName_PDA
     @UserName varchar(50)
 AS
 BEGIN
-    SET NOCOUNT ON
     SELECT A.UserID, A.UserName, A.Account, A.MobilePhone, A.DepartmentID, D.DepartmentName
     FROM System_Users A LEFT JOIN System_Department D ON D.DepartmentID = A.DepartmentID
     WHERE A.UserStatus = '1' AND A.UserName LIKE '%' + @UserName + '%'
@@ -438,7 +426,7 @@ GO
 -- the administrator's role, one menu on it and that menu's grid columns
 INSERT INTO System_RoleUser (RoleID, UserID) VALUES (1, 1)
 GO
-INSERT INTO System_Menu (MenuID, MenuName, FatherMenuID, URL) VALUES (101, N'职员管理', 0, 'HR/UserList.aspx')
+INSERT INTO System_Menu (MenuID, MenuName, FatherMenuID, URL) VALUES (101, N'职员管理', '', 'HR/UserList.aspx')
 GO
 INSERT INTO System_RoleRight (RoleID, MenuID, MenuRight) VALUES (1, 101, '1111')
 GO

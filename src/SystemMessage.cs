@@ -274,7 +274,7 @@ namespace BelleRia.Ado
 Select @MessageID= MAX(MessageID)+1 FROM System_Message 
 Insert Into System_Message(MessageID,SendUserID,[Content],ToUserID,[DateTime],WakeTime,IsRead) 
 Select  IsNull(@MessageID,1),@SendUserID,'" + PublicFuction.CStrToSqlStr(content) + @"',@ToUserID,getdate(),@WakeTime,0 
-Select @MessageID As MessageID 
+Select IsNull(@MessageID,1) As MessageID 
 ";
             ParameterList pl = new ParameterList();
             pl.addParameter("@SendUserID", SqlDbType.VarChar, 20, sendUserID);

@@ -38,13 +38,13 @@ namespace BelleRia.Tests
                 {
                     UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
                 };
+                psi.EnvironmentVariables["STANDIN_PARENT_PID"] = Process.GetCurrentProcess().Id.ToString();
                 server = Process.Start(psi);
                 string line;
                 while ((line = server.StandardOutput.ReadLine()) != null && !line.Contains("ready")) { }
                 if (line == null) throw new Exception("SQL Server stand-in did not start: " + server.StandardError.ReadToEnd());
                 server.ErrorDataReceived += (s, e) => { };
                 server.BeginErrorReadLine();
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch { } };
                 ConnectionString = "Data Source=127.0.0.1," + Port + ";Initial Catalog=BelleRia;User ID=sa;Password=sa;Encrypt=false";
                 SysConfig.ConnectionString = ConnectionString;
             }

@@ -5,7 +5,7 @@ namespace BelleRia.Base
     /// </summary>
     public enum DBTypeEnum
     {
-        固定资产信息系统 = 1,
-        资源资产管理系统 = 2
+        资源资产管理系统 = 1,
+        固定资产信息系统 = 2
     }
 }

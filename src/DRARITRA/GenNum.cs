@@ -477,7 +477,7 @@ namespace BelleRia
         {
             String strClassName = "";
             XmlDocument doc = new XmlDocument();
-            doc.Load("Server.config");
+            doc.Load(Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Server.config"));
             String server = doc.SelectSingleNode("/configuration/application/database/Server").InnerText.ToString();
             String user = doc.SelectSingleNode("/configuration/application/database/Uid").InnerText.ToString();
             String password = doc.SelectSingleNode("/configuration/application/database/Password").InnerText.ToString();

@@ -12,6 +12,8 @@ var events = new Dictionary<string, JsonArray>();   // taskid -> events received
 var listener = new HttpListener();
 listener.Prefixes.Add($"http://127.0.0.1:{args[0]}/");
 listener.Start();
+if (int.TryParse(Environment.GetEnvironmentVariable("STANDIN_PARENT_PID"), out int parent))   // started by a test run: stop with it
+    new Thread(() => { try { System.Diagnostics.Process.GetProcessById(parent).WaitForExit(); } finally { Environment.Exit(0); } }) { IsBackground = true }.Start();
 Console.WriteLine($"Java event service stand-in ready on 127.0.0.1:{args[0]}");
 
 while (true)

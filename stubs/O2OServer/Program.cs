@@ -17,6 +17,8 @@ var orders = new Dictionary<string, List<JsonNode>>();   // OrderID -> progress 
 var listener = new HttpListener();
 listener.Prefixes.Add($"http://127.0.0.1:{args[0]}/");
 listener.Start();
+if (int.TryParse(Environment.GetEnvironmentVariable("STANDIN_PARENT_PID"), out int parent))   // started by a test run: stop with it
+    new Thread(() => { try { System.Diagnostics.Process.GetProcessById(parent).WaitForExit(); } finally { Environment.Exit(0); } }) { IsBackground = true }.Start();
 Console.WriteLine($"O2O stand-in ready on 127.0.0.1:{args[0]}");
 
 Aes Cipher() { var a = Aes.Create(); a.Key = Encoding.UTF8.GetBytes(key); a.Mode = CipherMode.ECB; a.Padding = PaddingMode.PKCS7; return a; }

@@ -161,5 +161,16 @@ public static class Funcs
             cmd.Parameters.AddWithValue("$n", name);
             return cmd.ExecuteScalar() == null ? null : (long)(uint)name.ToLowerInvariant().GetHashCode() & 0x3FFFFFFF;
         }, false);
+        F("objectproperty", a =>   // IsUserTable / IsView / IsProcedure of an object_id
+        {
+            if (a[0] == null) return null;
+            using var cmd = c.CreateCommand();
+            cmd.CommandText = "SELECT name, CASE type WHEN 'table' THEN 'U' ELSE 'V' END FROM sqlite_master WHERE type IN ('table','view') UNION ALL SELECT name, kind FROM __procs";
+            using var r = cmd.ExecuteReader();
+            while (r.Read())
+                if (((long)(uint)r.GetString(0).ToLowerInvariant().GetHashCode() & 0x3FFFFFFF) == Conv.Long(a[0]))
+                    return (S(a[1]) ?? "").ToLowerInvariant() switch { "isusertable" => r.GetString(1) == "U" ? 1L : 0L, "isview" => r.GetString(1) == "V" ? 1L : 0L, "isprocedure" => r.GetString(1) == "P" ? 1L : 0L, _ => null };
+            return null;
+        }, false);
     }
 }

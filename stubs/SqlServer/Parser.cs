@@ -202,7 +202,7 @@ public sealed class Parser
                     else if (verb == "UPDATE" && u == "SET" && !sawSet) { cont = true; sawSet = true; }
                     else if (verb == "ALTER" && u is "DROP" or "SET") cont = true;
                     else if (verb == "DROP" && u == "IF" && i == st + 2) cont = true;
-                    else if (p.Is("ON") && u is "DELETE" or "UPDATE") cont = true;
+                    else if (p.Is("ON") && verb is "CREATE" or "ALTER" && u is "DELETE" or "UPDATE") cont = true;   // FOREIGN KEY ... ON DELETE, not SET NOCOUNT ON + DELETE
                     if (!cont) break;
                 }
                 if (verb == "INSERT" && x.Is("VALUES")) sawBody = true;

@@ -40,6 +40,8 @@ foreach (var f in files)
 
 var listener = new TcpListener(IPAddress.Loopback, port);
 listener.Start();
+if (int.TryParse(Environment.GetEnvironmentVariable("STANDIN_PARENT_PID"), out int parent))   // started by a test run: stop with it
+    new Thread(() => { try { System.Diagnostics.Process.GetProcessById(parent).WaitForExit(); } finally { Environment.Exit(0); } }) { IsBackground = true }.Start();
 Console.WriteLine($"SQL Server stand-in ready on 127.0.0.1,{port} (data in {Session.DataDir})");
 while (true)
 {

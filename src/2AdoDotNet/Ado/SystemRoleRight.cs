@@ -24,7 +24,7 @@ namespace BelleRia.Ado
         /// <returns></returns>
         public override int findAll()
         {
-            string sqlstr = "SELECT A.*,B.menuName,C.roleName FROM System_RoleRight A  WITH(NOLOCK) /n INNER JOIN System_Menu B  WITH(NOLOCK) ON A.menuId = B.menuId /n INNER JOIN System_Roles C  WITH(NOLOCK) ON A.roleId = C.roleId";
+            string sqlstr = "SELECT A.*,B.menuName,C.roleName FROM System_RoleRight A  WITH(NOLOCK) \n INNER JOIN System_Menu B  WITH(NOLOCK) ON A.menuId = B.menuId \n INNER JOIN System_Roles C  WITH(NOLOCK) ON A.roleId = C.roleId";
             return submit(sqlstr, OperatorType.SELECT);
         }
 

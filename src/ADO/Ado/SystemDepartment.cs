@@ -1349,7 +1349,7 @@ Select @DepartmentID=Convert(varchar(20),DepartmentID) From System_Department  W
             pl.addParameter("@ChangeRemark", System.Data.SqlDbType.VarChar, 2000, ChangeRemark);
             pl.addParameter("@DepartmentID", System.Data.SqlDbType.VarChar, 100, DepartmentID);
 
-            ReturnCode rc = DataSource.RunProc("System_Department_HistroyInsert", pl);
+            ReturnCode rc = DataSource.RunProc("System_Department_HistoryInsert", pl);
             switch (rc.Code)
             {
                 case -1: rc.Summary = "历史表数据有误"; break;

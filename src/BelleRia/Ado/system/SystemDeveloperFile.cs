@@ -79,6 +79,9 @@ namespace BelleRia.Ado
         /// <returns></returns>
         public int update(string DeveloperID, string TypeID, string FileID, long id)
         {
+            this.Parameters.addParameter("@DevloperID", DeveloperID);
+            this.Parameters.addParameter("@FileType", TypeID);
+            this.Parameters.addParameter("@FileID", FileID);
             this.Parameters.addConditions("AND", "id=" + id);
             return this.submit(OperatorType.UPDATE);
         }

@@ -214,7 +214,7 @@ namespace BelleRia.Ado
                             WHERE A.PostID=@PostID ";
 
 
-            sql = sql + " Order By P1.OrderId,P2.OrderId,A.PostID,A.BusinessID";
+            sql = sql + " Order By P1.OrderId,P2.OrderId,A.PostID,B.BusinessID";
             DataTable dt = new DataTable();
             ParameterList pl = new ParameterList();
             pl.addParameter("@PostID", SqlDbType.VarChar, 0, PostID);

@@ -159,7 +159,7 @@ namespace BelleRia.Ado
             }
 
             Int64 i = 0;
-            i = this.submit(OperatorType.Update);
+            i = this.submit(OperatorType.Insert);
             if (i >= 0)
             {
 

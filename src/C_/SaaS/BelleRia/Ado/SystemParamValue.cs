@@ -199,7 +199,7 @@ namespace BelleRia.Ado
             {
                 dt = ParamValue();
                 DataRow[] dr = dt.Select("ParamTypeID='" + ParamTypeID.ToString() + "'" + " And Status=1 And PrecinctID in(" + Precincts + ") ", "OrderID,ParamValueID");
-                return PublicFunction.DR2DataTable(dr);
+                return PublicFunction.DR2DataTable(dr) ?? dt.Clone();
             }
             string sql = "Select A.* From System_ParamValue A  WITH(NOLOCK)  "
             + " Where A.ParamTypeID='" + ParamTypeID + "'"
@@ -222,7 +222,7 @@ namespace BelleRia.Ado
             {
                 dt = ParamValue();
                 DataRow[] dr = dt.Select("ParamTypeID='" + ParamTypeID.ToString() + "'" + " And Status=1", "OrderID,ParamValueID");
-                return PublicFunction.DR2DataTable(dr);
+                return PublicFunction.DR2DataTable(dr) ?? dt.Clone();
             }
             string sql = "Select A.* From System_ParamValue A   WITH(NOLOCK) Where A.ParamTypeID='" + ParamTypeID + "'"
                         + " And A.Status=1 Order By A.OrderID,A.ParamValueID ";
@@ -245,7 +245,7 @@ namespace BelleRia.Ado
                 DataRow[] dr = dt.Select(string.Concat("ParamTypeID='", ParamTypeID.ToString(),
                                                         "' And Status=1 and fatherParamValueID='", fatherParamTypeID,
                                                         "'"), "OrderID ASC,ParamValueID ASC");
-                return PublicFunction.DR2DataTable(dr);
+                return PublicFunction.DR2DataTable(dr) ?? dt.Clone();
             }
             string sql = string.Concat("Select * From System_ParamValue  WITH(NOLOCK) Where ParamTypeID='", ParamTypeID.ToString(),
                         "' And Status=1 and fatherParamValueID='", fatherParamTypeID, "' Order By OrderID ASC,ParamValueID ASC");
@@ -267,7 +267,7 @@ namespace BelleRia.Ado
                 dt = ParamValue();
                 DataRow[] dr = dt.Select(string.Concat("ParamTypeID='", ParamTypeID.ToString(), "'", " And Status=1", " and ParamValue='", ParamValueString, "'"),
                                         "OrderID ASC,ParamValueID ASC");
-                return PublicFunction.DR2DataTable(dr);
+                return PublicFunction.DR2DataTable(dr) ?? dt.Clone();
             }
             string sql = "Select * From System_ParamValue  WITH(NOLOCK) Where ParamTypeID='" + ParamTypeID.ToString() + "'"
                 + " And Status=1 and ParamValue='" + SqlStr(ParamValueString) + "'"
@@ -855,7 +855,7 @@ namespace BelleRia.Ado
 	
 	                select ParamTypeID,ParamValueID,ParamValue,ParamValueName,CompanyID,GroupID  from 
 	                System_ParamValue  WITH(NOLOCK) where ParamTypeID = @ParamTypeID and ID in(
-		                select ID from @tbParamValue
+		                select ID from @tbParamValue)
                 ";
             }
             else

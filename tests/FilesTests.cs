@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+using System.Web.SessionState;
+using BelleRia.Ado;
+using BelleRia.Base;
+using BelleRia.Tools;
+using Xunit;
+
+namespace BelleRia.Tests
+{
+    public class FilesTests
+    {
+        static readonly string Temp = Path.Combine(Path.GetTempPath(), "belleria-files-" + Process.GetCurrentProcess().Id);
+        static string serviceStore;
+
+        [Fact]
+        public void J41_J42_two_files_go_to_disk_and_file_service_are_listed_downloaded_and_one_deleted()
+        {
+            StartFileService();
+            Post(Multipart("a.txt", "hello", "报告.doc", "world"));
+            long fileID = 7100; // the attachment group of the record being edited
+            FileUoload up = new FileUoload();
+            Assert.Equal(fileID, up.Upload(fileID));
+
+            SystemFile sf = new SystemFile();
+            DataRow a = sf.QueryFile(fileID).Select("FileName = 'a.txt'")[0];
+            string url = a["URL"].ToString();
+            Assert.Equal("hello", File.ReadAllText(HttpContext.Current.Request.PhysicalApplicationPath + url));
+            Assert.Equal("hello", File.ReadAllText(Path.Combine(serviceStore, url)));
+            long size;
+            Assert.Equal("hello", Encoding.UTF8.GetString(up.FileDownload(url, 0, 10000, out size)));
+            Assert.Contains("报告.doc", sf.GetDowloadList(fileID));
+
+            Assert.True(up.DeleteFile(url));
+            Assert.False(up.IsExists(url, out size));
+            Assert.Equal(100, sf.Del("a.txt", fileID).Code);
+            Assert.Equal("报告.doc", sf.QueryFile(fileID).Rows.Cast<DataRow>().Single()["FileName"]);
+        }
+
+        [Fact]
+        public void J41_a_file_type_not_allowed_is_refused_and_not_recorded()
+        {
+            var sw = Stopwatch.StartNew();
+            StartFileService();
+            Console.Error.WriteLine("T start " + sw.ElapsedMilliseconds);
+            Post(Multipart("run.exe", "MZ"));
+            long fileID = 7101;
+            FileUoload up = new FileUoload();
+            long sz; up.IsExists("x", out sz); Console.Error.WriteLine("T soap " + sw.ElapsedMilliseconds);
+            Assert.Equal(-10, up.Upload(fileID));Console.Error.WriteLine("T up " + sw.ElapsedMilliseconds);
+            Assert.Contains("文件类型不在指定范围内", up.Error);
+            Assert.Empty(new SystemFile().QueryFile(fileID).Rows);
+        }
+
+        [Fact]
+        public void J42_new_attachment_groups_get_ids_in_turn()
+        {
+            TestSite.Request(1);
+            long first = FileUoload.GetMaxFileID;
+            Assert.True(first > 0);
+            Assert.Equal(first + 1, new SystemFile().getFileId());
+        }
+
+        [SshdFact]
+        public void J43_sftp_lists_downloads_and_uploads_on_a_local_server()
+        {
+            string dir = Path.Combine(Temp, "sftp");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "remote.txt"), "from server");
+            int port = FreePort();
+            Run("ssh-keygen", "-q -t rsa -b 2048 -m PEM -N \"\" -f " + dir + "/host_key");
+            Run("ssh-keygen", "-q -t rsa -b 2048 -m PEM -N \"\" -f " + dir + "/user_key");
+            File.Copy(dir + "/user_key.pub", dir + "/authorized_keys");
+            File.WriteAllText(dir + "/sshd_config", "ListenAddress 127.0.0.1\nPort " + port + "\nHostKey " + dir + "/host_key\nPidFile " + dir + "/sshd.pid\n" +
+                "AuthorizedKeysFile " + dir + "/authorized_keys\nStrictModes no\nUsePAM no\nPasswordAuthentication no\nSubsystem sftp internal-sftp\n");
+            if (Environment.UserName == "root") Directory.CreateDirectory("/run/sshd"); // sshd's privilege separation folder
+            Process sshd = Start("/usr/sbin/sshd", "-D -e -f " + dir + "/sshd_config", port);
+            try
+            {
+                SFTPHelper sftp = new SFTPHelper(new SshConnectionInfo { Host = "127.0.0.1:" + port, User = Environment.UserName, IdentityFile = dir + "/user_key" });
+                sftp.Connect();
+                Assert.Contains("remote.txt", sftp.GetFileList(dir).Cast<string>());
+                Assert.True(sftp.Download(dir + "/remote.txt", Path.Combine(Temp, "fetched.txt")));
+                Assert.Equal("from server", File.ReadAllText(Path.Combine(Temp, "fetched.txt")));
+                Assert.True(sftp.Upload(Path.Combine(Temp, "fetched.txt"), dir + "/sent.txt"));
+                Assert.Equal("from server", File.ReadAllText(dir + "/sent.txt"));
+                sftp.Close();
+                Assert.False(sftp.Connected);
+            }
+            finally { sshd.Kill(); }
+        }
+
+        [Fact]
+        public void J44_thumbnail_keeps_the_aspect_on_the_background()
+        {
+            TestSite.Request(1);
+            string app = HttpContext.Current.Server.MapPath("~");
+            Directory.CreateDirectory(app + "/images");
+            File.Copy(Path.Combine(TestDatabase.Root, "site", "images", "imgbg.gif"), app + "/images/imgbg.gif", true);
+            Directory.CreateDirectory(Temp);
+            string source = Path.Combine(Temp, "photo.png"), target = Path.Combine(Temp, "thumb.png");
+            using (Bitmap photo = new Bitmap(400, 200))
+            {
+                using (Graphics g = Graphics.FromImage(photo)) g.Clear(Color.Red);
+                photo.Save(source);
+            }
+            Assert.True(new Img().CompressPicture(source, target, 100, 100));
+            using (Bitmap thumb = new Bitmap(target), bg = new Bitmap(app + "/images/imgbg.gif"))
+            {
+                Assert.Equal(new Size(100, 100), thumb.Size);
+                Assert.Equal(Color.Red.ToArgb(), thumb.GetPixel(50, 50).ToArgb());
+                Assert.Equal(bg.GetPixel(0, 0), thumb.GetPixel(50, 10));
+            }
+        }
+
+        [Fact]
+        public void J47_J46_export_a_table_to_excel_and_read_it_back()
+        {
+            DataTable dt = new DataTable();
+            dt.Columns.Add("姓名");
+            dt.Columns.Add("金额", typeof(decimal));
+            dt.Rows.Add("张三", 12.5m);
+            dt.Rows.Add("李四", 3m);
+            Post(null);
+            new Excel().ToExcelFast(dt, "报表");
+            HttpContext.Current.Response.Flush();
+            Assert.Contains(".xls", HttpContext.Current.Response.Headers["Content-Disposition"]);
+            string file = Path.Combine(Temp, "报表.xls");
+            File.WriteAllBytes(file, ((Request)HttpContext.Current.Items["wr"]).Sent.ToArray());
+
+            DataTable back = PublicFunction.Excel2Data(file);
+            Assert.Equal(new[] { "姓名", "金额" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal("李四", back.Rows[1]["姓名"]);
+            Assert.Equal(12.5, back.Rows[0]["金额"]);
+        }
+
+        [Fact]
+        public void J46_bank_return_file_rows_take_the_date_from_the_header_line()
+        {
+            TestSite.Request(1);
+            Directory.CreateDirectory(Temp);
+            string file = Path.Combine(Temp, "bank.txt");
+            string row = string.Join(",", Enumerable.Range(0, 24).Select(i => i == 4 ? "6222000011112222" : i == 10 ? "150.00" : i == 23 ? "成功" : "x"));
+            File.WriteAllText(file, "H,0001,20240105\n" + row + "\n");
+            DataTable dt = new Excel().LoadFromTxt(file);
+            Assert.Equal(new object[] { "6222000011112222", "20240105", "150.00", "成功" }, dt.Rows[0].ItemArray);
+        }
+
+        // --- the request a browser would send, and the hosts the jobs call ---
+
+        class Request : SimpleWorkerRequest
+        {
+            readonly byte[] body;
+            public readonly MemoryStream Sent = new MemoryStream();
+            public Request(byte[] body) : base("default.aspx", "", TextWriter.Null) { this.body = body; }
+            public override string GetHttpVerbName() { return body == null ? "GET" : "POST"; }
+            public override string GetKnownRequestHeader(int index)
+            {
+                if (body == null) return null;
+                return index == HeaderContentType ? "multipart/form-data; boundary=b0undary" : index == HeaderContentLength ? body.Length.ToString() : null;
+            }
+            public override byte[] GetPreloadedEntityBody() { return body; }
+            public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+            public override void SendResponseFromMemory(byte[] data, int length) { Sent.Write(data, 0, length); }
+        }
+
+        /// <summary>A logged-in user's request (user 1) with the given multipart body.</summary>
+        static void Post(byte[] body)
+        {
+            HttpContext site = TestSite.Request(1);
+            Request wr = new Request(body);
+            HttpContext context = new HttpContext(wr);
+            SessionStateUtility.AddHttpSessionStateToContext(context, SessionStateUtility.GetHttpSessionStateFromContext(site));
+            context.Items["wr"] = wr;
+            HttpContext.Current = context;
+        }
+
+        static byte[] Multipart(params string[] nameContent)
+        {
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < nameContent.Length; i += 2)
+                sb.Append("--b0undary\r\nContent-Disposition: form-data; name=\"f" + i + "\"; filename=\"" + nameContent[i] + "\"\r\n" +
+                    "Content-Type: application/octet-stream\r\n\r\n" + nameContent[i + 1] + "\r\n");
+            return Encoding.UTF8.GetBytes(sb.Append("--b0undary--\r\n").ToString());
+        }
+
+        /// <summary>
+        /// Serves the file service stand-in (site/WebService/Attach.asmx) the way the site does (fastcgi-mono-server4 behind nginx),
+        /// from a folder of its own, and points param 90100511/4 at it.
+        /// </summary>
+        static void StartFileService()
+        {
+            TestSite.Request(1);
+            if (serviceStore == null)
+            {
+                string site = Path.Combine(Temp, "fileservice"), nginx = Path.Combine(Temp, "nginx");
+                serviceStore = Path.Combine(Temp, "store");
+                Directory.CreateDirectory(Path.Combine(site, "bin"));
+                Directory.CreateDirectory(Path.Combine(site, "WebService"));
+                Directory.CreateDirectory(nginx);
+                File.Copy(Path.Combine(TestDatabase.Root, "site", "WebService", "Attach.asmx"), Path.Combine(site, "WebService", "Attach.asmx"), true);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileService.dll"), Path.Combine(site, "bin", "FileService.dll"), true);
+                File.WriteAllText(Path.Combine(site, "Web.config"), "<configuration><appSettings><add key=\"FileServiceRoot\" value=\"" + serviceStore + "\" /></appSettings></configuration>");
+                int port = FreePort(), fcgi = FreePort();
+                File.WriteAllText(Path.Combine(nginx, "nginx.conf"), "daemon off; pid " + nginx + "/nginx.pid; error_log " + nginx + "/error.log; events {}\n" +
+                    "http { access_log off; client_body_temp_path " + nginx + "; fastcgi_temp_path " + nginx + ";\n server { listen 127.0.0.1:" + port + "; root " + site + ";\n" +
+                    "  location / { fastcgi_pass 127.0.0.1:" + fcgi + "; include /etc/nginx/fastcgi_params; fastcgi_param PATH_INFO \"\"; fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name; } } }");
+                Start("fastcgi-mono-server4", "/applications=/:" + site + " /socket=tcp:127.0.0.1:" + fcgi, fcgi);
+                Start("nginx", "-c " + nginx + "/nginx.conf -p " + nginx + " -e " + nginx + "/error.log", port);
+                string url = "http://127.0.0.1:" + port + "/WebService/Attach.asmx";
+                Console.Error.WriteLine("T procs " + DateTime.Now.ToString("ss.fff"));
+                for (int i = 0; i < 120; i++) // Mono starts the application on the first request; nginx answers 502 until then
+                {
+                    try { using (new WebClient().OpenRead(url + "?wsdl")) break; }
+                    catch (WebException) { System.Threading.Thread.Sleep(250); }
+                }
+                Console.Error.WriteLine("T wsdl " + DateTime.Now.ToString("ss.fff"));
+                DataSource.Execute("UPDATE System_ParamValue SET ParamValue = '" + url + "' WHERE ParamTypeID = 90100511 AND ParamValueID = 4", null);
+            }
+        }
+
+        static Process Start(string file, string args, int port)
+        {
+            Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            p.OutputDataReceived += (s, e) => { };
+            p.BeginOutputReadLine();
+            StringBuilder err = new StringBuilder();
+            p.ErrorDataReceived += (s, e) => err.AppendLine(e.Data);
+            p.BeginErrorReadLine();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { p.Kill(); } catch { } };
+            for (int i = 0; ; i++)
+            {
+                try { using (new TcpClient("127.0.0.1", port)) return p; }
+                catch (SocketException) { if (p.HasExited || i > 100) throw new Exception(file + " did not start: " + err); }
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
+        static void Run(string file, string args)
+        {
+            Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false }).WaitForExit();
+        }
+
+        static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+    }
+
+    /// <summary>Runs only where Debian's openssh-server is installed.</summary>
+    public class SshdFactAttribute : FactAttribute
+    {
+        public SshdFactAttribute()
+        {
+            if (!File.Exists("/usr/sbin/sshd")) Skip = "SFTP test skipped: /usr/sbin/sshd not found (apt-get install -y openssh-server)";
+        }
+    }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using BelleRia.Ado;
+using BelleRia.Base;
+using BelleRia.Tools;
+using Xunit;
+
+namespace BelleRia.Tests
+{
+    /// <summary>Users, login and online (J01-J06, J33, J34) on db/users.sql's seed: admin (1), 李四 (2) and 王五 (3) of 销售部 (2).</summary>
+    public class UsersTests
+    {
+        static DataTable Q(string sql) { DataTable dt = new DataTable(); DataSource.Query(sql, null, dt); return dt; }
+
+        [Fact]
+        public void J01_current_user_is_read_from_the_session()
+        {
+            TestSite.Request(2);
+            Assert.Equal("李四", SystemUsers.UserName);
+            Assert.Equal(2, SystemUsers.DepartmentID);
+            Assert.Equal("总部/销售部", SystemUsers.AncestorName);
+            Assert.Equal("lisi", SystemUsers.Account);
+            TestSite.Request(1);
+            Assert.Equal("1", SystemUsers.ManageDepartmentsID);
+        }
+
+        [Fact]
+        public void J02_find_employees_by_department_and_name()
+        {
+            TestSite.Request(1);
+            SystemUsers u = new SystemUsers();
+            u.findByDepartment("2", null);
+            Assert.Contains(u.Datatable.Rows.Cast<DataRow>(), r => r["UserName"].ToString() == "王五");
+            Assert.Single(u.SearchUser(" And A.UserName Like '%李四%'").Rows);
+            Assert.Single(u.findCondition(" And A.UserName=N'王五'", "YES").Rows);
+            Assert.Contains(u.QueryUserTreeByDepartment("2", "2", -1, "alls"), e => e.Account == "lisi");
+        }
+
+        static long Add(string account, string name)
+        {
+            return new SystemUsers().add(account, null, Util.Encode("123456"), name, "专员", "2", "1", null, null, null, null, "1", "1",
+                null, null, null, null, null, null, null, "0", null, null, null, null, null, null, null, null);
+        }
+
+        [Fact]
+        public void J03_add_two_employees_and_change_ones_department()
+        {
+            TestSite.Request(1);
+            long a = Add("zhaoliu", "赵六"), b = Add("sunqi", "孙七");
+            Assert.True(a > 0 && b == a + 1, a + "," + b);
+            SystemUsers u = new SystemUsers();
+            ReturnCode rc = u.Update(b, "孙七", "sunqi", "", Util.Encode("123456"), "1", "1", "1", DateTime.MinValue, 0, "", "", "", "", "", "", "127.0.0.1", 1, new Hashtable());
+            Assert.Equal(100, rc.Code);
+            Assert.Equal("1", u.findUser(b.ToString()).Rows[0]["DepartmentID"].ToString());
+            Assert.Equal(2, Q("Select 1 From System_Users_History Where ChangeType=1 And UserID IN(" + a + "," + b + ")").Rows.Count);
+        }
+
+        [Fact]
+        public void J04_post_and_department_headcount()
+        {
+            TestSite.Request(1);
+            new SystemDepartmentPost().add("2", "2", "2", "", "");
+            Assert.Equal("2", new SystemDepartmentPost().findAll("2").Select("PostID='2'")[0]["OnPeopleNumber"].ToString());
+            SystemUsers u = new SystemUsers();
+            Assert.True(u.PostControl("2", "2", "0"));
+            Assert.False(u.PostControl("2", "2", "3"));
+            DataSource.Execute("Update System_Department Set FixedPersons=2 Where DepartmentID='2'", null);
+            Assert.True(u.OverDeptFixed("2", ""));
+            Assert.False(u.OverDeptFixed("2", "3"));
+        }
+
+        [Fact]
+        public void J05_reset_password_by_sms_code_and_by_mail()
+        {
+            TestSite.Request();
+            SystemUsers u = new SystemUsers();
+            Assert.Equal(100, u.SendResetPassWord("13800000003").Code);
+            string code = Q("Select CheckCode From System_UserPermission Where UserID=3").Rows[0][0].ToString();
+            Assert.Contains(code, Q("Select MessageContent From CRM_MessageSend Where Destination='13800000003'").Rows[0][0].ToString());
+            Assert.EndsWith("校验码错误", u.SendResetPassWord("13800000003", "x", "abc123").Summary);
+            Assert.Equal(100, u.SendResetPassWord("13800000003", code, "abc123").Code);
+            Assert.Single(new SystemUsers().login("wangwu", Util.Encode("abc123")).Rows);
+
+            TcpListener smtp = new TcpListener(IPAddress.Loopback, 0);
+            smtp.Start();
+            DataSource.Execute("Update System_ParamValue Set ParamValue='" + ((IPEndPoint)smtp.LocalEndpoint).Port + "' Where ParamTypeID=9010058001 And ParamValueID=4", null);
+            Assert.Equal(100, u.SendResetPassWord("lisi", "lisi@localhost", "", 0).Code);
+            string mail = Receive(smtp);
+            Assert.Contains("RCPT TO:<lisi@localhost>", mail);
+            Assert.Contains("system/PassWordReset.aspx?email=lisi@localhost&ac=", Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\n\n") + 2).Replace("\n", ""))));
+        }
+
+        /// <summary>A one-mail SMTP server: returns the commands and the message.</summary>
+        static string Receive(TcpListener l)
+        {
+            using (TcpClient c = l.AcceptTcpClient())
+            {
+                StreamReader r = new StreamReader(c.GetStream());
+                StreamWriter w = new StreamWriter(c.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                w.WriteLine("220 test");
+                string line, cmds = "", data = null;
+                while ((line = r.ReadLine()) != null && !line.StartsWith("QUIT"))
+                {
+                    if (data == null) cmds += line + "\n"; else if (line != ".") data += line + "\n";
+                    if (line.StartsWith("DATA")) { data = ""; w.WriteLine("354 go"); }
+                    else if (data == null || line == ".") w.WriteLine("250 ok");
+                }
+                l.Stop();
+                return cmds + data;
+            }
+        }
+
+        [Fact]
+        public void J06_settings_desk_favourites_and_grid_columns()
+        {
+            TestSite.Request(1);
+            new SystemUserSetting().Set("Skin", "blue");
+            new SystemUserSetting().Set("Skin", "green");
+            Assert.Equal("green", new SystemUserSetting().Get("Skin"));
+            Assert.Equal(100, new SystemUserDeskWork().Save("101", "1"));
+            Assert.Equal("职员管理", new SystemUserDeskWork().query().Rows[0]["MenuName"]);
+            new SystemUserFavoriteMenu().AddFavoriteMenu(1, "101");
+            new SystemUserFavoriteMenu().AddFavoriteMenu(1, "101");
+            Assert.Single(new SystemUserFavoriteMenu().GetFavoriteMenu(1).Rows);
+            BelleRia.Tools.Grid g = new BelleRia.Tools.Grid();
+            Assert.Equal(100, g.Save("ColumnID∝" + g.Query(101).Rows[0]["ColumnID"] + "§IsShow∝0§OrderID∝3").Code);
+            Assert.Equal("Account", g.Query(101).Rows[0]["ColumnEN"]);
+        }
+
+        [Fact]
+        public void J33_login_with_right_and_wrong_password()
+        {
+            TestSite.Request();
+            SystemUsers u = new SystemUsers();
+            Assert.Empty(new SystemUsers().login("admin", Util.Encode("wrong")).Rows);
+            Assert.Equal(0, SystemUsers.UserID);
+            Assert.Single(new SystemUsers().login("admin", Util.Encode("123456")).Rows);
+            Assert.Equal(1, SystemUsers.UserID);
+            Assert.Equal("lisi", u.Login("13800000002").Rows[0]["Account"]);
+            string token = SystemOnline.GetUserToken("admin", SystemCompany.Company.CompanyID).Token;
+            Assert.Equal("admin", SystemOnline.CheckUserToken(token).Account);
+        }
+
+        [Fact]
+        public void J34_online_and_logout()
+        {
+            TestSite.Request(1);
+            SystemOnline o = new SystemOnline();
+            Assert.Equal(100, o.UserLogin(1).Code);
+            long logID = SystemUsers.LogID;
+            Assert.Single(o.OnlineTime().Rows);
+            SystemOperationLog log = new SystemOperationLog();
+            Assert.True(log.UserIslogin("1"));
+            new MainUIUtil().DeleteOnLineInfo("1");
+            Assert.False(log.UserIslogin("1"));
+            Assert.IsType<DateTime>(Q("Select LogoutTime From System_LoginLog Where ID=" + logID).Rows[0][0]);
+        }
+    }
+}
