@@ -88,29 +88,15 @@ CREATE TABLE System_UserDepartment (
     BusinessID    int NULL DEFAULT (0)
 )
 GO
--- login accounts (one row per account of a user)
-CREATE TABLE System_UserAccount (
-    ID                     bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    UserID                 bigint NOT NULL,
-    AgentID                varchar(2000) NULL,
-    Account                varchar(200) NULL,
-    AccountForThirdSystem  varchar(200) NULL,
-    UserName               nvarchar(100) NULL,
-    Password               varchar(100) NULL,
-    ValidityDate           datetime NULL,
-    DepartmentID           bigint NULL,
-    CertificateName        varchar(100) NULL,
-    UserStatus             int NULL DEFAULT (1),
-    ManageDepartmentType   int NULL,
-    ChargePwdDate          datetime NULL,
-    UnderLings             varchar(4000) NULL,
-    SpecialFunction        varchar(2000) NULL,
-    DBAccessID             bigint NULL,
-    LoginError             int NULL DEFAULT (0),
-    MobilePhone            varchar(100) NULL,
-    DepartmentName         nvarchar(200) NULL,
-    AncestorName           nvarchar(2000) NULL
-)
+-- login accounts: each user's account with its rights and department (SystemOnline.LoginAccount)
+CREATE VIEW System_UserAccount AS
+SELECT A.UserID, A.AgentID, A.Account, A.AccountForThirdSystem, A.UserName, A.Password, A.ValidityDate, A.DepartmentID, A.CertificateName,
+    A.UserStatus, B.Type AS ManageDepartmentType, A.ChargePwdDate, A.Underlings AS UnderLings, A.SpecialFunction, B.DBAccessID, B.LoginError,
+    A.MobilePhone, C.DepartmentName, C.AncestorName
+FROM System_Users A
+LEFT JOIN System_UserPermission B ON A.UserID = B.UserID
+LEFT JOIN System_Department C ON A.DepartmentID = C.DepartmentID
+WHERE ISNULL(A.Account, '') <> ''
 GO
 CREATE TABLE System_LoginLog (
     ID          bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
@@ -403,7 +389,7 @@ AS
 BEGIN
     SELECT A.UserID, A.UserName, A.Account, A.MobilePhone, A.DepartmentID, D.DepartmentName
     FROM System_Users A LEFT JOIN System_Department D ON D.DepartmentID = A.DepartmentID
-    WHERE A.UserStatus = '1' AND A.UserName LIKE '%' + @UserName + '%'
+    WHERE A.UserStatus = 1 AND A.UserName LIKE '%' + @UserName + '%'
     ORDER BY A.OrderID
     RETURN 100
 END
@@ -414,10 +400,10 @@ INSERT INTO System_Department (DepartmentID, FatherDepartmentID, DepartmentName,
  (1, '', N'总部', '|', N'总部', 1, '001'),
  (2, '1', N'销售部', '|1|', N'总部/销售部', 2, '001002')
 GO
-INSERT INTO System_Users (UserID, Account, Password, UserName, DepartmentID, UserStatus, IsDifficulty, Post, MobilePhone, Email) VALUES
- (1, 'admin', 'hsoxURzO2oM=', N'管理员', 1, '1', 1, '1', '13800000001', 'admin@localhost'),
- (2, 'lisi', 'hsoxURzO2oM=', N'李四', 2, '1', 1, '2', '13800000002', 'lisi@localhost'),
- (3, 'wangwu', 'hsoxURzO2oM=', N'王五', 2, '1', 1, '2', '13800000003', 'wangwu@localhost')
+INSERT INTO System_Users (UserID, Account, Password, UserName, DepartmentID, UserStatus, IsDifficulty, Post, CertificateName, MobilePhone, Email) VALUES
+ (1, 'admin', 'hsoxURzO2oM=', N'管理员', 1, 1, 1, '1', 'A001', '13800000001', 'admin@localhost'),
+ (2, 'lisi', 'hsoxURzO2oM=', N'李四', 2, 1, 1, '2', 'A002', '13800000002', 'lisi@localhost'),
+ (3, 'wangwu', 'hsoxURzO2oM=', N'王五', 2, 1, 1, '2', 'A003', '13800000003', 'wangwu@localhost')
 GO
 INSERT INTO System_UserPermission (UserID, Type, ManageDepartmentsID) VALUES (1, '1', '1'), (2, '1', ''), (3, '1', '')
 GO
@@ -450,4 +436,14 @@ INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamV
  (9010058001, 5, N'SMTP SSL', '0', NULL),
  (9010058001, 6, N'发件地址', 'oa@localhost', NULL),
  (9010058001, 7, N'发件人', N'BelleRia OA', NULL)
+GO
+-- 部门编制：保存部门定编人数；结果集 NS_Code, NS_Summary
+CREATE PROCEDURE System_Department_SaveFixedPersons
+    @DepartmentID varchar(50), @FixedPersons int
+AS
+BEGIN
+    UPDATE System_Department SET FixedPersons = @FixedPersons WHERE DepartmentID = @DepartmentID
+    SELECT 100 AS NS_Code, '保存成功' AS NS_Summary
+    RETURN 100
+END
 GO

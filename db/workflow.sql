@@ -126,7 +126,7 @@ CREATE TABLE SR_Services (
     NWCode          varchar(20) NULL,
     ServiceState    int NOT NULL DEFAULT (0),  -- 0 待确认,1 已排单,2 已接单,3 已反馈,4 已作废,6 重新处理,7 已完成,8 已联系
     Content         nvarchar(2000) NULL,
-    BusinessStatus  varchar(2) NULL,
+    businessstatus  varchar(2) NULL,   -- spelled as Progress.UpdateBusinessStatus looks it up in SysColumns
     CloseFlag       char(1) NULL DEFAULT ('0')
 )
 GO
@@ -280,6 +280,51 @@ BEGIN
 END
 GO
 
+-- 积分审批结果（CallBackPack.AddIntegration）：批次中的积分、积分项与方案、会员的方案积分与会所积分
+CREATE TABLE CRM_BatchCustomer (
+    ID       bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    BatchNo  varchar(50) NOT NULL,
+    RowID    varchar(36) NOT NULL      -- = CRM_Point.RowID
+)
+GO
+CREATE TABLE CRM_Point (
+    RowID        varchar(36) NOT NULL PRIMARY KEY,
+    CustomerID   varchar(36) NULL,
+    PointItemID  bigint NULL,
+    PointAmount  decimal(10,2) NULL DEFAULT (0),
+    PointStatus  int NULL DEFAULT (0)  -- 1 审批批准, 0 未批准或拒绝
+)
+GO
+CREATE TABLE CRM_PointItemSet (
+    ID      bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    PlanID  bigint NULL
+)
+GO
+CREATE TABLE CRM_PointPlanSet (
+    ID        bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    SalonID   bigint NULL,
+    PlanKind  int NULL DEFAULT (0)
+)
+GO
+CREATE TABLE CRM_PointPlan (
+    ID                  bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CustomerID          varchar(36) NOT NULL,
+    PlanID              bigint NOT NULL,
+    PrevPoints          decimal(10,2) NULL DEFAULT (0),
+    CurrentPointsSum    decimal(10,2) NULL DEFAULT (0),
+    CurrentPrizePoints  decimal(10,2) NULL DEFAULT (0),
+    NextPoints          decimal(10,2) NULL DEFAULT (0),
+    ValidPoints         decimal(10,2) NULL DEFAULT (0)
+)
+GO
+CREATE TABLE CRM_CustomerSalon (
+    ID          bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CustomerID  varchar(36) NOT NULL,
+    SalonID     bigint NOT NULL,
+    PointSum    decimal(10,2) NULL DEFAULT (0)
+)
+GO
+
 -- ===== BPM, main-database side =====
 -- BPM 数据库名（BPMDBSetting.DBName）
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (100801, 2, N'BPM数据库名', 'BPMDB')
@@ -362,7 +407,7 @@ BEGIN
     DELETE BPMDB..BPMInstProcSteps WHERE TaskID = @TaskID AND StepID > @StepID
     DELETE BPMDB..BPMInstRouting WHERE TaskID = @TaskID AND FromStepID >= @StepID
     UPDATE BPMDB..BPMInstProcSteps SET FinishAt = NULL, SelAction = NULL, HandlerAccount = NULL, Comments = NULL
-    WHERE StepID = @StepID
+    WHERE TaskID = @TaskID AND StepID = @StepID
     RETURN 100
 END
 GO

@@ -18,25 +18,25 @@ using Xunit;
 
 namespace BelleRia.Tests
 {
-    public class FilesTests
+    public class FilesTests : IClassFixture<FilesTests.Servers>
     {
-        static readonly string Temp = Path.Combine(Path.GetTempPath(), "belleria-files-" + Process.GetCurrentProcess().Id);
-        static string serviceStore;
+        static readonly string Temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "belleria-files-" + Process.GetCurrentProcess().Id)).FullName;
+        readonly Servers servers;
+        public FilesTests(Servers servers) { this.servers = servers; }
 
         [Fact]
         public void J41_J42_two_files_go_to_disk_and_file_service_are_listed_downloaded_and_one_deleted()
         {
-            StartFileService();
+            string store = servers.FileService();
             Post(Multipart("a.txt", "hello", "报告.doc", "world"));
             long fileID = 7100; // the attachment group of the record being edited
             FileUoload up = new FileUoload();
             Assert.Equal(fileID, up.Upload(fileID));
 
             SystemFile sf = new SystemFile();
-            DataRow a = sf.QueryFile(fileID).Select("FileName = 'a.txt'")[0];
-            string url = a["URL"].ToString();
+            string url = sf.QueryFile(fileID).Select("FileName = 'a.txt'")[0]["URL"].ToString();
             Assert.Equal("hello", File.ReadAllText(HttpContext.Current.Request.PhysicalApplicationPath + url));
-            Assert.Equal("hello", File.ReadAllText(Path.Combine(serviceStore, url)));
+            Assert.Equal("hello", File.ReadAllText(Path.Combine(store, url)));
             long size;
             Assert.Equal("hello", Encoding.UTF8.GetString(up.FileDownload(url, 0, 10000, out size)));
             Assert.Contains("报告.doc", sf.GetDowloadList(fileID));
@@ -50,16 +50,12 @@ namespace BelleRia.Tests
         [Fact]
         public void J41_a_file_type_not_allowed_is_refused_and_not_recorded()
         {
-            var sw = Stopwatch.StartNew();
-            StartFileService();
-            Console.Error.WriteLine("T start " + sw.ElapsedMilliseconds);
+            servers.FileService();
             Post(Multipart("run.exe", "MZ"));
-            long fileID = 7101;
             FileUoload up = new FileUoload();
-            long sz; up.IsExists("x", out sz); Console.Error.WriteLine("T soap " + sw.ElapsedMilliseconds);
-            Assert.Equal(-10, up.Upload(fileID));Console.Error.WriteLine("T up " + sw.ElapsedMilliseconds);
+            Assert.Equal(-10, up.Upload(7101));
             Assert.Contains("文件类型不在指定范围内", up.Error);
-            Assert.Empty(new SystemFile().QueryFile(fileID).Rows);
+            Assert.Empty(new SystemFile().QueryFile(7101).Rows);
         }
 
         [Fact]
@@ -74,41 +70,27 @@ namespace BelleRia.Tests
         [SshdFact]
         public void J43_sftp_lists_downloads_and_uploads_on_a_local_server()
         {
-            string dir = Path.Combine(Temp, "sftp");
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "remote.txt"), "from server");
-            int port = FreePort();
-            Run("ssh-keygen", "-q -t rsa -b 2048 -m PEM -N \"\" -f " + dir + "/host_key");
-            Run("ssh-keygen", "-q -t rsa -b 2048 -m PEM -N \"\" -f " + dir + "/user_key");
-            File.Copy(dir + "/user_key.pub", dir + "/authorized_keys");
-            File.WriteAllText(dir + "/sshd_config", "ListenAddress 127.0.0.1\nPort " + port + "\nHostKey " + dir + "/host_key\nPidFile " + dir + "/sshd.pid\n" +
-                "AuthorizedKeysFile " + dir + "/authorized_keys\nStrictModes no\nUsePAM no\nPasswordAuthentication no\nSubsystem sftp internal-sftp\n");
-            if (Environment.UserName == "root") Directory.CreateDirectory("/run/sshd"); // sshd's privilege separation folder
-            Process sshd = Start("/usr/sbin/sshd", "-D -e -f " + dir + "/sshd_config", port);
-            try
-            {
-                SFTPHelper sftp = new SFTPHelper(new SshConnectionInfo { Host = "127.0.0.1:" + port, User = Environment.UserName, IdentityFile = dir + "/user_key" });
-                sftp.Connect();
-                Assert.Contains("remote.txt", sftp.GetFileList(dir).Cast<string>());
-                Assert.True(sftp.Download(dir + "/remote.txt", Path.Combine(Temp, "fetched.txt")));
-                Assert.Equal("from server", File.ReadAllText(Path.Combine(Temp, "fetched.txt")));
-                Assert.True(sftp.Upload(Path.Combine(Temp, "fetched.txt"), dir + "/sent.txt"));
-                Assert.Equal("from server", File.ReadAllText(dir + "/sent.txt"));
-                sftp.Close();
-                Assert.False(sftp.Connected);
-            }
-            finally { sshd.Kill(); }
+            string dir = Path.Combine(Temp, "sftp"), got = Path.Combine(Temp, "got.txt");
+            int port = servers.Sshd(dir);
+            File.WriteAllText(dir + "/remote.txt", "from server");
+            SFTPHelper sftp = new SFTPHelper(new SshConnectionInfo { Host = "127.0.0.1:" + port, User = Environment.UserName, IdentityFile = dir + "/user_key" });
+            sftp.Connect();
+            Assert.Contains("remote.txt", sftp.GetFileList(dir).Cast<string>());
+            Assert.True(sftp.Download(dir + "/remote.txt", got));
+            Assert.Equal("from server", File.ReadAllText(got));
+            Assert.True(sftp.Upload(got, dir + "/sent.txt"));
+            Assert.Equal("from server", File.ReadAllText(dir + "/sent.txt"));
+            sftp.Close();
+            Assert.False(sftp.Connected);
         }
 
         [Fact]
         public void J44_thumbnail_keeps_the_aspect_on_the_background()
         {
             TestSite.Request(1);
-            string app = HttpContext.Current.Server.MapPath("~");
+            string app = HttpContext.Current.Server.MapPath("~"), source = Path.Combine(Temp, "photo.png"), target = Path.Combine(Temp, "thumb.png");
             Directory.CreateDirectory(app + "/images");
-            File.Copy(Path.Combine(TestDatabase.Root, "site", "images", "imgbg.gif"), app + "/images/imgbg.gif", true);
-            Directory.CreateDirectory(Temp);
-            string source = Path.Combine(Temp, "photo.png"), target = Path.Combine(Temp, "thumb.png");
+            File.Copy(Path.Combine(TestDatabase.Root, "site/images/imgbg.gif"), app + "/images/imgbg.gif", true);
             using (Bitmap photo = new Bitmap(400, 200))
             {
                 using (Graphics g = Graphics.FromImage(photo)) g.Clear(Color.Red);
@@ -131,12 +113,12 @@ namespace BelleRia.Tests
             dt.Columns.Add("金额", typeof(decimal));
             dt.Rows.Add("张三", 12.5m);
             dt.Rows.Add("李四", 3m);
-            Post(null);
+            Request wr = Post(null);
             new Excel().ToExcelFast(dt, "报表");
             HttpContext.Current.Response.Flush();
             Assert.Contains(".xls", HttpContext.Current.Response.Headers["Content-Disposition"]);
             string file = Path.Combine(Temp, "报表.xls");
-            File.WriteAllBytes(file, ((Request)HttpContext.Current.Items["wr"]).Sent.ToArray());
+            File.WriteAllBytes(file, wr.Sent.ToArray());
 
             DataTable back = PublicFunction.Excel2Data(file);
             Assert.Equal(new[] { "姓名", "金额" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
@@ -148,7 +130,6 @@ namespace BelleRia.Tests
         public void J46_bank_return_file_rows_take_the_date_from_the_header_line()
         {
             TestSite.Request(1);
-            Directory.CreateDirectory(Temp);
             string file = Path.Combine(Temp, "bank.txt");
             string row = string.Join(",", Enumerable.Range(0, 24).Select(i => i == 4 ? "6222000011112222" : i == 10 ? "150.00" : i == 23 ? "成功" : "x"));
             File.WriteAllText(file, "H,0001,20240105\n" + row + "\n");
@@ -156,108 +137,115 @@ namespace BelleRia.Tests
             Assert.Equal(new object[] { "6222000011112222", "20240105", "150.00", "成功" }, dt.Rows[0].ItemArray);
         }
 
-        // --- the request a browser would send, and the hosts the jobs call ---
-
-        class Request : SimpleWorkerRequest
+        /// <summary>A browser's multipart POST of files (or a GET); the response is kept in Sent.</summary>
+        public class Request : SimpleWorkerRequest
         {
             readonly byte[] body;
             public readonly MemoryStream Sent = new MemoryStream();
             public Request(byte[] body) : base("default.aspx", "", TextWriter.Null) { this.body = body; }
             public override string GetHttpVerbName() { return body == null ? "GET" : "POST"; }
-            public override string GetKnownRequestHeader(int index)
-            {
-                if (body == null) return null;
-                return index == HeaderContentType ? "multipart/form-data; boundary=b0undary" : index == HeaderContentLength ? body.Length.ToString() : null;
-            }
+            public override string GetKnownRequestHeader(int i) { return body == null ? null : i == HeaderContentType ? "multipart/form-data; boundary=b0" : i == HeaderContentLength ? body.Length.ToString() : null; }
             public override byte[] GetPreloadedEntityBody() { return body; }
             public override bool IsEntireEntityBodyIsPreloaded() { return true; }
             public override void SendResponseFromMemory(byte[] data, int length) { Sent.Write(data, 0, length); }
         }
 
-        /// <summary>A logged-in user's request (user 1) with the given multipart body.</summary>
-        static void Post(byte[] body)
+        /// <summary>Makes the request user 1's current request.</summary>
+        static Request Post(byte[] body)
         {
             HttpContext site = TestSite.Request(1);
             Request wr = new Request(body);
-            HttpContext context = new HttpContext(wr);
-            SessionStateUtility.AddHttpSessionStateToContext(context, SessionStateUtility.GetHttpSessionStateFromContext(site));
-            context.Items["wr"] = wr;
-            HttpContext.Current = context;
+            HttpContext.Current = new HttpContext(wr);
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, SessionStateUtility.GetHttpSessionStateFromContext(site));
+            return wr;
         }
 
         static byte[] Multipart(params string[] nameContent)
         {
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < nameContent.Length; i += 2)
-                sb.Append("--b0undary\r\nContent-Disposition: form-data; name=\"f" + i + "\"; filename=\"" + nameContent[i] + "\"\r\n" +
-                    "Content-Type: application/octet-stream\r\n\r\n" + nameContent[i + 1] + "\r\n");
-            return Encoding.UTF8.GetBytes(sb.Append("--b0undary--\r\n").ToString());
+                sb.Append("--b0\r\nContent-Disposition: form-data; name=\"f" + i + "\"; filename=\"" + nameContent[i] + "\"\r\n\r\n" + nameContent[i + 1] + "\r\n");
+            return Encoding.UTF8.GetBytes(sb.Append("--b0--\r\n").ToString());
         }
 
-        /// <summary>
-        /// Serves the file service stand-in (site/WebService/Attach.asmx) the way the site does (fastcgi-mono-server4 behind nginx),
-        /// from a folder of its own, and points param 90100511/4 at it.
-        /// </summary>
-        static void StartFileService()
+        /// <summary>The servers the jobs call, started on loopback ports when first needed, stopped after the class.</summary>
+        public class Servers : IDisposable
         {
-            TestSite.Request(1);
-            if (serviceStore == null)
+            readonly List<Process> started = new List<Process>();
+            string store;
+            int sshPort;
+
+            /// <summary>Serves site/WebService/Attach.asmx as the site does (fastcgi-mono-server4, nginx), points 90100511/4 at it; returns its files' folder.</summary>
+            public string FileService()
             {
-                string site = Path.Combine(Temp, "fileservice"), nginx = Path.Combine(Temp, "nginx");
-                serviceStore = Path.Combine(Temp, "store");
-                Directory.CreateDirectory(Path.Combine(site, "bin"));
-                Directory.CreateDirectory(Path.Combine(site, "WebService"));
-                Directory.CreateDirectory(nginx);
-                File.Copy(Path.Combine(TestDatabase.Root, "site", "WebService", "Attach.asmx"), Path.Combine(site, "WebService", "Attach.asmx"), true);
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileService.dll"), Path.Combine(site, "bin", "FileService.dll"), true);
-                File.WriteAllText(Path.Combine(site, "Web.config"), "<configuration><appSettings><add key=\"FileServiceRoot\" value=\"" + serviceStore + "\" /></appSettings></configuration>");
+                TestSite.Request(1);
+                if (store != null) return store;
+                string site = Path.Combine(Temp, "fileservice"), ng = Path.Combine(Temp, "nginx");
+                foreach (string d in new[] { site + "/bin", site + "/WebService", ng }) Directory.CreateDirectory(d);
+                File.Copy(Path.Combine(TestDatabase.Root, "site/WebService/Attach.asmx"), site + "/WebService/Attach.asmx", true);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileService.dll"), site + "/bin/FileService.dll", true);
+                File.WriteAllText(site + "/Web.config", "<configuration><appSettings><add key=\"FileServiceRoot\" value=\"" + Temp + "/store\" /></appSettings></configuration>");
                 int port = FreePort(), fcgi = FreePort();
-                File.WriteAllText(Path.Combine(nginx, "nginx.conf"), "daemon off; pid " + nginx + "/nginx.pid; error_log " + nginx + "/error.log; events {}\n" +
-                    "http { access_log off; client_body_temp_path " + nginx + "; fastcgi_temp_path " + nginx + ";\n server { listen 127.0.0.1:" + port + "; root " + site + ";\n" +
-                    "  location / { fastcgi_pass 127.0.0.1:" + fcgi + "; include /etc/nginx/fastcgi_params; fastcgi_param PATH_INFO \"\"; fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name; } } }");
+                File.WriteAllText(ng + "/nginx.conf", "daemon off; pid " + ng + "/nginx.pid; error_log " + ng + "/error.log; events {}\n" +
+                    "http { access_log off; client_body_temp_path " + ng + "; fastcgi_temp_path " + ng + "; server { listen 127.0.0.1:" + port + "; root " + site + ";\n" +
+                    " location / { fastcgi_pass 127.0.0.1:" + fcgi + "; include /etc/nginx/fastcgi_params; fastcgi_param PATH_INFO \"\"; fastcgi_param SCRIPT_FILENAME $document_root$fastcgi_script_name; } } }");
                 Start("fastcgi-mono-server4", "/applications=/:" + site + " /socket=tcp:127.0.0.1:" + fcgi, fcgi);
-                Start("nginx", "-c " + nginx + "/nginx.conf -p " + nginx + " -e " + nginx + "/error.log", port);
+                Start("nginx", "-c " + ng + "/nginx.conf -p " + ng + " -e " + ng + "/error.log", port);
                 string url = "http://127.0.0.1:" + port + "/WebService/Attach.asmx";
-                Console.Error.WriteLine("T procs " + DateTime.Now.ToString("ss.fff"));
                 for (int i = 0; i < 120; i++) // Mono starts the application on the first request; nginx answers 502 until then
                 {
                     try { using (new WebClient().OpenRead(url + "?wsdl")) break; }
                     catch (WebException) { System.Threading.Thread.Sleep(250); }
                 }
-                Console.Error.WriteLine("T wsdl " + DateTime.Now.ToString("ss.fff"));
                 DataSource.Execute("UPDATE System_ParamValue SET ParamValue = '" + url + "' WHERE ParamTypeID = 90100511 AND ParamValueID = 4", null);
+                return store = Temp + "/store";
             }
-        }
 
-        static Process Start(string file, string args, int port)
-        {
-            Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            p.OutputDataReceived += (s, e) => { };
-            p.BeginOutputReadLine();
-            StringBuilder err = new StringBuilder();
-            p.ErrorDataReceived += (s, e) => err.AppendLine(e.Data);
-            p.BeginErrorReadLine();
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { p.Kill(); } catch { } };
-            for (int i = 0; ; i++)
+            /// <summary>Debian's sshd serving SFTP for the current user, who logs in with dir/user_key.</summary>
+            public int Sshd(string dir)
             {
-                try { using (new TcpClient("127.0.0.1", port)) return p; }
-                catch (SocketException) { if (p.HasExited || i > 100) throw new Exception(file + " did not start: " + err); }
-                System.Threading.Thread.Sleep(100);
+                if (sshPort > 0) return sshPort;
+                Directory.CreateDirectory(dir);
+                Start("ssh-keygen", "-q -t ed25519 -N \"\" -f " + dir + "/host_key", 0);
+                Start("ssh-keygen", "-q -t rsa -b 2048 -m PEM -N \"\" -f " + dir + "/user_key", 0);
+                File.Copy(dir + "/user_key.pub", dir + "/authorized_keys", true);
+                int port = FreePort();
+                File.WriteAllText(dir + "/sshd_config", "ListenAddress 127.0.0.1\nPort " + port + "\nHostKey " + dir + "/host_key\nPidFile " + dir + "/sshd.pid\n" +
+                    "AuthorizedKeysFile " + dir + "/authorized_keys\nStrictModes no\nUsePAM no\nPasswordAuthentication no\nSubsystem sftp internal-sftp\n");
+                if (Environment.UserName == "root") Directory.CreateDirectory("/run/sshd"); // its privilege separation folder
+                Start("/usr/sbin/sshd", "-D -e -f " + dir + "/sshd_config", port);
+                return sshPort = port;
             }
-        }
 
-        static void Run(string file, string args)
-        {
-            Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false }).WaitForExit();
-        }
+            /// <summary>Runs a program to its end (port 0), or until it listens on the port.</summary>
+            void Start(string file, string args, int port)
+            {
+                Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardError = true });
+                StringBuilder err = new StringBuilder();
+                p.ErrorDataReceived += (s, e) => err.AppendLine(e.Data);
+                p.BeginErrorReadLine();
+                if (port == 0) { p.WaitForExit(); return; }
+                started.Add(p);
+                for (int i = 0; ; i++)
+                {
+                    try { using (new TcpClient("127.0.0.1", port)) return; }
+                    catch (SocketException) { if (p.HasExited || i > 100) throw new Exception(file + " did not start: " + err); }
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
 
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
+            static int FreePort()
+            {
+                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                l.Stop();
+                return ((IPEndPoint)l.LocalEndpoint).Port;
+            }
+
+            public void Dispose()
+            {
+                foreach (Process p in started) try { p.Kill(); } catch (InvalidOperationException) { }
+            }
         }
     }
 

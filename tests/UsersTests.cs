@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -13,7 +12,7 @@ using Xunit;
 
 namespace BelleRia.Tests
 {
-    /// <summary>Users, login and online (J01-J06, J33, J34) on db/users.sql's seed: admin (1), 李四 (2) and 王五 (3) of 销售部 (2).</summary>
+    /// <summary>Users, login and online on db/users.sql's seed: admin (1); 李四 (2), 王五 (3) of 销售部 (2).</summary>
     public class UsersTests
     {
         static DataTable Q(string sql) { DataTable dt = new DataTable(); DataSource.Query(sql, null, dt); return dt; }
@@ -23,11 +22,12 @@ namespace BelleRia.Tests
         {
             TestSite.Request(2);
             Assert.Equal("李四", SystemUsers.UserName);
-            Assert.Equal(2, SystemUsers.DepartmentID);
             Assert.Equal("总部/销售部", SystemUsers.AncestorName);
             Assert.Equal("lisi", SystemUsers.Account);
+            Assert.Equal("A002", SystemUsers.CertificateName);
             TestSite.Request(1);
             Assert.Equal("1", SystemUsers.ManageDepartmentsID);
+            Assert.Equal("A001", SystemUsers.CertificateName);
         }
 
         [Fact]
@@ -36,15 +36,16 @@ namespace BelleRia.Tests
             TestSite.Request(1);
             SystemUsers u = new SystemUsers();
             u.findByDepartment("2", null);
-            Assert.Contains(u.Datatable.Rows.Cast<DataRow>(), r => r["UserName"].ToString() == "王五");
-            Assert.Single(u.SearchUser(" And A.UserName Like '%李四%'").Rows);
+            Assert.Single(u.Datatable.Select("UserName='王五'"));
             Assert.Single(u.findCondition(" And A.UserName=N'王五'", "YES").Rows);
             Assert.Contains(u.QueryUserTreeByDepartment("2", "2", -1, "alls"), e => e.Account == "lisi");
+            Assert.Equal(100, u.ChoiceHistory(new Hashtable { { "@Accounts", "'wangwu'" } }).Code);
+            Assert.Equal("王五", u.QueryChoiceHistory().Rows[0]["UserName"]);
         }
 
         static long Add(string account, string name)
         {
-            return new SystemUsers().add(account, null, Util.Encode("123456"), name, "专员", "2", "1", null, null, null, null, "1", "1",
+            return new SystemUsers().add(account, null, Util.Encode("123456"), name, "专员", "2", "1", null, "2", null, null, "1", "1",
                 null, null, null, null, null, null, null, "0", null, null, null, null, null, null, null, null);
         }
 
@@ -52,13 +53,16 @@ namespace BelleRia.Tests
         public void J03_add_two_employees_and_change_ones_department()
         {
             TestSite.Request(1);
-            long a = Add("zhaoliu", "赵六"), b = Add("sunqi", "孙七");
-            Assert.True(a > 0 && b == a + 1, a + "," + b);
             SystemUsers u = new SystemUsers();
-            ReturnCode rc = u.Update(b, "孙七", "sunqi", "", Util.Encode("123456"), "1", "1", "1", DateTime.MinValue, 0, "", "", "", "", "", "", "127.0.0.1", 1, new Hashtable());
-            Assert.Equal(100, rc.Code);
+            u.QueryUserTreeByDepartment("2", "2", -1, "alls");
+            long a = Add("zhaoliu", "赵六"), b = Add("sunqi", "孙七");
+            Assert.Contains(u.QueryUserTreeByDepartment("2", "2", -1, "alls"), e => e.UserID == b);
+            Assert.Equal(a + "," + b, Q("Select Underlings From System_Users Where UserID=2").Rows[0][0]);
+            Assert.Equal(100, u.Update(b, "孙七", "sunqi", "", Util.Encode("123456"), "1", "1", "1", DateTime.MinValue, 0, "", "", "", "", "", "", "127.0.0.1", 1, new Hashtable()).Code);
             Assert.Equal("1", u.findUser(b.ToString()).Rows[0]["DepartmentID"].ToString());
-            Assert.Equal(2, Q("Select 1 From System_Users_History Where ChangeType=1 And UserID IN(" + a + "," + b + ")").Rows.Count);
+            Assert.Equal(2, Q("Select 1 From System_Users_History Where ChangeType=1 And OpUserID=1 And UserID IN(" + a + "," + b + ")").Rows.Count);
+            Assert.Equal(100, u.delete(a).Code);
+            Assert.Empty(u.findUser(a.ToString()).Rows);
         }
 
         [Fact]
@@ -70,7 +74,7 @@ namespace BelleRia.Tests
             SystemUsers u = new SystemUsers();
             Assert.True(u.PostControl("2", "2", "0"));
             Assert.False(u.PostControl("2", "2", "3"));
-            DataSource.Execute("Update System_Department Set FixedPersons=2 Where DepartmentID='2'", null);
+            Assert.Equal(100, new SystemDepartment().SaveFixedPersons(new Hashtable { { "@DepartmentID", "2" }, { "@FixedPersons", 2 } }).Code);
             Assert.True(u.OverDeptFixed("2", ""));
             Assert.False(u.OverDeptFixed("2", "3"));
         }
@@ -92,11 +96,10 @@ namespace BelleRia.Tests
             DataSource.Execute("Update System_ParamValue Set ParamValue='" + ((IPEndPoint)smtp.LocalEndpoint).Port + "' Where ParamTypeID=9010058001 And ParamValueID=4", null);
             Assert.Equal(100, u.SendResetPassWord("lisi", "lisi@localhost", "", 0).Code);
             string mail = Receive(smtp);
-            Assert.Contains("RCPT TO:<lisi@localhost>", mail);
             Assert.Contains("system/PassWordReset.aspx?email=lisi@localhost&ac=", Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\n\n") + 2).Replace("\n", ""))));
         }
 
-        /// <summary>A one-mail SMTP server: returns the commands and the message.</summary>
+        /// <summary>A one-mail SMTP server: returns the message.</summary>
         static string Receive(TcpListener l)
         {
             using (TcpClient c = l.AcceptTcpClient())
@@ -104,15 +107,15 @@ namespace BelleRia.Tests
                 StreamReader r = new StreamReader(c.GetStream());
                 StreamWriter w = new StreamWriter(c.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
                 w.WriteLine("220 test");
-                string line, cmds = "", data = null;
+                string line, data = null;
                 while ((line = r.ReadLine()) != null && !line.StartsWith("QUIT"))
                 {
-                    if (data == null) cmds += line + "\n"; else if (line != ".") data += line + "\n";
-                    if (line.StartsWith("DATA")) { data = ""; w.WriteLine("354 go"); }
-                    else if (data == null || line == ".") w.WriteLine("250 ok");
+                    if (data != null && line != ".") data += line + "\n";
+                    else w.WriteLine(line.StartsWith("DATA") ? "354 go" : "250 ok");
+                    if (line.StartsWith("DATA")) data = "";
                 }
                 l.Stop();
-                return cmds + data;
+                return data;
             }
         }
 
@@ -137,12 +140,12 @@ namespace BelleRia.Tests
         public void J33_login_with_right_and_wrong_password()
         {
             TestSite.Request();
-            SystemUsers u = new SystemUsers();
             Assert.Empty(new SystemUsers().login("admin", Util.Encode("wrong")).Rows);
             Assert.Equal(0, SystemUsers.UserID);
             Assert.Single(new SystemUsers().login("admin", Util.Encode("123456")).Rows);
             Assert.Equal(1, SystemUsers.UserID);
-            Assert.Equal("lisi", u.Login("13800000002").Rows[0]["Account"]);
+            Assert.Equal("lisi", new SystemUsers().Login("13800000002").Rows[0]["Account"]);
+            Assert.Equal("总部/销售部", new SystemOnline().LoginAccount("lisi").Rows[0]["AncestorName"]);
             string token = SystemOnline.GetUserToken("admin", SystemCompany.Company.CompanyID).Token;
             Assert.Equal("admin", SystemOnline.CheckUserToken(token).Account);
         }

@@ -154,7 +154,6 @@ namespace BelleRia.Ado
             }
         }
 
-        private static string _certificateName = null;
         /// <summary>
         /// 用户的工号
         /// </summary>
@@ -162,17 +161,17 @@ namespace BelleRia.Ado
         {
             get
             {
-                if (string.IsNullOrEmpty(_certificateName))
+                if (HttpContext.Current.Session["CertificateName"] == null)
                 {
                     string sql = "Select CertificateName From System_Users WITH(NOLOCK) Where UserID=" + UserID;
                     DataTable dtUser = new DataTable();
                     BelleRia.DataSource.Query(sql, null, dtUser);
                     if (dtUser.Rows.Count > 0)
                     {
-                        _certificateName = dtUser.Rows[0][0].ToString();
+                        HttpContext.Current.Session["CertificateName"] = dtUser.Rows[0][0].ToString();
                     }
                 }
-                return _certificateName;
+                return HttpContext.Current.Session["CertificateName"] as string;
             }
         }
 
@@ -1720,8 +1719,8 @@ Select UserID," + DepartmentID + @" From System_Users Where UserID IN(" + (strin
         {
             string sql = string.Format(@"Update System_Users 
 Set 
-underlings=Case When Isnull(underlings,'')='' Then '' Else underlings+',{0}' End, 
-UnderLingName=Case When Isnull(UnderLingName,'')='' Then '' Else UnderLingName+',{1}' End 
+underlings=Case When Isnull(underlings,'')='' Then '{0}' Else underlings+',{0}' End, 
+UnderLingName=Case When Isnull(UnderLingName,'')='' Then '{1}' Else UnderLingName+',{1}' End 
  Where UserID={2}", UserID, PublicFuction.CNullToStr(UserName).Replace("'", "''"), DirectSupervisor);
             return DataSource.Execute(sql, null);
         }
@@ -1821,6 +1820,10 @@ UnderLingName=Case When Isnull(UnderLingName,'')='' Then '' Else UnderLingName+'
                 int ss = new SystemUserPermission().add(Convert.ToString(nUserID), type
                     , directSupervisor, departmentsName, departmentsID, manageDepartmentsName, manageDepartmentsID
                     , DocDepartmentsID, DocDepartmentsName, null, UserUnitIds);
+                List<string> cacheKeyList = new List<string>();
+                string key = KeyRule.GenKey(SystemCacheKey.DepartmentUser, new string[] { departmentID });
+                cacheKeyList.Add(key);
+                CacheManage.DeleteLike(cacheKeyList);
                 if (ss > 0)
                 {
                     ReturnCode rc;
@@ -1831,10 +1834,6 @@ UnderLingName=Case When Isnull(UnderLingName,'')='' Then '' Else UnderLingName+'
                     }
                     return PublicFuction.CNullToInt(nUserID);
                 }
-                List<string> cacheKeyList = new List<string>();
-                string key = KeyRule.GenKey(SystemCacheKey.DepartmentUser, new string[] { departmentID });
-                cacheKeyList.Add(key);
-                CacheManage.DeleteLike(cacheKeyList);
             }
             return result;
         }
@@ -3804,7 +3803,7 @@ Where A.UserStatus=1
         public ReturnCode HistoryInsert(long UserID, string FieldName, string FieldValue, EUserHistoryChangeType changeType, string ChangeTag, string ChangeRemark)
         {
             ParameterList pl = new ParameterList();
-            pl.addParameter("@OpUserID", SqlDbType.BigInt, 0, UserID);
+            pl.addParameter("@OpUserID", SqlDbType.BigInt, 0, SystemUsers.UserID);
             pl.addParameter("@FieldName", SqlDbType.VarChar, 100, FieldName);
             if (FieldValue != null && FieldValue.ToLower().Equals("null"))
             {
