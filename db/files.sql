@@ -38,6 +38,7 @@ CREATE TABLE WEB_ResourceKind (
     Parent    varchar(50) NULL,
     Layer     int NULL DEFAULT (0),
     Flag      smallint NULL DEFAULT (0),
+    IsLeaf    int NULL DEFAULT (0),
     PageUrl   nvarchar(500) NULL
 )
 GO

@@ -318,12 +318,12 @@ AS
 BEGIN
     SET NOCOUNT ON
     CREATE TABLE #o (OperatorCode bigint, HouseID bigint)
-    EXEC ('INSERT INTO #o SELECT OperatorCode, HouseID FROM CRM_OperatorHouse_Temp_' + @DBID)
+    EXEC ('INSERT INTO #o SELECT OperatorCode, HouseID FROM CRM_OperatorHouse_Temp_' + CAST(@DBID AS varchar(20)))
     INSERT INTO CRM_OperatorHouse (OperatorCode, HouseID, DBID)
     SELECT DISTINCT o.OperatorCode, h.ID, @DBID FROM #o o
     JOIN CRM_HouseInfo h ON h.DBID = @DBID AND h.SubHouseID = o.HouseID
     WHERE NOT EXISTS (SELECT 1 FROM CRM_OperatorHouse x WHERE x.OperatorCode = o.OperatorCode AND x.HouseID = h.ID)
-    EXEC ('DROP TABLE CRM_OperatorHouse_Temp_' + @DBID)
+    EXEC ('DROP TABLE CRM_OperatorHouse_Temp_' + CAST(@DBID AS varchar(20)))
     RETURN 0
 END
 GO

@@ -70,6 +70,7 @@ CREATE TABLE System_UserPermission (
     ManageDepartmentsID  varchar(4000) NULL,
     DocDepartmentsID     varchar(4000) NULL,
     UserUnitIds          varchar(4000) NULL,
+    PrecinctName nvarchar(2000) NULL, PrecinctID varchar(2000) NULL, Especially varchar(50) NULL,
     Skin                 varchar(50) NULL,
     LastSkin             varchar(50) NULL,
     NavShowType          int NULL,

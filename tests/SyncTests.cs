@@ -76,7 +76,7 @@ namespace BelleRia.Tests
             Assert.Equal(1, new DBDataSync().PrecinctDataSyncFromSubServer(Conn[2], 2, 1, p).Code);
             long mh = Convert.ToInt64(Sql(1, "SELECT ID FROM CRM_HouseInfo WHERE DBID = 2 AND SubHouseID = " + h));
             Assert.Equal(Sql(1, "SELECT ID FROM CRM_HouseInfo WHERE DBID = 2 AND SubHouseID = " + p), Sql(1, "SELECT ParentID FROM CRM_HouseInfo WHERE ID = " + mh));
-            Assert.Equal(2L, Sql(1, "SELECT SubConnConfigID FROM Wygl_System_SubPrecinctConfig WHERE PrecinctShortName = 'EQHY'"));
+            Assert.Equal(2L, Convert.ToInt64(Sql(1, "SELECT SubConnConfigID FROM Wygl_System_SubPrecinctConfig WHERE PrecinctShortName = 'EQHY'")));
             Assert.Equal(1L, Count(1, "CRM_RoomInfo WHERE HouseID = " + mh));
 
             Assert.Equal(1, new DBDataSync().OperatorHouseDataSyncFromSubServer(Conn[2], 2, 1).Code);

@@ -161,6 +161,7 @@ public static class Funcs
             cmd.Parameters.AddWithValue("$n", name);
             return cmd.ExecuteScalar() == null ? null : (long)(uint)name.ToLowerInvariant().GetHashCode() & 0x3FFFFFFF;
         }, false);
+        F("__hashid", a => a[0] == null ? null : (long)(uint)S(a[0]).ToLowerInvariant().GetHashCode() & 0x3FFFFFFF);   // the id of an object known to exist
         F("objectproperty", a =>   // IsUserTable / IsView / IsProcedure of an object_id
         {
             if (a[0] == null) return null;

@@ -70,9 +70,9 @@ public sealed partial class Session : IDisposable
 CREATE TABLE IF NOT EXISTS __procs(name TEXT PRIMARY KEY COLLATE NOCASE, kind TEXT, def TEXT);
 CREATE TABLE IF NOT EXISTS __ident(tbl TEXT COLLATE NOCASE, col TEXT COLLATE NOCASE, type TEXT, PRIMARY KEY(tbl, col));
 CREATE VIEW IF NOT EXISTS sysobjects AS
-  SELECT name, __objid(name) AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type, 1 AS uid, '2000-01-01 00:00:00.000' AS crdate
+  SELECT name, __hashid(name) AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type, 1 AS uid, '2000-01-01 00:00:00.000' AS crdate
   FROM sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '\_\_%' ESCAPE '\'
-  UNION ALL SELECT name, __objid(name), kind, kind, 1, '2000-01-01 00:00:00.000' FROM __procs;
+  UNION ALL SELECT name, __hashid(name), kind, kind, 1, '2000-01-01 00:00:00.000' FROM __procs;
 CREATE VIEW IF NOT EXISTS sys_objects AS SELECT name, id AS object_id, type, 1 AS schema_id FROM sysobjects;
 CREATE VIEW IF NOT EXISTS sys_tables AS SELECT name, id AS object_id, 1 AS schema_id FROM sysobjects WHERE xtype = 'U';
 CREATE VIEW IF NOT EXISTS sys_views AS SELECT name, id AS object_id FROM sysobjects WHERE xtype = 'V';
@@ -84,12 +84,13 @@ CREATE VIEW IF NOT EXISTS systypes AS SELECT column1 AS name, column2 AS xtype, 
 CREATE VIEW IF NOT EXISTS syscolumns AS SELECT c.name, c.id, c.colid, c.colid AS colorder, t.xtype, t.xtype AS xusertype,
   CASE WHEN c.arg = 'max' THEN -1 WHEN c.arg <> '' AND t.length <= 2 THEN CAST(c.arg AS INTEGER) * t.length ELSE t.length END AS length,
   CASE WHEN instr(c.arg, ',') > 0 THEN CAST(substr(c.arg, instr(c.arg, ',') + 1) AS INTEGER) ELSE 0 END AS xscale, c.isnullable
-  FROM (SELECT COLUMN_NAME AS name, __objid(TABLE_NAME) AS id, ORDINAL_POSITION AS colid, IS_NULLABLE = 'YES' AS isnullable,
+  FROM (SELECT COLUMN_NAME AS name, __hashid(TABLE_NAME) AS id, ORDINAL_POSITION AS colid, IS_NULLABLE = 'YES' AS isnullable,
     CASE DATA_TYPE WHEN 'integer' THEN coalesce((SELECT lower(type) FROM __ident WHERE tbl = TABLE_NAME AND col = COLUMN_NAME), 'int') ELSE trim(substr(DATA_TYPE, 1, instr(DATA_TYPE || '(', '(') - 1)) END AS base,
     CASE WHEN instr(DATA_TYPE, '(') > 0 THEN trim(substr(DATA_TYPE, instr(DATA_TYPE, '(') + 1, length(DATA_TYPE) - instr(DATA_TYPE, '(') - 1)) ELSE '' END AS arg
     FROM information_schema_columns) c LEFT JOIN systypes t ON t.name = c.base AND t.name <> 'sysname';
 CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS column_id FROM syscolumns;";
             c.CreateFunction("__objid", (string n) => (long?)null);
+            c.CreateFunction("__hashid", (string n) => (long?)null);
             cmd.ExecuteNonQuery();
         }
     }
@@ -99,7 +100,7 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
         if (TranCount > 0) { try { NonQuery("ROLLBACK"); } catch { } TranCount = 0; }
         NoCount = FmtOnly = false; RowLimit = 0; savepoints.Clear();
         if (!string.Equals(Db, LoginDb, StringComparison.OrdinalIgnoreCase)) { Open(LoginDb); return; }
-        foreach (var n in Column("SELECT name FROM sqlite_temp_master WHERE type = 'table'")) NonQuery("DROP TABLE IF EXISTS temp.\"" + n + "\"");
+        foreach (var n in Column("SELECT name FROM sqlite_temp_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%'")) NonQuery("DROP TABLE IF EXISTS temp.\"" + n + "\"");
         TempIdent.Clear();
     }
 
@@ -250,7 +251,8 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
         switch (kind)
         {
             case "BEGIN":
-                if (TranCount == 0) { NonQuery("BEGIN"); Out.Tran("BEGIN"); }
+                // IMMEDIATE: take the write lock now, as SQL Server would on the first write; a deferred WAL read snapshot goes stale once another connection commits and then can never write (SQLITE_BUSY)
+                if (TranCount == 0) { NonQuery("BEGIN IMMEDIATE"); Out.Tran("BEGIN"); }
                 TranCount++; break;
             case "COMMIT":
                 if (TranCount == 0) throw new SqlError("The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.", 3902);

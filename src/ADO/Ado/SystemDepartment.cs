@@ -302,8 +302,8 @@ namespace BelleRia.Ado
         public DataTable QueryUserPower(long DepartmentID)
         {
             string Sql = @"Select 
-A.UserID,
-A.UserName,
+U.UserID,
+U.UserName,
 D.AncestorName,
 D.DepartmentID, 
  Case When Len(P.ManageDepartmentsID)>0 Then 0 Else 1 End As PowerAll From System_Users U  WITH(NOLOCK) 

@@ -349,7 +349,7 @@ WHERE   b.UserID = @userid
             WHERE T.RoleID=@RoleID 
             FOR XML PATH('')) AS PostID ) B 
 ";
-            DataSource.Query(strSql, theQueryParameters, dt);
+            DataSource.Query(strSql, theQueryParameters.Copy(), dt = new DataTable());
             strPost += "&";
             if (dt.Rows.Count > 0)
             {
