@@ -238,8 +238,9 @@ namespace BelleRia.Tests
             {
                 TcpListener l = new TcpListener(IPAddress.Loopback, 0);
                 l.Start();
+                int port = ((IPEndPoint)l.LocalEndpoint).Port;
                 l.Stop();
-                return ((IPEndPoint)l.LocalEndpoint).Port;
+                return port;
             }
 
             public void Dispose()

@@ -93,8 +93,8 @@ namespace BelleRia.Tests
                 + " INSERT INTO CRM_PointPlan (CustomerID, PlanID, PrevPoints) VALUES ('c', 1, 3); INSERT INTO CRM_CustomerSalon (CustomerID, SalonID) VALUES ('c', 95)");
             new BelleRia.Business.Workflow.Propeller.CallBackPack().AddIntegration("1", "B1");
             new BelleRia.Business.Workflow.Propeller.CallBackPack().AddIntegration("0", "B2");
-            Assert.Equal("30.00|33.00", Val("SELECT CAST(CurrentPointsSum AS varchar) + '|' + CAST(ValidPoints AS varchar) FROM CRM_PointPlan"));
-            Assert.Equal(30m, Convert.ToDecimal(Val("SELECT PointSum FROM CRM_CustomerSalon")));
+            Assert.Equal(new[] { 30m, 33m, 30m }, new[] { Convert.ToDecimal(Val("SELECT CurrentPointsSum FROM CRM_PointPlan")),
+                Convert.ToDecimal(Val("SELECT ValidPoints FROM CRM_PointPlan")), Convert.ToDecimal(Val("SELECT PointSum FROM CRM_CustomerSalon")) });
             Assert.Equal("0", Val("SELECT PointStatus FROM CRM_Point WHERE RowID='p3'"));
         }
 
