@@ -35,6 +35,8 @@ namespace BelleRia.Tests
             Assert.Equal(-2, new SystemDepartment().HistoryInsert("71", "Status", "0", (EDepartmentHistoryChangeType)1, "", "").Code);
             Assert.Equal(100, new SystemDepartment().Remove("71", "2026-12-31").Code);
             Assert.Empty(new SystemDepartment().GetTree(new Hashtable { { "@ParentID", "72" } }).Rows);
+            Assert.Equal(100, new SystemDepartment().delete(id71));                   // deletes 71 with 73
+            Assert.Empty(Rows("SELECT * FROM System_Department WHERE DepartmentID IN ('71','73')").Rows);
             User(7001);
             Assert.Equal(-1, Status("1", "0"));                                       // staff still in it
             TestSite.Request(7001);

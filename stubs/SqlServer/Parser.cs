@@ -205,7 +205,7 @@ public sealed class Parser
                     else if (p.Is("ON") && verb is "CREATE" or "ALTER" && u is "DELETE" or "UPDATE") cont = true;   // FOREIGN KEY ... ON DELETE, not SET NOCOUNT ON + DELETE
                     if (!cont) break;
                 }
-                if (verb == "INSERT" && x.Is("VALUES")) sawBody = true;
+                if (verb == "INSERT" && (x.Is("VALUES") || x.Op("(") && i + 1 < t.Count && t[i + 1].Is("SELECT"))) sawBody = true;
             }
             if (x.Op("(")) depth++; else if (x.Op(")")) depth--;
             else if (x.Is("CASE")) cas++; else if (x.Is("END") && cas > 0) cas--;

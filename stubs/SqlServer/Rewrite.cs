@@ -228,6 +228,7 @@ public sealed partial class Session
     {
         if (o.Count < 2) return;
         if (o[0].Is("INSERT") && !o[1].Is("INTO")) o.Insert(1, new Tok(K.Word, "INTO"));
+        if (o[0].Is("INSERT")) { int p = Enumerable.Range(3, Math.Max(0, o.Count - 4)).FirstOrDefault(k => o[k].Op("(") && o[k - 1].Op(")") && o[k + 1].Is("SELECT")); if (p > 0 && Match(o, p) == o.Count - 1) { o.RemoveAt(o.Count - 1); o.RemoveAt(p); } }   // INSERT t (c) (SELECT ...)
         if (o[0].Is("DELETE") && !o[1].Is("FROM"))
         {
             int from = FindTop(o, 2, "FROM");

@@ -1673,7 +1673,7 @@ Select UserID," + DepartmentID + @" From System_Users Where UserID IN(" + (strin
                 if (FileID == 0 && !string.IsNullOrEmpty(FileName))
                 {
                     FileID = FileUoload.GetMaxFileID;
-                    string RootPath = System.Web.HttpContext.Current.Server.MapPath("~") + "\\upload\\user\\";
+                    string RootPath = System.Web.HttpContext.Current.Server.MapPath("~") + "/upload/user/";
                     string SavePath = new SystemParamValue().getParamValue("90100511", "7");
                     //是否以 "\" 结尾
                     long fileSize = 0;
