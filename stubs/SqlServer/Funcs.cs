@@ -19,11 +19,7 @@ public static class Funcs
         if (a == null || b == null) return null;
         if (a is string sa && b is string sb) return sa + sb;
         if (a is string da && IsNum(b) && Conv.Date(da) is DateTime d1 && da.Length >= 8 && da.Contains('-')) return Conv.DtText(d1.AddDays(Conv.Dbl(b).Value));
-        if (a is string || b is string)
-        {
-            try { return Arith(a, b, '+'); } catch (SqlError) { return Conv.Str(a) + Conv.Str(b); }
-        }
-        return Arith(a, b, '+');
+        return Arith(a, b, '+');   // a string beside a number converts to the number, as in SQL Server
     }
 
     public static object Arith(object a, object b, char op)

@@ -21,7 +21,7 @@ public sealed partial class Session
     {
         var cleanup = new List<string>();
         var t = Pass1(new List<Tok>(src), sc, cleanup);
-        Top(t); OffsetFetch(t); Aliases(t); DmlFix(t); ForXml(t);
+        Top(t); OffsetFetch(t); Aliases(t); DmlFix(t); ForXml(t); Compare(t, sc);
         t = Plus(t);
         var vars = t.Where(x => x.Kind == K.Var).Select(x => x.V).Distinct().ToList();
         Action clean = cleanup.Count == 0 ? null : () => { foreach (var n in cleanup) try { NonQuery("DROP TABLE IF EXISTS temp.\"" + n + "\""); } catch { } };
@@ -293,6 +293,32 @@ public sealed partial class Session
             o.Add(new Tok(K.Word, "SET")); o.AddRange(sets);
             if (froms.Count > 0) { o.Add(new Tok(K.Word, "FROM")); o.AddRange(froms); }
             for (int c = 0; c < conds.Count; c++) { o.Add(new Tok(K.Word, c == 0 ? "WHERE" : "AND")); o.Add(new Tok(K.Op, "(")); o.AddRange(conds[c]); o.Add(new Tok(K.Op, ")")); }
+        }
+    }
+
+    /// <summary>A comparison of a number with a string converts the string to the number's type (data type precedence).</summary>
+    static readonly HashSet<string> CmpOps = new() { "=", "<>", "!=", "<", ">", "<=", ">=" };
+    static readonly System.Text.RegularExpressions.Regex NumRx = new(@"^\s*[-+]?(\d+\.?\d*|\.\d+)\s*$");
+    void Compare(List<Tok> t, Scope sc)
+    {
+        string NumType(Tok x) => x.Kind == K.Num ? (x.V.Contains('.') ? "float" : "bigint")
+            : x.Kind != K.Var ? null : x.V is "@__rowcount" or "@__identity" or "@__trancount" or "@__errnum" ? "bigint"
+            : sc.Vars.TryGetValue(x.V, out var v) && v.Type != null && Typing.Map(v.Type)?.Kind is TK.Int or TK.Bit or TK.Dec or TK.Flt ? v.Type : null;
+        bool IsStr(Tok x) => x.Kind == K.Var && sc.Vars.TryGetValue(x.V, out var v) && v.Type != null && Typing.Map(v.Type)?.Kind == TK.Str;
+        for (int k = 1; k + 1 < t.Count; k++)
+        {
+            if (t[k].Kind != K.Op || !CmpOps.Contains(t[k].V)) continue;
+            for (int side = -1; side <= 1; side += 2)
+            {
+                var type = NumType(t[k - side]); var o = t[k + side]; if (type == null) continue;
+                if (o.Kind == K.Str && NumRx.IsMatch(o.V)) t[k + side] = new Tok(K.Num, o.V.Trim().TrimStart('+'));
+                else if (o.Kind == K.Str || IsStr(o))
+                {
+                    t.RemoveAt(k + side);
+                    t.InsertRange(side < 0 ? k - 1 : k + 1, new[] { new Tok(K.Word, "__convert"), new Tok(K.Op, "("), new Tok(K.Str, type), new Tok(K.Op, ","), o, new Tok(K.Op, ")") });
+                    if (side < 0) k += 5;
+                }
+            }
         }
     }
 

@@ -49,6 +49,7 @@ public sealed partial class Session
                     using var cmd = c.CreateCommand(); cmd.CommandText = "VACUUM INTO $p"; cmd.Parameters.AddWithValue("$p", full); cmd.ExecuteNonQuery();
                     return;
                 }
+            case "UPDATE": if (UpdateVars(t, sc)) return; break;
             case "GRANT": case "DENY": case "REVOKE": case "DBCC": case "CHECKPOINT": case "OPEN": case "CLOSE": case "DEALLOCATE": return;
             case "INSERT":
                 {
@@ -127,6 +128,34 @@ public sealed partial class Session
         var res = Query(q, sc, out _, FmtOnly);
         RowCount = res.Rows.Count;
         Out.Result(res); Out.Done(NoCount ? null : res.Rows.Count, true);
+    }
+
+    /// <summary>UPDATE ... SET @v = expr | @v = col = expr: the variables take the values reckoned on the (last) updated row as it was before the update.</summary>
+    bool UpdateVars(List<Tok> t, Scope sc)
+    {
+        int set = FindTop(t, 1, "SET"), end = t.Count; if (set < 0) return false;
+        foreach (var w in new[] { "FROM", "WHERE", "OUTPUT", "OPTION" }) { int f = FindTop(t, set, w); if (f > 0 && f < end) end = f; }
+        var keep = new List<Tok>(); var vars = new List<string>(); var sel = new List<Tok> { new(K.Word, "SELECT") };
+        foreach (var it in Args(t.GetRange(set + 1, end - set - 1), 0))
+        {
+            if (it.Count > 2 && it[0].Kind == K.Var && it[1].Op("="))
+            {
+                int j = 2; while (j < it.Count && (it[j].IsName || it[j].Op("."))) j++;
+                if (j > 2 && j < it.Count && it[j].Op("=")) { if (keep.Count > 0) keep.Add(new Tok(K.Op, ",")); keep.AddRange(it.Skip(2)); }   // @v = col = expr
+                else j = 1;
+                if (vars.Count > 0) sel.Add(new Tok(K.Op, ","));
+                sel.AddRange(it.Skip(j + 1)); vars.Add(it[0].V);
+            }
+            else { if (keep.Count > 0) keep.Add(new Tok(K.Op, ",")); keep.AddRange(it); }
+        }
+        if (vars.Count == 0) return false;
+        int from = FindTop(t, set, "FROM");
+        sel.Add(new Tok(K.Word, "FROM")); sel.AddRange(from > 0 ? t.Skip(from + 1) : t.GetRange(1, set - 1).Concat(t.Skip(end)));
+        var rs = Query(Rewrite(sel, sc), sc, out _);
+        if (keep.Count > 0) Sql(t.GetRange(0, set + 1).Concat(keep).Concat(t.Skip(end)).ToList(), sc);
+        else { RowCount = rs.Raw.Count; Out.Done(NoCount ? null : RowCount); }
+        if (rs.Raw.Count > 0) for (int k = 0; k < vars.Count; k++) Assign(sc, vars[k], "=", rs.Raw[^1][k]);
+        return true;
     }
 
     /// <summary>Creates a table from a SELECT's columns (keeping declared types), then fills it.</summary>

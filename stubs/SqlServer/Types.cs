@@ -41,7 +41,8 @@ public static class Conv
     }
     public static string DtText(DateTime d) => d.ToString(DtFmt, IC);
 
-    public static object Num(string s) => long.TryParse(s, NumberStyles.Integer, IC, out var l) ? l : double.Parse(s, IC);
+    public static object Num(string s) => long.TryParse(s, NumberStyles.Integer, IC, out var l) ? l : double.TryParse(s, NumberStyles.Float, IC, out var d) ? d
+        : throw new SqlError($"Conversion failed when converting the varchar value '{s}' to data type int.", 245);
 
     public static long? Long(object v) => v switch
     {
@@ -49,6 +50,7 @@ public static class Conv
         long l => l, int i => i, bool b => b ? 1 : 0,
         double d => (long)Math.Truncate(d), decimal m => (long)decimal.Truncate(m),
         string s when long.TryParse(s.Trim(), NumberStyles.Integer, IC, out var l2) => l2,
+        string s when s.Trim() == "" => 0,
         string s when double.TryParse(s.Trim(), NumberStyles.Float, IC, out var d2) => (long)d2,
         string s => throw new SqlError($"Conversion failed when converting the varchar value '{s}' to data type int.", 245),
         _ => Convert.ToInt64(v, IC),
@@ -253,7 +255,7 @@ public static class Typing
         if (bin) return ColType.Bin;
         if (dbl) return ColType.Flt8;
         if (lng) return big ? ColType.Int8 : ColType.Int4;
-        return ColType.Int4;
+        return rows.Count == 0 ? ColType.NStr : ColType.Int4;   // an empty result gives no evidence: text takes any value
     }
 
     /// <summary>A SQLite value as the CLR value of the column type (DBNull when it cannot convert).</summary>
