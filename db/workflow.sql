@@ -126,7 +126,7 @@ CREATE TABLE SR_Services (
     NWCode          varchar(20) NULL,
     ServiceState    int NOT NULL DEFAULT (0),  -- 0 待确认,1 已排单,2 已接单,3 已反馈,4 已作废,6 重新处理,7 已完成,8 已联系
     Content         nvarchar(2000) NULL,
-    businessstatus  varchar(2) NULL,   -- spelled as Progress.UpdateBusinessStatus looks it up in SysColumns (the stand-in compares names case-sensitively)
+    BusinessStatus  varchar(2) NULL,
     CloseFlag       char(1) NULL DEFAULT ('0')
 )
 GO

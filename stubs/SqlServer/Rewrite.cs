@@ -21,7 +21,7 @@ public sealed partial class Session
     {
         var cleanup = new List<string>();
         var t = Pass1(new List<Tok>(src), sc, cleanup);
-        Top(t); OffsetFetch(t); Aliases(t); DmlFix(t); ForXml(t); Compare(t, sc);
+        Top(t); OffsetFetch(t); Aliases(t); DmlFix(t); InsertIdent(t); ForXml(t); Compare(t, sc); DecText(t, sc);
         t = Plus(t);
         var vars = t.Where(x => x.Kind == K.Var).Select(x => x.V).Distinct().ToList();
         Action clean = cleanup.Count == 0 ? null : () => { foreach (var n in cleanup) try { NonQuery("DROP TABLE IF EXISTS temp.\"" + n + "\""); } catch { } };
@@ -307,6 +307,14 @@ public sealed partial class Session
         bool IsStr(Tok x) => x.Kind == K.Var && sc.Vars.TryGetValue(x.V, out var v) && v.Type != null && Typing.Map(v.Type)?.Kind == TK.Str;
         for (int k = 1; k + 1 < t.Count; k++)
         {
+            bool inList = t[k].Is("IN") && t[k + 1].Op("(") && !t[k + 2].Is("SELECT") && NumType(k > 1 && t[k - 1].Is("NOT") ? t[k - 2] : t[k - 1]) != null;
+            if (inList || t[k - 1].Is("CASE") && NumType(t[k]) != null && t[k + 1].Is("WHEN"))   // x IN ('0', '1'), CASE x WHEN '0'
+                for (int j = k + 2, d = 0, e = inList ? Match(t, k + 1) : t.Count - 1; j < e; j++)
+                {
+                    if (t[j].Is("CASE") || t[j].Op("(")) d++; else if ((t[j].Is("END") || t[j].Op(")")) && --d < 0) break;
+                    bool item = d == 0 && (inList ? (t[j - 1].Op("(") || t[j - 1].Op(",")) && (t[j + 1].Op(",") || t[j + 1].Op(")")) : t[j - 1].Is("WHEN") && t[j + 1].Is("THEN"));
+                    if (item && t[j].Kind == K.Str && NumRx.IsMatch(t[j].V)) t[j] = new Tok(K.Num, t[j].V.Trim().TrimStart('+'));
+                }
             if (t[k].Kind != K.Op || !CmpOps.Contains(t[k].V)) continue;
             for (int side = -1; side <= 1; side += 2)
             {
@@ -320,6 +328,54 @@ public sealed partial class Session
                 }
             }
         }
+    }
+
+    /// <summary>INSERT t SELECT/VALUES without a column list leaves out the IDENTITY column (the one INTEGER PRIMARY KEY), as SQL Server does.</summary>
+    void InsertIdent(List<Tok> t)
+    {
+        if (t.Count < 4 || !t[0].Is("INSERT") || !t[1].Is("INTO") || !(t[2].Kind is K.Word or K.QId or K.Temp)) return;
+        var (name, temp, nx) = Name(t, 2);
+        if (nx >= t.Count || !(t[nx].Is("SELECT") || t[nx].Is("VALUES"))) return;
+        var cols = new List<Tok>(); bool id = false;
+        using (var c = Conn.CreateCommand())
+        {
+            c.CommandText = $"PRAGMA {(temp ? "temp." : "")}table_info(\"{name.Replace("\"", "\"\"")}\")";
+            using var r = c.ExecuteReader();
+            while (r.Read()) if (r.GetString(2) == "INTEGER" && r.GetInt32(5) > 0) id = true; else { cols.Add(new Tok(K.Op, cols.Count == 0 ? "(" : ",")); cols.Add(new Tok(K.QId, r.GetString(1))); }
+        }
+        if (id && cols.Count > 0) t.InsertRange(nx, cols.Append(new Tok(K.Op, ")")));
+    }
+
+    /// <summary>CAST/CONVERT to text of a decimal column, variable or CAST keeps its declared scale (30.00): passed on as "type|scale".</summary>
+    void DecText(List<Tok> t, Scope sc)
+    {
+        for (int i = 0; i + 5 < t.Count; i++)
+        {
+            if (!(t[i].Is("__convert") && t[i + 2].Kind == K.Str && Typing.Map(t[i + 2].V)?.Kind == TK.Str && t[i + 3].Op(","))) continue;
+            int j = i + 4; Tok tbl = null; string type = null;
+            if (t[j].IsName && t[j + 1].Op(".")) { tbl = t[j]; j += 2; }
+            if (t[j].Is("__convert") && t[j + 2].Kind == K.Str && tbl == null) { type = t[j + 2].V; j = Match(t, j + 1); }
+            else if (t[j].Kind == K.Var && tbl == null) type = sc.Vars.TryGetValue(t[j].V, out var v) ? v.Type : null;
+            else if (t[j].IsName) type = ColumnType(t, tbl, t[j].V);
+            if (type == null || j + 1 >= t.Count || !(t[j + 1].Op(")") || t[j + 1].Op(","))) continue;
+            var ct = Typing.Map(type);
+            if (ct?.Kind == TK.Dec) t[i + 2] = new Tok(K.Str, t[i + 2].V + "|" + (type.Contains("money") ? 2 : ct.Scale));
+        }
+    }
+
+    /// <summary>The declared type of a column of one of the statement's tables (of the table or alias given).</summary>
+    string ColumnType(List<Tok> t, Tok tbl, string col)
+    {
+        var tables = tbl != null ? new[] { TableOfAlias(t, 0, tbl.V) ?? tbl }
+            : t.Where((x, k) => k > 0 && x.Kind is K.Word or K.QId or K.Temp && (t[k - 1].Is("FROM") || t[k - 1].Is("JOIN") || t[k - 1].Is("UPDATE"))).ToArray();
+        foreach (var x in tables)
+        {
+            if (!(x.Kind is K.Word or K.QId or K.Temp)) continue;
+            using var c = Conn.CreateCommand(); c.CommandText = "SELECT type FROM pragma_table_info($t) WHERE name = $c COLLATE NOCASE";
+            c.Parameters.AddWithValue("$t", x.V); c.Parameters.AddWithValue("$c", col);
+            if (c.ExecuteScalar() is string s) return s;
+        }
+        return null;
     }
 
     static bool IsClauseWord(Tok t) => t.Kind == K.Word && t.U is "INNER" or "LEFT" or "RIGHT" or "JOIN" or "WHERE" or "CROSS" or "FULL" or "ON" or "OUTER";

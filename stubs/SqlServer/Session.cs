@@ -70,7 +70,7 @@ public sealed partial class Session : IDisposable
 CREATE TABLE IF NOT EXISTS __procs(name TEXT PRIMARY KEY COLLATE NOCASE, kind TEXT, def TEXT);
 CREATE TABLE IF NOT EXISTS __ident(tbl TEXT COLLATE NOCASE, col TEXT COLLATE NOCASE, type TEXT, PRIMARY KEY(tbl, col));
 CREATE VIEW IF NOT EXISTS sysobjects AS
-  SELECT name, __hashid(name) AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type, 1 AS uid, '2000-01-01 00:00:00.000' AS crdate
+  SELECT name COLLATE NOCASE AS name, __hashid(name) AS id, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS xtype, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type, 1 AS uid, '2000-01-01 00:00:00.000' AS crdate
   FROM sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '\_\_%' ESCAPE '\'
   UNION ALL SELECT name, __hashid(name), kind, kind, 1, '2000-01-01 00:00:00.000' FROM __procs;
 CREATE VIEW IF NOT EXISTS sys_objects AS SELECT name, id AS object_id, type, 1 AS schema_id FROM sysobjects;
@@ -78,7 +78,7 @@ CREATE VIEW IF NOT EXISTS sys_tables AS SELECT name, id AS object_id, 1 AS schem
 CREATE VIEW IF NOT EXISTS sys_views AS SELECT name, id AS object_id FROM sysobjects WHERE xtype = 'V';
 CREATE VIEW IF NOT EXISTS sys_procedures AS SELECT name, id AS object_id FROM sysobjects WHERE xtype = 'P';
 CREATE VIEW IF NOT EXISTS information_schema_tables AS SELECT 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, CASE xtype WHEN 'U' THEN 'BASE TABLE' ELSE 'VIEW' END AS TABLE_TYPE FROM sysobjects WHERE xtype IN ('U','V');
-CREATE VIEW IF NOT EXISTS information_schema_columns AS SELECT 'dbo' AS TABLE_SCHEMA, m.name AS TABLE_NAME, p.name AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION, lower(p.type) AS DATA_TYPE, CASE p.""notnull"" WHEN 1 THEN 'NO' ELSE 'YES' END AS IS_NULLABLE
+CREATE VIEW IF NOT EXISTS information_schema_columns AS SELECT 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION, lower(p.type) AS DATA_TYPE, CASE p.""notnull"" WHEN 1 THEN 'NO' ELSE 'YES' END AS IS_NULLABLE
   FROM sqlite_master m, pragma_table_info(m.name) p WHERE m.type = 'table' AND m.name NOT LIKE '\_\_%' ESCAPE '\';
 CREATE VIEW IF NOT EXISTS systypes AS SELECT column1 AS name, column2 AS xtype, column3 AS length FROM (VALUES ('bigint',127,8),('int',56,4),('smallint',52,2),('tinyint',48,1),('bit',104,1),('decimal',106,17),('numeric',108,17),('money',60,8),('float',62,8),('real',59,4),('datetime',61,8),('smalldatetime',58,4),('date',40,3),('char',175,1),('varchar',167,1),('nchar',239,2),('nvarchar',231,2),('text',35,16),('ntext',99,16),('uniqueidentifier',36,16),('binary',173,1),('varbinary',165,1),('image',34,16),('sysname',231,256));
 CREATE VIEW IF NOT EXISTS syscolumns AS SELECT c.name, c.id, c.colid, c.colid AS colorder, t.xtype, t.xtype AS xusertype,

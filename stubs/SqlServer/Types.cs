@@ -81,6 +81,7 @@ public static class Conv
     {
         if (v is DBNull) v = null;
         if (type == null || v == null) return v;
+        int bar = type.IndexOf('|'), dp = bar > 0 ? int.Parse(type[(bar + 1)..]) : -1; if (bar > 0) type = type[..bar];   // "varchar|2": text of a decimal of scale 2
         var bt = Typing.Base(type);
         var args = type.Contains('(') ? type.Substring(type.IndexOf('(') + 1).TrimEnd(')').Split(',') : Array.Empty<string>();
         switch (bt)
@@ -104,7 +105,7 @@ public static class Conv
                 {
                     string s;
                     if (style >= 0 && v is string ds && Date(ds) is DateTime dd && Regex.IsMatch(ds, @"^\d{4}-\d\d-\d\d")) s = DateStyle(dd, style);
-                    else s = Str(v);
+                    else s = dp >= 0 && v is long or double or decimal ? Math.Round(Dec(v).Value, dp, MidpointRounding.AwayFromZero).ToString("F" + dp, IC) : Str(v);
                     int n = args.Length == 1 && int.TryParse(args[0], out var nn) && nn > 0 ? nn : (args.Length == 0 && bt is "char" or "varchar" or "nchar" or "nvarchar" ? 30 : int.MaxValue);
                     return s.Length > n ? s.Substring(0, n) : s;
                 }
