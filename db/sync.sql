@@ -82,9 +82,44 @@ CREATE TABLE CRM_OperatorHouse (
 )
 GO
 -- Customers and the charge data that Excel imports bring in (ImportBatchID)
+-- on the main DB pulled customers keep their partition (DBID) and partition ID (SubCustomerID); CustomerID = the CRM customer
 CREATE TABLE Wygl_Tenement_CustomerInfo (
     ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    CustomerName  nvarchar(200) NULL
+    CustomerName  nvarchar(200) NULL,
+    CustomerID    bigint NULL,
+    DBID          int NULL DEFAULT (1),
+    SubCustomerID bigint NULL DEFAULT (0)
+)
+GO
+CREATE TABLE Wygl_Tenement_IndividualInfo (
+    ID          bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CustomerID  bigint NOT NULL,
+    IDNumber    varchar(50) NULL
+)
+GO
+CREATE TABLE Wygl_Tenement_GroupInfo (
+    ID           bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CustomerID   bigint NOT NULL,
+    LegalPerson  nvarchar(200) NULL
+)
+GO
+CREATE TABLE CRM_CustomerBusiness (
+    ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CustomerID    bigint NOT NULL,
+    BusinessName  nvarchar(200) NULL
+)
+GO
+-- charge standards bound to a house, and the customers they bill
+CREATE TABLE Wygl_Charge_HouseChargeStandard (
+    ID                bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    HouseID           bigint NOT NULL,
+    ChargeStandardID  bigint NULL
+)
+GO
+CREATE TABLE Wygl_Charge_HouseChargeStandardCustomer (
+    ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    HouseChargeID bigint NOT NULL,
+    CustomerID    bigint NOT NULL
 )
 GO
 CREATE TABLE Wygl_Tenement_Sales (
@@ -324,6 +359,69 @@ BEGIN
     JOIN CRM_HouseInfo h ON h.DBID = @DBID AND h.SubHouseID = o.HouseID
     WHERE NOT EXISTS (SELECT 1 FROM CRM_OperatorHouse x WHERE x.OperatorCode = o.OperatorCode AND x.HouseID = h.ID)
     EXEC ('DROP TABLE CRM_OperatorHouse_Temp_' + CAST(@DBID AS varchar(20)))
+    RETURN 0
+END
+GO
+-- ON THE MAIN DB: take in the customers of one precinct of partition @DBID (the <Table>_Temp_<DBID> copies), with their
+-- individual/group details, businesses, and their owners' (Sales) and tenants' (RentMaster) links to the pulled houses
+CREATE PROCEDURE System_CustomerDataSyncFromSubServerByWeb
+    @DBID        nvarchar(max),
+    @UserID      bigint = 0,
+    @PrecinctID  bigint = 0
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @db int
+    SET @db = CAST(@DBID AS int)
+    CREATE TABLE #c (ID bigint, CustomerName nvarchar(200), CustomerID bigint)
+    EXEC ('INSERT INTO #c SELECT ID, CustomerName, CustomerID FROM Wygl_Tenement_CustomerInfo_Temp_' + @DBID)
+    CREATE TABLE #i (CustomerID bigint, IDNumber varchar(50))
+    EXEC ('INSERT INTO #i SELECT CustomerID, IDNumber FROM Wygl_Tenement_IndividualInfo_Temp_' + @DBID)
+    CREATE TABLE #g (CustomerID bigint, LegalPerson nvarchar(200))
+    EXEC ('INSERT INTO #g SELECT CustomerID, LegalPerson FROM Wygl_Tenement_GroupInfo_Temp_' + @DBID)
+    CREATE TABLE #b (CustomerID bigint, BusinessName nvarchar(200))
+    EXEC ('INSERT INTO #b SELECT CustomerID, BusinessName FROM CRM_CustomerBusiness_Temp_' + @DBID)
+    CREATE TABLE #s (HouseID bigint, CustomerID bigint, TenementStatus int)
+    EXEC ('INSERT INTO #s SELECT HouseID, CustomerID, TenementStatus FROM Wygl_Tenement_Sales_Temp_' + @DBID)
+    CREATE TABLE #m (HouseID bigint, RentCustomerID bigint, IsCeased int)
+    EXEC ('INSERT INTO #m SELECT HouseID, RentCustomerID, IsCeased FROM Wygl_Tenement_RentMaster_Temp_' + @DBID)
+
+    DELETE FROM Wygl_Tenement_IndividualInfo WHERE CustomerID IN (SELECT ID FROM Wygl_Tenement_CustomerInfo WHERE DBID = @db AND SubCustomerID IN (SELECT ID FROM #c))
+    DELETE FROM Wygl_Tenement_GroupInfo WHERE CustomerID IN (SELECT ID FROM Wygl_Tenement_CustomerInfo WHERE DBID = @db AND SubCustomerID IN (SELECT ID FROM #c))
+    DELETE FROM Wygl_Tenement_Sales WHERE HouseID IN (SELECT ID FROM CRM_HouseInfo WHERE DBID = @db AND SubHouseID IN (SELECT HouseID FROM #s))
+    DELETE FROM Wygl_Tenement_RentMaster WHERE HouseID IN (SELECT ID FROM CRM_HouseInfo WHERE DBID = @db AND SubHouseID IN (SELECT HouseID FROM #m))
+    DELETE FROM Wygl_Tenement_CustomerInfo WHERE DBID = @db AND SubCustomerID IN (SELECT ID FROM #c)
+    DELETE FROM CRM_CustomerBusiness WHERE CustomerID IN (SELECT CustomerID FROM #b)
+    INSERT INTO Wygl_Tenement_CustomerInfo (CustomerName, CustomerID, DBID, SubCustomerID) SELECT CustomerName, CustomerID, @db, ID FROM #c
+    INSERT INTO Wygl_Tenement_IndividualInfo (CustomerID, IDNumber)
+    SELECT c.ID, i.IDNumber FROM #i i JOIN Wygl_Tenement_CustomerInfo c ON c.DBID = @db AND c.SubCustomerID = i.CustomerID
+    INSERT INTO Wygl_Tenement_GroupInfo (CustomerID, LegalPerson)
+    SELECT c.ID, g.LegalPerson FROM #g g JOIN Wygl_Tenement_CustomerInfo c ON c.DBID = @db AND c.SubCustomerID = g.CustomerID
+    INSERT INTO CRM_CustomerBusiness (CustomerID, BusinessName) SELECT CustomerID, BusinessName FROM #b
+    INSERT INTO Wygl_Tenement_Sales (HouseID, CustomerID, TenementStatus)
+    SELECT h.ID, c.ID, s.TenementStatus FROM #s s JOIN CRM_HouseInfo h ON h.DBID = @db AND h.SubHouseID = s.HouseID
+    JOIN Wygl_Tenement_CustomerInfo c ON c.DBID = @db AND c.SubCustomerID = s.CustomerID
+    INSERT INTO Wygl_Tenement_RentMaster (HouseID, RentCustomerID, IsCeased)
+    SELECT h.ID, c.ID, m.IsCeased FROM #m m JOIN CRM_HouseInfo h ON h.DBID = @db AND h.SubHouseID = m.HouseID
+    JOIN Wygl_Tenement_CustomerInfo c ON c.DBID = @db AND c.SubCustomerID = m.RentCustomerID
+    RETURN 0
+END
+GO
+-- Call-centre staff (users of the role named 呼叫中心) get rights on every house of partition @DBID (run on the main DB),
+-- or, run on a partition (@DBID 0), on all its houses
+CREATE PROCEDURE System_CallCenterDataSyncFromSubServerByWeb
+    @DBID    nvarchar(max),
+    @UserID  bigint = 0
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @db int
+    SET @db = CAST(@DBID AS int)
+    INSERT INTO CRM_OperatorHouse (OperatorCode, HouseID, DBID, AncestorID)
+    SELECT DISTINCT u.UserID, h.ID, ISNULL(h.DBID, 1), h.AncestorID
+    FROM System_RoleUser u JOIN System_Roles r ON r.RoleID = u.RoleID AND r.RoleName = N'呼叫中心'
+    JOIN CRM_HouseInfo h ON (@db = 0 OR h.DBID = @db) AND ISNULL(h.IsDelete, 0) = 0
+    WHERE NOT EXISTS (SELECT 1 FROM CRM_OperatorHouse x WHERE x.OperatorCode = u.UserID AND x.HouseID = h.ID)
     RETURN 0
 END
 GO

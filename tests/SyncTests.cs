@@ -86,6 +86,25 @@ namespace BelleRia.Tests
         }
 
         [Fact]
+        public void J56_pulls_a_partitions_precincts_customers_and_call_centre_rights_in_one_run()
+        {
+            long p = Convert.ToInt64(Sql(3, "INSERT INTO CRM_HouseInfo (HouseName, ResKind) VALUES (N'三区花园', '1'); SELECT SCOPE_IDENTITY()"));
+            long h = Convert.ToInt64(Sql(3, "INSERT INTO CRM_HouseInfo (ParentID, HouseName, ResKind, AncestorID) VALUES (" + p + ", N'2栋', '5', '|0|" + p + "|'); SELECT SCOPE_IDENTITY()"));
+            long c = Convert.ToInt64(Sql(3, "INSERT INTO Wygl_Tenement_CustomerInfo (CustomerName) VALUES (N'三区业主'); SELECT SCOPE_IDENTITY()"));
+            Sql(3, "INSERT INTO Wygl_Tenement_Sales (HouseID, CustomerID) VALUES (" + h + ", " + c + "); INSERT INTO Wygl_Tenement_IndividualInfo (CustomerID, IDNumber) VALUES (" + c + ", '110')");
+            Sql(3, "UPDATE System_Configs SET PrecinctLastSyncDateTime = '2000-01-01'");   // due for its sync
+            Sql(1, "INSERT INTO System_Roles (RoleID, RoleName) VALUES (9956, N'呼叫中心'); INSERT INTO System_RoleUser (RoleID, UserID) VALUES (9956, 56)");
+
+            Assert.Equal(4, new DBDataSync().DateSyncFromAllSubServer(1));
+            long mc = Convert.ToInt64(Sql(1, "SELECT ID FROM Wygl_Tenement_CustomerInfo WHERE DBID = 3 AND CustomerName = N'三区业主'"));
+            long mh = Convert.ToInt64(Sql(1, "SELECT ID FROM CRM_HouseInfo WHERE DBID = 3 AND SubHouseID = " + h));
+            Assert.Equal(1L, Count(1, "Wygl_Tenement_Sales WHERE HouseID = " + mh + " AND CustomerID = " + mc));
+            Assert.Equal("110", Sql(1, "SELECT IDNumber FROM Wygl_Tenement_IndividualInfo WHERE CustomerID = " + mc));
+            Assert.Equal(1L, Count(1, "CRM_OperatorHouse WHERE OperatorCode = 56 AND HouseID = " + mh));
+            Assert.Equal("Stoped", Sql(1, "SELECT DataSyncState FROM System_Configs"));
+        }
+
+        [Fact]
         public void J57_registers_checks_and_clears_an_import_batch_on_a_partition()
         {
             SystemDataImport imp = new SystemDataImport();
