@@ -245,7 +245,7 @@ namespace BelleRia.Tests
 
             public void Dispose()
             {
-                foreach (Process p in started) try { p.Kill(); } catch (InvalidOperationException) { }
+                foreach (Process p in started) Process.Start("kill", p.Id.ToString()).WaitForExit(); // TERM: nginx then stops its workers too
             }
         }
     }
