@@ -203,14 +203,9 @@ CREATE PROCEDURE Proc_System_OperationCarLog_Query
 AS
 BEGIN
     SET NOCOUNT ON
-    DECLARE @from nvarchar(1000), @q nvarchar(max)
-    IF @pageNo < 1 SET @pageNo = 1
-    SET @from = ' FROM System_OperationLog A LEFT JOIN System_Users B ON A.UserID = B.UserID WHERE A.TypeID IS NOT NULL AND ' + @whereString
-    SET @q = 'SELECT COUNT(*)' + @from
-    EXEC (@q)
-    SET @q = 'SELECT A.*, B.UserName' + @from + ' ORDER BY A.OperatorDate DESC, A.ID DESC OFFSET '
-           + CAST((@pageNo - 1) * @pageSize AS varchar(20)) + ' ROWS FETCH NEXT ' + CAST(@pageSize AS varchar(20)) + ' ROWS ONLY'
-    EXEC (@q)
+    DECLARE @w varchar(900)
+    SET @w = 'A.TypeID IS NOT NULL AND ' + @whereString
+    EXEC Proc_System_OperationLog_Query @w, @pageSize, @pageNo
     RETURN 0
 END
 GO
