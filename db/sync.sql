@@ -35,6 +35,19 @@ CREATE TABLE System_DBMasterSlaveRelation (
     IsUse       int NULL DEFAULT (1)
 )
 GO
+-- Further master tables pushed to the partitions (J55 table codes 2050, 9010-9040); no code here reads their columns
+CREATE TABLE System_RoleSpecialTypeName (ID bigint IDENTITY(1,1) NOT NULL PRIMARY KEY, TypeName nvarchar(200) NULL)
+GO
+CREATE TABLE Wygl_Charge_ChargeItem_Class (ID bigint IDENTITY(1,1) NOT NULL PRIMARY KEY, ClassName nvarchar(200) NULL)
+GO
+CREATE TABLE Wygl_Charge_PrePaymentSetting (ID bigint IDENTITY(1,1) NOT NULL PRIMARY KEY, ChargeItemID bigint NULL)
+GO
+CREATE TABLE Wygl_Charge_BankQuota (ID bigint IDENTITY(1,1) NOT NULL PRIMARY KEY, BankName nvarchar(200) NULL, Quota decimal(18,2) NULL)
+GO
+CREATE TABLE SR_ServiceType (ID bigint IDENTITY(1,1) NOT NULL PRIMARY KEY, ServiceTypeName nvarchar(200) NULL)
+GO
+CREATE TABLE SH_MaterialClass (ID bigint IDENTITY(1,1) NOT NULL PRIMARY KEY, ClassName nvarchar(200) NULL)
+GO
 -- Precincts (项目) per partition: short name, payment config; Mingyuan projects; direct connection routes
 CREATE TABLE Wygl_System_SubPrecinctConfig (
     ID                 bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
@@ -240,7 +253,7 @@ BEGIN
         ('1040', 'System_UserPermission', 'UserID', 0), ('1050', 'System_Menu', 'ID', 1), ('2010', 'System_Roles', 'ID', 1),
         ('2020', 'System_RoleUser', 'ID', 1), ('2030', 'System_RoleRight', 'ID', 1), ('2040', 'System_RoleDesk', 'ID', 1),
         ('2050', 'System_RoleSpecialTypeName', 'ID', 1), ('2060', 'System_RoleSpecialValue', 'ID', 1), ('2070', 'System_RoleChargeItem', 'ID', 1),
-        ('2080', 'System_UserRoleRight', 'ID', 1), ('3010', 'UI_Page', 'ID', 1), ('3020', 'UI_Controls', 'ID', 1),
+        ('2080', 'System_UserRoleRight', 'ID', 1), ('3010', 'UI_Page', 'PageID', 1), ('3020', 'UI_Controls', 'ControlID', 1),
         ('3030', 'UI_ControlProperty', 'ID', 1), ('3040', 'UI_ControlRoleRights', 'ID', 1), ('9010', 'Wygl_Charge_ChargeItem', 'ID', 1),
         ('9010', 'Wygl_Charge_ChargeItem_Class', 'ID', 1), ('9011', 'Wygl_Charge_PrePaymentSetting', 'ID', 1), ('9012', 'Wygl_Charge_BankQuota', 'ID', 1),
         ('9030', 'SR_ServiceType', 'ID', 1), ('9040', 'SH_MaterialClass', 'ID', 1), ('-9999', 'Wygl_System_TaxSetting', 'ID', 1),

@@ -1,8 +1,12 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
 using BelleRia.Ado;
 using BelleRia.Base;
@@ -36,6 +40,11 @@ namespace BelleRia.Tests
             }
             for (int db = 1; db <= 3; db++)
                 Sql(1, "INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue, OrderID) VALUES (90100585, " + db + ", N'分区" + db + "', '" + PublicFuction.Encrypt(Conn[db]) + "', " + db + ")");
+            // routes (J59): an interface code and a page folder on partition 2, partition 3 as partition 2's read replica, a Mingyuan project on partition 3
+            Sql(1, "INSERT INTO System_DBAccessPageUrl (PageUrl, DBType, DBAccessID, isRead) VALUES ('SYS_Route_Test', 1, 2, 0), ('/Charge/', 1, 2, 1)");
+            Sql(1, "INSERT INTO System_DBMasterSlaveRelation (MasterDbId, SlaveDbId, DBType, IsUse) VALUES (2, 20, 1, 1)");
+            Sql(1, "INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (90100587, 20, N'分区2只读', '" + PublicFuction.Encrypt(Conn[3]) + "')");
+            Sql(1, "INSERT INTO Wygl_System_SubPrecinctDBAccess (DBAccessID, MingYuanProject) VALUES (3, 'MY01')");
         }
 
         static object Sql(int db, string sql)
@@ -54,10 +63,11 @@ namespace BelleRia.Tests
         {
             Sql(1, "INSERT INTO System_Department (DepartmentID, DepartmentName) VALUES ('9901', N'同步部门')");
             Sql(1, "INSERT INTO System_Users (UserID, Account, UserName, DepartmentID) VALUES (9901, 'sync', N'同步用户', 9901)");
+            Assert.Equal(0, new DBDataSync().DataSyncAllServer(1));   // every table (code 0), the failures counted
             for (int db = 2; db <= 3; db++)
             {
-                Assert.Equal(0, new DBDataSync().DataSyncOneServer(Conn[db], "1010,1020", 1).Code);
                 Assert.Equal(N(1, "System_Department"), N(db, "System_Department"));
+                Assert.Equal(N(1, "System_Menu"), N(db, "System_Menu"));
                 Assert.Equal("同步用户", Sql(db, "SELECT UserName FROM System_Users WHERE UserID = 9901"));
                 Assert.Equal("Stoped", Sql(db, "SELECT DataSyncState FROM System_Configs"));
             }
@@ -167,6 +177,58 @@ namespace BelleRia.Tests
         }
 
         [Fact]
+        public void J59_routes_server_packages_Mingyuan_calls_and_route_table_pages_to_a_partition_or_its_replica()
+        {
+            DBAccessPageUrl.IsUsingDBRoute = true;
+            try
+            {
+                TestSite.Post(1, "newseeserver.aspx", NwServerEncrypt("{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Route_Test\",\"SubDBConfigID\":\"2\"},\"Data\":{}}}"));
+                Assert.Equal(Conn[2], DBAccessPageUrl.GetConnectionString());
+                TestSite.Request(1, "http://localhost/service_hd.asmx/QueryCSBillData", "string=" + Uri.EscapeDataString("{\"project\":\"MY01\"}"));
+                Assert.Equal(Conn[3], DBAccessPageUrl.GetConnectionString());
+
+                TestSite.Request(1, "http://localhost/Charge/List.aspx").Session["DBAccessID"] = 2;
+                Assert.Equal(Conn[2], DBAccessPageUrl.GetConnectionString());
+                ReadSplitting(true);
+                Assert.Equal(Conn[3], DBAccessPageUrl.GetConnectionString());
+            }
+            finally
+            {
+                DBAccessPageUrl.IsUsingDBRoute = false;
+                ReadSplitting(false);
+            }
+        }
+
+        /// <summary>Switches read/write splitting (Web.config UsingReadDB and param 90100588/1) and restarts ReadRule, as a restart of the site would.</summary>
+        static void ReadSplitting(bool on)
+        {
+            Sql(1, "UPDATE System_ParamValue SET ParamValue = '" + (on ? 1 : 0) + "' WHERE ParamTypeID = 90100588 AND ParamValueID = 1");
+            ReadRule.WebUsingReadDB = on;
+            typeof(ReadRule).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>A server package as the apps send it: Rijndael (ECB) with the server's key, Base64.</summary>
+        static string NwServerEncrypt(string package)
+        {
+            using (RijndaelManaged r = new RijndaelManaged { Key = Encoding.UTF8.GetBytes(DBAccessPageUrl.GetServerConfig()), Mode = CipherMode.ECB, Padding = PaddingMode.PKCS7 })
+            {
+                byte[] plain = Encoding.UTF8.GetBytes(package);
+                return Uri.EscapeDataString(Convert.ToBase64String(r.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)));
+            }
+        }
+
+        [Fact]
+        public void J59_sends_archive_requests_and_server_packages_to_the_history_DB()
+        {
+            TestSite.Request(1, "http://localhost/default.aspx", "IsHistoryArchive=1");
+            Assert.Contains("Initial Catalog=BelleRia_History", DBAccessPageUrl.GetConnectionString());
+            TestSite.Post(1, "newseeserver.aspx", "{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Expression_Validate\"},\"Data\":{\"IsHistoryArchive\":\"1\"}}}");
+            Assert.Contains("Initial Catalog=BelleRia_History", DBAccessPageUrl.GetConnectionString());
+            TestSite.Post(1, "newseeserver.aspx", "{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Expression_Validate\"},\"Data\":{}}}");
+            Assert.Equal(Conn[1], DBAccessPageUrl.GetConnectionString());
+        }
+
+        [Fact]
         public void J60_lists_the_partitions_and_keeps_the_users_choice()
         {
             DBAccessPageUrl dbs = new DBAccessPageUrl();
@@ -183,6 +245,15 @@ namespace BelleRia.Tests
             DataTable dt = new DataTable();
             Assert.Equal(100, DataSource.Query("SELECT DBPartitionID FROM System_Configs", null, dt, "2,3").Code);
             Assert.Equal(new[] { "2:2", "3:3" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ":" + r["ObteLix_DbId"]).OrderBy(s => s).ToArray());
+
+            // the precincts chosen on a page ("PrecinctID_DBID") go each to its partition, with the one in Sys_SegmentId
+            TestSite.Request(1, "http://localhost/default.aspx", "Sys_SegmentId=3");
+            ParameterList pl = new ParameterList();
+            pl.addParameter("@PrecinctIDs", SqlDbType.VarChar, 0, "41_2,42_2");
+            IList<SegmentCommand> commands = SegmentCommandRule.Instance().CreateSegmentCommandList("SELECT DBPartitionID, @PrecinctIDs AS PrecinctIDs FROM System_Configs", pl, "@PrecinctIDs");
+            dt = new DataTable();
+            Assert.Equal(100, DataSource.Query(commands, dt).Code);
+            Assert.Equal(new[] { "2:41,42", "3:" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ":" + r["PrecinctIDs"]).OrderBy(s => s).ToArray());
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.SessionState;
 using BelleRia.Base;
 
@@ -27,12 +29,34 @@ namespace BelleRia.Tests
         public static HttpContext Request(long userID = 0, string url = "http://localhost/default.aspx", string query = "")
         {
             Output = new StringWriter();
-            HttpContext context = new HttpContext(new HttpRequest("", url, query), new HttpResponse(Output));
+            return Session(new HttpContext(new HttpRequest("", url, query), new HttpResponse(Output)), userID);
+        }
+
+        /// <summary>Starts a new POST request of page (under the site's root) carrying body.</summary>
+        public static HttpContext Post(long userID, string page, string body)
+        {
+            Output = new StringWriter();
+            return Session(new HttpContext(new PostRequest(page, body, Output)), userID);
+        }
+
+        static HttpContext Session(HttpContext context, long userID)
+        {
             SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             if (userID > 0) context.Session["UserID"] = userID;
             HttpContext.Current = context;
             return context;
+        }
+
+        class PostRequest : SimpleWorkerRequest
+        {
+            readonly byte[] body;
+
+            public PostRequest(string page, string body, TextWriter output) : base(page, "", output) { this.body = Encoding.UTF8.GetBytes(body); }
+            public override string GetHttpVerbName() { return "POST"; }
+            public override string GetKnownRequestHeader(int index) { return index == HeaderContentLength ? body.Length.ToString() : null; }
+            public override byte[] GetPreloadedEntityBody() { return body; }
+            public override bool IsEntireEntityBodyIsPreloaded() { return true; }
         }
     }
 }

@@ -34,6 +34,7 @@ namespace BelleRia.Base
                 {
                     fieldConnectionString = ReadSetting(settings, "ConnectionString");
                     adoConnectionString = ReadSetting(settings, "ADOConnectionString");
+                    historyConnectionString = ReadSetting(settings, "HistoryConnectionString");
                 }
                 else
                 {
