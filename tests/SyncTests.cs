@@ -115,6 +115,18 @@ namespace BelleRia.Tests
         }
 
         [Fact]
+        public void J56_run_on_a_partition_pushes_its_payment_settings_to_the_main_db()
+        {
+            Sql(1, "INSERT INTO Wygl_System_SubPrecinctConfig (PrecinctID, PrecinctShortName, SubConnConfigID, IsWappay) VALUES (77, 'WPAY', 2, 0)");
+            Sql(2, "INSERT INTO Wygl_System_SubPrecinctConfig (PrecinctID, PrecinctShortName, IsWappay) VALUES (77, 'WPAY', 1)");
+            Sql(2, "INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (90100585, 1, N'主库', '" + PublicFuction.Encrypt(Conn[1]) + "')");
+            SysConfig.ConnectionString = Conn[2];   // the program as deployed on partition 2
+            try { Assert.Equal(1, new DBDataSync().DateSyncFromAllSubServerByDBID(1)); }
+            finally { SysConfig.ConnectionString = Conn[1]; }
+            Assert.Equal(1L, Convert.ToInt64(Sql(1, "SELECT IsWappay FROM Wygl_System_SubPrecinctConfig WHERE PrecinctID = 77 AND SubConnConfigID = 2")));
+        }
+
+        [Fact]
         public void J57_registers_checks_and_clears_an_import_batch_on_a_partition()
         {
             SystemDataImport imp = new SystemDataImport();
@@ -218,7 +230,7 @@ namespace BelleRia.Tests
         }
 
         [Fact]
-        public void J59_sends_archive_requests_and_server_packages_to_the_history_DB()
+        public void J59_sends_archive_requests_to_the_history_DB_and_keeps_a_precincts_route_in_the_session()
         {
             TestSite.Request(1, "http://localhost/default.aspx", "IsHistoryArchive=1");
             Assert.Contains("Initial Catalog=BelleRia_History", DBAccessPageUrl.GetConnectionString());
@@ -226,6 +238,12 @@ namespace BelleRia.Tests
             Assert.Contains("Initial Catalog=BelleRia_History", DBAccessPageUrl.GetConnectionString());
             TestSite.Post(1, "newseeserver.aspx", "{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Expression_Validate\"},\"Data\":{}}}");
             Assert.Equal(Conn[1], DBAccessPageUrl.GetConnectionString());
+
+            // a precinct's own connection, kept in the session (CONN_ROUTE)
+            long route = Convert.ToInt64(Sql(1, "INSERT INTO Wygl_System_SubConnConfig (ConnString) VALUES ('" + Conn[2] + "'); SELECT SCOPE_IDENTITY()"));
+            Sql(1, "INSERT INTO Wygl_System_SubPrecinctConfig (PrecinctID, PrecinctShortName, SubConnConfigID) VALUES (32, 'SQHZ', " + route + ")");
+            Assert.True(DBAccessPageUrl.CONN_ROUTE.SetPrecinctConnString("SQHZ"));
+            Assert.Equal(Conn[2], DBAccessPageUrl.GetConnectionString());
         }
 
         [Fact]

@@ -1833,7 +1833,7 @@ left join system_users u WITH(NOLOCK) on up.userID = u.userID where u.LastUpdate
             }
             else if (tableName == "Wygl_System_SubPrecinctConfig")
             {
-                result = " select * from Wygl_System_SubPrecinctConfig WITH(NOLOCK) where PrecinctID=" + precinctID;
+                result = " select * from Wygl_System_SubPrecinctConfig WITH(NOLOCK)" + (precinctID == 0 ? "" : " where PrecinctID=" + precinctID);
             }
             else if (tableName.ToLower() == "sh_partyamaterial")
             {
