@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.RegularExpressions;
 using BelleRia.Ado;
 using BelleRia.Base;
@@ -194,7 +192,8 @@ namespace BelleRia.Tests
             DBAccessPageUrl.IsUsingDBRoute = true;
             try
             {
-                TestSite.Post(1, "newseeserver.aspx", NwServerEncrypt("{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Route_Test\",\"SubDBConfigID\":\"2\"},\"Data\":{}}}"));
+                // a server package as the apps send it: encrypted with the server key
+                TestSite.Post(1, "newseeserver.aspx", Uri.EscapeDataString(PublicFunction.AppEncrypt("{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Route_Test\",\"SubDBConfigID\":\"2\"},\"Data\":{}}}", DBAccessPageUrl.GetServerConfig())));
                 Assert.Equal(Conn[2], DBAccessPageUrl.GetConnectionString());
                 TestSite.Request(1, "http://localhost/service_hd.asmx/QueryCSBillData", "string=" + Uri.EscapeDataString("{\"project\":\"MY01\"}"));
                 Assert.Equal(Conn[3], DBAccessPageUrl.GetConnectionString());
@@ -217,16 +216,6 @@ namespace BelleRia.Tests
             Sql(1, "UPDATE System_ParamValue SET ParamValue = '" + (on ? 1 : 0) + "' WHERE ParamTypeID = 90100588 AND ParamValueID = 1");
             ReadRule.WebUsingReadDB = on;
             typeof(ReadRule).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        }
-
-        /// <summary>A server package as the apps send it: Rijndael (ECB) with the server's key, Base64.</summary>
-        static string NwServerEncrypt(string package)
-        {
-            using (RijndaelManaged r = new RijndaelManaged { Key = Encoding.UTF8.GetBytes(DBAccessPageUrl.GetServerConfig()), Mode = CipherMode.ECB, Padding = PaddingMode.PKCS7 })
-            {
-                byte[] plain = Encoding.UTF8.GetBytes(package);
-                return Uri.EscapeDataString(Convert.ToBase64String(r.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)));
-            }
         }
 
         [Fact]
