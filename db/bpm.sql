@@ -1,6 +1,7 @@
 -- The outside BPM engine's database (J51-J54), in SQL Server's own T-SQL (GO-separated).
 -- Its name is System_ParamValue 100801/2 = 'BPMDB' (db/workflow.sql): the code reaches these tables as "BPMDB..Table"
--- from the main database, or directly through AppSettings ConnectionString_BPM (BPMUtility.BPMDBConnectionString, DES-encrypted).
+-- from the main database, or directly through AppSettings ConnectionString_BPM (BPMUtility.BPMDBConnectionString, DES-encrypted),
+-- site/Server.config (GenNum, Matrix.BPMDB) or param 100801/3 (Matrix.BPMDB). The BPM forms GenNum numbers and its event log: db/services.sql.
 -- Only the columns the code reads or writes; the engine itself is not rebuilt.
 CREATE DATABASE BPMDB
 GO

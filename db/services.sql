@@ -17,7 +17,10 @@ GO
 INSERT INTO System_CodeRole (CodeTypeID, CodeTypeName, Prefix, Length, Postfix, BeginNo, CodeRole, LastGetCodeDate) VALUES ('10400502', N'用户编号', '', 6, '', 1001, '2', '2020-01-01')
 GO
 
--- BPM 单据编号 (GenNum; 连接串取站点目录 Server.config)
+-- 以下在 BPM 库 (BPMDB, 参数 100801/2; db/bpm.sql 建库)
+USE BPMDB
+GO
+-- BPM 单据编号 (GenNum; 连接串取站点目录 Server.config, 或 BPMDataSource)
 CREATE TABLE BPM_投诉处理单 (
     ID              bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
     WorkOrderID     varchar(20) NULL,
@@ -59,9 +62,7 @@ CREATE TABLE BPM_EventBusinessOpLog (
 )
 GO
 
--- 共享中心工单 (Eqb; BPM 库, 名称为参数 100801/2)
-USE BPMDB
-GO
+-- 共享中心工单 (Eqb)
 CREATE TABLE BPM_2_共享中心工单 (
     ID                  bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
     TaskID              int NULL,

@@ -328,6 +328,8 @@ GO
 -- ===== BPM, main-database side =====
 -- BPM 数据库名（BPMDBSetting.DBName）
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (100801, 2, N'BPM数据库名', 'BPMDB')
+-- BPM 库连接串（Matrix.BPMDB 读不到 Server.config 时用；DES 加密，同 Web.config 的 ConnectionString_BPM）
+INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (100801, 3, N'BPM数据库连接串', 'BQsgFpXEyuB8T8sjl4s65IBem5TGOp9PeLl0ZJyjJdUp6INxTNAY3w4AkCRbN0TSiTO80MMUAZkCyMtWzyLKRAPVkNq0iyClEHvj4vmyP8jWTrbukYUU+w==')
 GO
 
 -- 业务编码与 BPM 流程名的对应

@@ -71,6 +71,7 @@ namespace BelleRia.Tests
             System.Web.HttpContext refused = TestSite.Request(7102);                // removed from the role
             Assert.False(new Authorization("901010").Read);
             Assert.Equal("/noPower.aspx", refused.Response.RedirectLocation);
+            Assert.True(System.IO.File.Exists(TestDatabase.Root + "/site" + refused.Response.RedirectLocation));   // the page ships with the site
 
             TestSite.Request(1);
             Assert.Equal(100, new SystemRoles().Copy(Id("SELECT ID FROM System_Roles WHERE RoleID=" + role)).Code);

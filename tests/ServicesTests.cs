@@ -35,11 +35,10 @@ namespace BelleRia.Tests
         public void J68_work_orders_numbered_within_the_month()
         {
             TestSite.Request(1);
-            ServerConfig(0);
-            GenNum g = new GenNum();
+            GenNum g = new GenNum(true);
             Assert.Equal(Month + "000001", g.GetWorkOrderID());
-            Sql("INSERT INTO BPM_投诉处理单 (WorkOrderID, ServicesID, CustomerRoomID) VALUES ('" + g.GetWorkOrderID() + "', '" + GenNum.GetServicesID() + "', 5)");
-            Sql("INSERT INTO BPM_投诉处理单 (WorkOrderID, ServicesID, CreateDate) VALUES ('201001000041', '201001000041', '2010-01-05')");
+            Sql("INSERT INTO BPMDB..BPM_投诉处理单 (WorkOrderID, ServicesID, CustomerRoomID) VALUES ('" + g.GetWorkOrderID() + "', '" + GenNum.GetServicesID() + "', 5)");
+            Sql("INSERT INTO BPMDB..BPM_投诉处理单 (WorkOrderID, ServicesID, CreateDate) VALUES ('201001000041', '201001000041', '2010-01-05')");
             Assert.Equal(Month + "000002", g.GetWorkOrderID());
             Assert.Equal(Month + "000002", GenNum.GetServicesID());
             Assert.Equal("1", GenNum.GetComplaintsCountByHouseID("5"));
@@ -112,12 +111,12 @@ namespace BelleRia.Tests
         public void J73_task_events_reach_the_java_service_and_are_logged()
         {
             int port = StandIn("JavaEventService");
-            ServerConfig(port);
             TestSite.Request(1);
+            JavaServicePort(port);
             GenNum.EventPublicService("bpmEvent", "3001", "TaskApproved", "73", "5", "1");
             GenNum.EventPublicService("bpmEvent", "3001", "TaskApproved", "0", "5", "1");
             Assert.Contains("\"eventname\":\"TaskApproved\",\"stepid\":\"5\"", Get(port, "/events/73"));
-            DataTable dt = Query("SELECT HandleStatus, FailReason FROM BPM_EventBusinessOpLog WHERE EventName = 'TaskApproved' ORDER BY ID");
+            DataTable dt = Query("SELECT HandleStatus, FailReason FROM BPMDB..BPM_EventBusinessOpLog WHERE EventName = 'TaskApproved' ORDER BY ID");
             Assert.Equal("0", dt.Rows[0][0].ToString());
             Assert.Equal("1", dt.Rows[1][0].ToString());
             Assert.Contains("1002", dt.Rows[1][1].ToString());
@@ -148,12 +147,11 @@ namespace BelleRia.Tests
 
         static string Get(int port, string path) { using (WebClient w = new WebClient { Encoding = Encoding.UTF8 }) return w.DownloadString("http://127.0.0.1:" + port + path); }
 
-        /// <summary>The site's Server.config (GenNum) pointing at the test database and the Java service stand-in.</summary>
-        static void ServerConfig(int javaPort)
+        /// <summary>The site's Server.config (GenNum; the test run's copy) pointing at the Java service stand-in.</summary>
+        static void JavaServicePort(int javaPort)
         {
-            string site = File.ReadAllText(Path.Combine(TestDatabase.Root, "site", "Server.config"));
-            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server.config"),
-                site.Replace("127.0.0.1,14330", "127.0.0.1," + TestDatabase.Port).Replace(":8096/", ":" + javaPort + "/"));
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server.config");
+            File.WriteAllText(file, File.ReadAllText(file).Replace(":8096/", ":" + javaPort + "/"));
         }
 
         static readonly Hashtable started = new Hashtable();

@@ -202,6 +202,8 @@ namespace BelleRia.Tests
             BindData.BindProvince(null, new DropDownList(), null);
             Assert.DoesNotContain("系统警告", TestSite.Output.ToString());
             Assert.Contains("综合预收款", new ControlsHelper().GetComboPreChargeItem());
+            Assert.False(PublicFuction.CheckSession(TestSite.Request().Session["UserID"]));
+            Assert.True(System.IO.File.Exists(TestDatabase.Root + "/site" + System.Web.HttpContext.Current.Response.RedirectLocation));   // timeout.htm ships with the site
         }
     }
 }

@@ -5,13 +5,15 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using BelleRia.Base;
+using BelleRia.BPMWorkFlow;
 
 namespace BelleRia.Tests
 {
     /// <summary>
     /// Starts the SQL Server stand-in (stubs/SqlServer) once per test run, on a free port with a fresh data folder
-    /// loaded from db/*.sql, and points the program's connection string (SysConfig) at it.
+    /// loaded from db/*.sql, and points the program at it with the settings that ship in site/.
     /// </summary>
     public static class TestDatabase
     {
@@ -45,9 +47,18 @@ namespace BelleRia.Tests
                 if (line == null) throw new Exception("SQL Server stand-in did not start: " + server.StandardError.ReadToEnd());
                 server.ErrorDataReceived += (s, e) => { };
                 server.BeginErrorReadLine();
-                ConnectionString = "Data Source=127.0.0.1," + Port + ";Initial Catalog=BelleRia;User ID=sa;Password=sa;Encrypt=false";
+                // the settings that ship in site/, on the test port: the main and the BPM connection strings of Web.config, Server.config (GenNum, Matrix.BPMDB)
+                string site = Path.Combine(Root, "site"), web = File.ReadAllText(Path.Combine(site, "Web.config"));
+                ConnectionString = OnTestPort(Regex.Match(web, "\"ConnectionString\" value=\"([^\"]*)").Groups[1].Value);
                 SysConfig.ConnectionString = ConnectionString;
+                BPMUtility.BPMDBConnectionString = OnTestPort(PublicFuction.Decrypt(Regex.Match(web, "\"ConnectionString_BPM\" value=\"([^\"]*)").Groups[1].Value));
+                File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server.config"), OnTestPort(File.ReadAllText(Path.Combine(site, "Server.config"))));
             }
+        }
+
+        private static string OnTestPort(string setting)
+        {
+            return setting.Replace("127.0.0.1,14330", "127.0.0.1," + Port);
         }
 
         private static void Run(string file, string args)

@@ -102,9 +102,6 @@ namespace BelleRia.Tests
         static int[] Task()
         {
             TestSite.Request(9501);
-            BPMUtility.BPMDBConnectionString = TestDatabase.ConnectionString.Replace("Catalog=BelleRia", "Catalog=BPMDB");
-            File.WriteAllText("Server.config", "<configuration><application><database><Server>127.0.0.1," + TestDatabase.Port
-                + "</Server><Database>BPMDB</Database><Uid>sa</Uid><Password>sa</Password></database></application></configuration>");
             Assert.Equal(100, BPMDataSource.Execute("INSERT INTO BPMInstTasks (ProcessName, State) VALUES (N'报销', 'Running') DECLARE @t int SET @t = SCOPE_IDENTITY()"
                 + " INSERT INTO BPMInstProcSteps (TaskID, NodeName, OwnerAccount, HandlerAccount, FinishAt, Comments) VALUES (@t, N'发起', 'bpm1', 'bpm1', GETDATE(), ''),"
                 + " (@t, N'部门审批', 'bpm2', 'bpm2', GETDATE(), N'同意原文意见'), (@t, N'财务复核', 'bpm3', NULL, NULL, NULL)"
@@ -128,6 +125,7 @@ namespace BelleRia.Tests
             Assert.Equal("总部>财务部", BPMUserDepartmentManager.GetHistoryDepartmentName("bpm2", "", t[2], 0, DateTime.Now));
             Assert.True(GenNum.JudgeAutoAudit(t[0], "部门审批,财务复核", "财务复核", "同意原文意见"));
             Assert.False(GenNum.JudgeAutoAudit(t[0], "部门审批,财务复核", "财务复核", "请补充发票"));
+            Assert.True(GenNum.JudgeAutoAuditSpecial(t[0], "部门审批,参与评审部门意见", "参与评审部门意见", ""));   // 参与评审可不写意见
         }
 
         [Fact]
