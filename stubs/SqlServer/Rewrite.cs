@@ -46,6 +46,7 @@ public sealed partial class Session
                     if (x.V == "!>") { o.Add(new Tok(K.Op, "<=")); continue; }
                     o.Add(x); continue;
                 case K.Word: case K.QId:
+                    if (x.Kind == K.Word && sc.Tables.TryGetValue(x.V.ToLowerInvariant(), out var tt) && !(o.Count > 0 && o[^1].Op("."))) { o.Add(new Tok(K.Temp, tt)); continue; }   // a trigger's inserted/deleted
                     break;
                 default: o.Add(x); continue;
             }

@@ -54,6 +54,7 @@ public sealed partial class Session : IDisposable
         Db = db; LoginDb ??= db;
         NonQuery("PRAGMA busy_timeout=30000");
         RegisterFunctions();
+        InstallTriggers();
     }
 
     static readonly object ensureLock = new();
@@ -100,7 +101,7 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
         if (TranCount > 0) { try { NonQuery("ROLLBACK"); } catch { } TranCount = 0; }
         NoCount = FmtOnly = false; RowLimit = 0; savepoints.Clear();
         if (!string.Equals(Db, LoginDb, StringComparison.OrdinalIgnoreCase)) { Open(LoginDb); return; }
-        foreach (var n in Column("SELECT name FROM sqlite_temp_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%'")) NonQuery("DROP TABLE IF EXISTS temp.\"" + n + "\"");
+        foreach (var n in Column("SELECT name FROM sqlite_temp_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE '\\_\\_trg%' ESCAPE '\\'")) NonQuery("DROP TABLE IF EXISTS temp.\"" + n + "\"");
         TempIdent.Clear();
     }
 

@@ -66,16 +66,17 @@ public sealed partial class Session
                                 var ins = t.GetRange(0, ex).Concat(new[] { new Tok(K.Word, "VALUES"), new Tok(K.Op, "(") }).Concat(vals).Append(new Tok(K.Op, ")")).ToList();
                                 Query(Rewrite(ins, sc), sc, out _); n++;
                             }
-                        RowCount = n; Out.Done(NoCount ? null : n); return;
+                        RowCount = n; FireTriggers(w); Out.Done(NoCount ? null : n); return;
                     }
                     break;
                 }
         }
         var q = Rewrite(t, sc);
         var res = Query(q, sc, out var aff);
-        if (res != null) { RowCount = res.Rows.Count; Out.Result(res); Out.Done(NoCount ? null : res.Rows.Count, true); return; }
+        if (res != null) { RowCount = res.Rows.Count; FireTriggers(w); Out.Result(res); Out.Done(NoCount ? null : res.Rows.Count, true); return; }
         RowCount = aff;
         if (w == "INSERT" && aff > 0) Identity = LastId();
+        FireTriggers(w);
         Out.Done(NoCount || w is not ("INSERT" or "UPDATE" or "DELETE" or "WITH" or "MERGE") ? null : aff);
     }
 
@@ -294,11 +295,11 @@ public sealed partial class Session
                     if (!ifExists && Column($"SELECT name FROM {(temp ? "sqlite_temp_master" : "sqlite_master")} WHERE type='table' AND name='{name.Replace("'", "''")}' COLLATE NOCASE").Count == 0)
                         throw new SqlError($"Cannot drop the table '{name}', because it does not exist or you do not have permission.", 3701);
                     NonQuery("DROP TABLE IF EXISTS " + Q(name, temp));
-                    if (!temp) NonQuery($"DELETE FROM __ident WHERE tbl = '{name.Replace("'", "''")}'");
+                    if (!temp) { NonQuery($"DELETE FROM __ident WHERE tbl = '{name.Replace("'", "''")}'"); DropTriggersOf(name); }
                     break;
                 case "VIEW": NonQuery("DROP VIEW IF EXISTS " + Q(name, false)); break;
                 case "PROC": case "PROCEDURE": case "FUNCTION": case "TRIGGER":
-                    NonQuery($"DELETE FROM __procs WHERE name = '{name.Replace("'", "''")}'"); break;
+                    NonQuery($"DELETE FROM __procs WHERE name = '{name.Replace("'", "''")}'"); if (what == "TRIGGER") InstallTriggers(); break;
                 case "INDEX":
                     if (i < t.Count && t[i].Is("ON")) { var (tb, _, n2) = Name(t, i + 1); i = n2; NonQuery($"DROP INDEX IF EXISTS \"{tb}_{name}\""); }
                     else NonQuery($"DELETE FROM sqlite_master WHERE 0"); // DROP INDEX t.ix: name is the index
@@ -325,6 +326,7 @@ public sealed partial class Session
             try { NonQuery($"ALTER TABLE {Q(name, temp)} ADD COLUMN {coldef}"); }
             catch (SqliteException e) when (e.Message.Contains("default")) { Rebuild(name, temp, coldef); }
         }
+        if (!temp) InstallTriggers();   // the rows of its triggers take the new columns too
     }
 
     /// <summary>Adds a column SQLite cannot add in place (e.g. DEFAULT GETDATE()): rebuilds the table with it.</summary>
@@ -360,16 +362,17 @@ public sealed partial class Session
             NonQuery("CREATE VIEW \"" + name + "\" AS " + Rewrite(t.GetRange(asIdx + 1, t.Count - asIdx - 1), new Scope()).Text);
             return;
         }
-        if (kind == "TRIGGER") return;
-        var r = ParseRoutine(text);
+        var r = kind == "TRIGGER" ? null : ParseRoutine(text);
+        if (r == null) ParseTrigger(text);
         using (var c = Conn.CreateCommand())
         {
             c.CommandText = "INSERT OR REPLACE INTO __procs(name, kind, def) VALUES ($n, $k, $d)";
-            c.Parameters.AddWithValue("$n", name); c.Parameters.AddWithValue("$k", r.Kind); c.Parameters.AddWithValue("$d", text);
+            c.Parameters.AddWithValue("$n", name); c.Parameters.AddWithValue("$k", r?.Kind ?? "TR"); c.Parameters.AddWithValue("$d", text);
             c.ExecuteNonQuery();
         }
         routinesCache = null;
-        if (r.Kind == "FN") RegisterUdf(name, r);
+        if (r == null) InstallTriggers();
+        else if (r.Kind == "FN") RegisterUdf(name, r);
     }
 
     public static Routine ParseRoutine(string text) => parsed.GetOrAdd(text, tx =>
@@ -424,7 +427,7 @@ public sealed partial class Session
         if (routinesCache == null)
         {
             var d = new Dictionary<string, Routine>(StringComparer.OrdinalIgnoreCase);
-            using var c = Conn.CreateCommand(); c.CommandText = "SELECT name, def FROM __procs";
+            using var c = Conn.CreateCommand(); c.CommandText = "SELECT name, def FROM __procs WHERE kind <> 'TR'";
             using var r = c.ExecuteReader();
             while (r.Read()) d[r.GetString(0)] = ParseRoutine(r.GetString(1));
             routinesCache = d;
