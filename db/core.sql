@@ -41,6 +41,13 @@ CREATE TABLE System_ParamValue (
 GO
 CREATE INDEX IX_System_ParamValue_Type ON System_ParamValue (ParamTypeID, ParamValueID)
 GO
+-- employees' certificates, by certificate name (a 10400537 value) and type (its father type): SystemParamValue.findIsUsed
+CREATE TABLE HR_Certificate (
+    ID               bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CertificateName  bigint NULL,
+    CertificateType  varchar(100) NULL
+)
+GO
 
 -- Operation log (SystemOperationLog)
 CREATE TABLE System_OperationLog (

@@ -10,3 +10,8 @@ CREATE TABLE System_Expression_FieldConfig (
     Remark          nvarchar(500) NULL
 )
 GO
+-- the fields of the staff module: columns of System_Users, so that a formula of them passes SYS_Expression_Validate
+INSERT INTO System_Expression_FieldConfig (ModuleName, TableName, FieldName, ExpressionText, OrderID) VALUES
+ (N'人事', 'System_Users', 'GradeLevel', N'职级', 1),
+ (N'人事', 'System_Users', 'DisCountQuota', N'优惠额度', 2)
+GO

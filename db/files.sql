@@ -281,11 +281,11 @@ INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamV
 GO
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (10403008, 1, N'课程附件存文件服务', '0')
 GO
-INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (10000101, 1, N'O2O同步', '0')
+INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (10000101, 1, N'O2O同步', '1')
 GO
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (10000101, 2, N'O2O地址', 'http://127.0.0.1:8094/O2O')
 GO
-INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (10000101, 3, N'ESB地址(空=不推送)', '')
+INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (10000101, 3, N'ESB地址(空=不推送)', 'http://127.0.0.1:8094/ESB')
 GO
 INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) VALUES (10000102, 2, N'物业接口地址', 'http://127.0.0.1:8095')
 GO

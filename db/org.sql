@@ -176,6 +176,17 @@ CREATE TABLE System_RolesPost (
     CreateUserID  bigint NULL
 )
 GO
+-- a deleted role's rights, members, posts and managers go with it (SystemRoles.delete deletes only the role; the next role takes its RoleID)
+CREATE TRIGGER System_Roles_Delete ON System_Roles AFTER DELETE
+AS
+BEGIN
+    SET NOCOUNT ON
+    DELETE FROM System_RoleRight WHERE RoleID IN (SELECT RoleID FROM deleted)
+    DELETE FROM System_RoleUser WHERE RoleID IN (SELECT RoleID FROM deleted)
+    DELETE FROM System_RolesPost WHERE RoleID IN (SELECT RoleID FROM deleted)
+    DELETE FROM System_RoleManager WHERE RoleID IN (SELECT RoleID FROM deleted)
+END
+GO
 CREATE TABLE System_RoleSpecialValue (
     ID         bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
     RoleID     bigint NOT NULL,
@@ -508,6 +519,18 @@ BEGIN
     WHERE AncestorID LIKE @oldAnc + '%'
     SELECT 100 AS NS_Code, N'保存成功' AS NS_Msg
     RETURN 100
+END
+GO
+-- a department added without its tree fields (SystemDepartment.add) takes them from its father as System_Department_Save gives them
+CREATE TRIGGER System_Department_Tree ON System_Department AFTER INSERT
+AS
+BEGIN
+    SET NOCOUNT ON
+    UPDATE D SET AncestorID = ISNULL(F.AncestorID + F.DepartmentID + '|', '|'), AncestorName = ISNULL(F.AncestorName + '>', '') + D.DepartmentName,
+        Layer = ISNULL(F.Layer, 0) + 1, OrderStr = ISNULL(F.OrderStr, '') + RIGHT('000' + CAST(ISNULL(D.OrderID, 0) AS varchar(10)), 3)
+    FROM System_Department D INNER JOIN inserted I ON I.ID = D.ID
+    LEFT JOIN System_Department F ON F.DepartmentID = D.FatherDepartmentID
+    WHERE ISNULL(D.AncestorName, '') = '' AND ISNULL(D.OrderStr, '') = ''
 END
 GO
 -- enable (1) or disable (0) a department; disabling takes its subtree with it

@@ -69,6 +69,17 @@ CREATE TABLE Wygl_System_SubConnConfig (
     ConnString  nvarchar(1000) NULL
 )
 GO
+-- Companies routed to their own database (DBAccessPageUrl.GetPowerDBList / GetRouteDBList)
+CREATE TABLE System_Route_DBConfig (
+    ID  int IDENTITY(1,1) NOT NULL PRIMARY KEY
+)
+GO
+CREATE TABLE System_Route_Company (
+    ID               int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    CompanyID        varchar(50) NOT NULL,
+    SubConnConfigID  int NOT NULL
+)
+GO
 -- Houses (CRM_HouseInfo, db/settings.sql): on the main DB pulled houses keep their partition (DBID) and partition ID (SubHouseID)
 CREATE TABLE CRM_RoomInfo (
     ID          bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
@@ -229,6 +240,12 @@ CREATE TABLE System_DataImportCheck (
     OperUserID      bigint NULL,
     CheckDate       datetime NULL DEFAULT (getdate()),
     LastImportDate  datetime NULL
+)
+GO
+-- the sheet of an HR import, checked for people already on file (SystemDataImport.IsRepeatUsers)
+CREATE TABLE 人事数据样表 (
+    姓名        nvarchar(100) NULL,
+    身份证号码  nvarchar(200) NULL
 )
 GO
 INSERT INTO System_ParamType (ParamTypeID, ParamTypeName) VALUES (90100585, N'分区数据库')
@@ -555,6 +572,15 @@ BEGIN
 END
 GO
 
+-- a house and every house under it (SystemDataClear.GetHouseInfo / GetDepositInfo)
+CREATE FUNCTION dbo.F_House_GetChildrenID(@HouseID bigint)
+RETURNS @t TABLE (id bigint)
+AS
+BEGIN
+    INSERT @t SELECT ID FROM CRM_HouseInfo WHERE ID = @HouseID OR AncestorID LIKE '%|' + CAST(@HouseID AS varchar(20)) + '|%'
+    RETURN
+END
+GO
 -- Clean-up of imported charge data (SystemDataClear): @ChargeType 1 receivables, 2 prepayments; [0] the page, [1] the total
 CREATE PROCEDURE System_DataClear_GetImportData
     @ChargeType  int,

@@ -44,6 +44,30 @@ namespace BelleRia.Tests
         }
 
         [Fact]
+        public void J07_added_department_takes_its_tree_fields_from_its_father()
+        {
+            TestSite.Request(1);
+            Assert.Equal(100, Dep(0, "74", "1"));
+            Assert.Equal(100, new SystemDepartment().add("75", "D75", "74", null, null, null, null, "2", null, null));
+            DataRow d75 = new SystemDepartment().findDepName("75").Rows[0];
+            Assert.Equal("|1|74|3总部>D74>D75001000002", d75["AncestorID"] + d75["Layer"].ToString() + d75["AncestorName"] + d75["OrderStr"]);
+            Assert.Equal("74", new DepartmentTree1().findParentById("75").DepartmentId);
+        }
+
+        [Fact]
+        public void J09_deleted_role_takes_its_rights_members_posts_and_managers_along()
+        {
+            TestSite.Request(1);
+            long role = Role("Gone");
+            Sql("INSERT INTO System_RoleRight (RoleID, MenuID, MenuRight) VALUES (" + role + ", '9010', '11111') INSERT INTO System_RoleUser (RoleID, UserID) VALUES (" + role + ", 1) "
+                + "INSERT INTO System_RolesPost (RoleID, PostID) VALUES (" + role + ", '2') INSERT INTO System_RoleManager (RoleID, UserID) VALUES (" + role + ", 1)");
+            Assert.Equal(100, new SystemRoles().delete(Id("SELECT ID FROM System_Roles WHERE RoleID=" + role)));
+            Assert.Equal(role, Role("Next"));                                         // the next role takes the same RoleID
+            Assert.Empty(Rows("SELECT RoleID FROM System_RoleRight WHERE RoleID=" + role + " UNION ALL SELECT RoleID FROM System_RoleUser WHERE RoleID=" + role
+                + " UNION ALL SELECT RoleID FROM System_RolesPost WHERE RoleID=" + role + " UNION ALL SELECT RoleID FROM System_RoleManager WHERE RoleID=" + role).Rows);
+        }
+
+        [Fact]
         public void J09_J10_J11_J12_role_with_menu_rights_and_members()
         {
             TestSite.Request(1);

@@ -50,7 +50,7 @@ namespace BelleRia.Tests
         {
             int port = StandIn("O2OServer");
             HttpContextSession(TestSite.Request(1));
-            Sql("UPDATE System_ParamValue SET ParamValue = CASE ParamValueID WHEN 1 THEN '1' WHEN 2 THEN 'http://127.0.0.1:" + port + "/O2O' ELSE 'http://127.0.0.1:" + port + "/ESB' END WHERE ParamTypeID = 10000101");
+            Sql("UPDATE System_ParamValue SET ParamValue = REPLACE(ParamValue, ':8094/', ':" + port + "/') WHERE ParamTypeID = 10000101");   // the shipped push, to this run's stand-in
             try
             {
                 Sql("INSERT INTO SR_Services (ServicesID, NWCode, ServiceState, Content) VALUES ('S69', '2520', 2, N'漏水')");
@@ -65,7 +65,7 @@ namespace BelleRia.Tests
                 Sql("UPDATE SR_Services SET ServiceState = 7 WHERE ID = " + id);
                 Assert.Contains("O2O接口同步错误", Assert.Throws<Exception>(() => new Progress().SendOrderStatus(id)).Message);
             }
-            finally { Sql("UPDATE System_ParamValue SET ParamValue = '0' WHERE ParamTypeID = 10000101 AND ParamValueID = 1"); }
+            finally { Sql("UPDATE System_ParamValue SET ParamValue = REPLACE(ParamValue, ':" + port + "/', ':8094/') WHERE ParamTypeID = 10000101"); }
         }
 
         [Fact]

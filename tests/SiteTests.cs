@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -28,14 +27,9 @@ namespace BelleRia.Tests
         [Fact]
         public void J82_server_API_validates_expressions_and_lists_fields()
         {
-            using (SqlConnection c = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=BelleRia;User ID=sa;Password=sa;Encrypt=false"))
-            {
-                c.Open();
-                new SqlCommand("INSERT INTO System_Expression_FieldConfig (ModuleName, FieldName, ExpressionText, OrderID) VALUES ('工资', 'BaseSalary', '基本工资', 1)", c).ExecuteNonQuery();
-            }
-            Assert.Contains("\"NWRespCode\":\"0000\"", Post("SYS_Expression_Validate", "{\"ExpressionText\":\"1+2\"}"));
+            Assert.Contains("\"NWRespCode\":\"0000\"", Post("SYS_Expression_Validate", "{\"ExpressionText\":\"GradeLevel*2+DisCountQuota\"}"));
             Assert.DoesNotContain("\"NWRespCode\":\"0000\"", Post("SYS_Expression_Validate", "{\"ExpressionText\":\"1+\"}"));
-            Assert.Contains("基本工资", Post("SYS_Expression_getBusinessField", "{\"ModuleName\":\"工资\"}"));
+            Assert.Contains("职级", Post("SYS_Expression_getBusinessField", "{\"ModuleName\":\"人事\"}"));   // the shipped fields
         }
 
         private static string Post(string code, string data)
