@@ -154,8 +154,12 @@ CREATE TABLE HR_Recruitting_Entrant (
 )
 GO
 CREATE TABLE BCRM_Legal_Unit (
-    ID    bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    Name  nvarchar(200) NULL
+    ID          bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Name        nvarchar(200) NULL,
+    City        varchar(50) NULL,
+    CityName    nvarchar(100) NULL,
+    RegAddress  nvarchar(500) NULL,
+    IsValid     int NULL DEFAULT (1)
 )
 GO
 CREATE TABLE HR_Contract_Sign (

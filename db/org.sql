@@ -32,6 +32,7 @@ CREATE TABLE System_Department (
     IsDelete            int NULL DEFAULT (0),
     WorkEndDate         datetime NULL,
     SalaryDepartmentID  varchar(50) NULL,   -- Eqb.GetJoinRecord (J70)
+    SalaryDepartmentName nvarchar(200) NULL,
     Address             nvarchar(500) NULL,
     LegalUnitId         bigint NULL,
     ManagerUserID       bigint NULL,
@@ -338,6 +339,7 @@ CREATE TABLE System_PostBusiness (
     PostName        nvarchar(200) NULL,
     GroupsTypeID    varchar(50) NULL,
     BelongSystemID  varchar(50) NULL,
+    TypeID          varchar(50) NULL,
     State           int NULL DEFAULT (0),
     OrderID         int NULL DEFAULT (0)
 )

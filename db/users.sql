@@ -55,7 +55,23 @@ CREATE TABLE System_Users (
     County                varchar(20) NULL,
     bankState             varchar(20) NULL,
     bankCity              varchar(20) NULL,
-    CreateTime            datetime NULL DEFAULT (getdate())
+    CreateTime            datetime NULL DEFAULT (getdate()),
+    -- 人事表单 (SystemUsers.addInfo, upInfo, QuerySmart)
+    StrongSuit nvarchar(500) NULL, Married varchar(20) NULL, HomePlace nvarchar(200) NULL, Polity varchar(20) NULL, Blood varchar(20) NULL,
+    Health nvarchar(100) NULL, TeachDutyClass varchar(50) NULL, BankType varchar(50) NULL, BankCode varchar(100) NULL, IsVeteran int NULL,
+    FixedPers decimal(18,2) NULL, FixSalaryDate datetime NULL, AssuranceInfo nvarchar(500) NULL, UrgencyContractPer nvarchar(100) NULL,
+    UrgencyContractPhone varchar(100) NULL, PublicCatsh varchar(100) NULL, PrivadeCash varchar(100) NULL, ChineseDate varchar(50) NULL,
+    GroupsType varchar(50) NULL, BelongSystem varchar(500) NULL, UserType varchar(50) NULL, WorkCompany nvarchar(200) NULL,
+    JoinPartyDate datetime NULL, JoinWorkDate datetime NULL, IsPolity int NULL, IsCrime int NULL, DisHistory nvarchar(2000) NULL,
+    SocialBase nvarchar(200) NULL, Archives nvarchar(200) NULL, School nvarchar(200) NULL, ResidenceType varchar(50) NULL,
+    TempLiveNo varchar(100) NULL, HomeAddressCode varchar(50) NULL, Nation varchar(50) NULL, Speciality nvarchar(500) NULL,
+    HelpLiveNo varchar(100) NULL, NowPlaceAddressCode varchar(50) NULL, PolicePhone varchar(100) NULL, ProbationPost varchar(50) NULL,
+    -- 人员选择与总览 (SystemUsers.QueryForSelector, QueryOverView)
+    Evaluation varchar(50) NULL, BusinessLevel varchar(50) NULL, FinanceCompany varchar(50) NULL, Section varchar(50) NULL,
+    RedGreenPoint varchar(50) NULL, PostType varchar(50) NULL, ContractDepartID bigint NULL, Constellation varchar(50) NULL,
+    IsContract int NULL, RuitingChannel varchar(50) NULL, CareerGuide bigint NULL,
+    -- 最后修改时间：分区同步 (DBDataSync) 只推送此后改过的员工；写员工的过程置为 getdate()
+    LastUpdateDateTime    datetime NULL DEFAULT (getdate())
 )
 GO
 CREATE INDEX IX_System_Users_UserID ON System_Users (UserID)
@@ -86,7 +102,9 @@ CREATE TABLE System_UserDepartment (
     ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
     UserID        bigint NOT NULL,
     DepartmentID  bigint NOT NULL,
-    BusinessID    int NULL DEFAULT (0)
+    BusinessID    int NULL DEFAULT (0),
+    CreateTime    datetime NULL DEFAULT (getdate()),
+    UpdateTime    datetime NULL
 )
 GO
 -- login accounts: each user's account with its rights and department (SystemOnline.LoginAccount)
@@ -145,9 +163,10 @@ CREATE TABLE System_Users_AccountChangeLog (
 )
 GO
 CREATE TABLE System_UserBelongSystem (
-    ID           bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    UserID       bigint NULL,
-    BelongSystem varchar(50) NULL
+    ID              bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID          bigint NULL,
+    BelongSystemID  varchar(50) NULL,
+    CreateUserID    bigint NULL
 )
 GO
 CREATE TABLE System_UserChoiceHistory (
@@ -165,6 +184,80 @@ CREATE TABLE System_DepartmentPost (
     PeopleNumber  int NULL DEFAULT (0),
     ShijiNum      int NULL DEFAULT (0),
     Remark        nvarchar(500) NULL
+)
+GO
+-- 人事异动 (TypeID)：参数 1040051125/1 开启时，编制统计据此不计离职人员
+CREATE TABLE HR_ChangeDetail (
+    ID               bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID           bigint NULL,
+    TypeID           int NULL,
+    DimissionReason  nvarchar(500) NULL
+)
+GO
+-- 每人最近一次异动的离职原因 (SystemUsers.QueryForSelector)
+CREATE VIEW hr_changedetail_view AS
+SELECT A.UserID, A.DimissionReason FROM HR_ChangeDetail A
+WHERE A.ID = (SELECT MAX(B.ID) FROM HR_ChangeDetail B WHERE B.UserID = A.UserID)
+GO
+-- 劳动合同：每人最近签的一份 (HR_Contract_View)
+CREATE TABLE HR_Contract (
+    ID                   bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID               bigint NULL,
+    ContractSubjectID    bigint NULL,
+    ContractSubjectName  nvarchar(200) NULL,
+    BeginDate            datetime NULL,
+    EndDate              datetime NULL,
+    SignDate             datetime NULL,
+    Status               int NULL DEFAULT (1)
+)
+GO
+CREATE VIEW HR_Contract_View AS
+SELECT A.UserID, A.ContractSubjectID, A.ContractSubjectName, A.BeginDate, A.EndDate, A.SignDate, A.Status FROM HR_Contract A
+WHERE A.ID = (SELECT MAX(B.ID) FROM HR_Contract B WHERE B.UserID = A.UserID)
+GO
+-- 学历 (IsFirstDegree = 1：第一学历)
+CREATE TABLE HR_Education (
+    ID              bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID          bigint NULL,
+    IsFirstDegree   int NULL DEFAULT (0),
+    GraduateSchool  nvarchar(200) NULL,
+    GraduateMajor   nvarchar(200) NULL,
+    ChangeLevel     varchar(50) NULL,
+    Degree          varchar(50) NULL
+)
+GO
+CREATE TABLE HR_FamilyInfo (
+    ID          bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID      bigint NULL,
+    MemberName  nvarchar(100) NULL,
+    Mobile      varchar(100) NULL
+)
+GO
+-- 薪资停发记录
+CREATE TABLE HR_SalaryInfoLog (
+    ID            bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID        bigint NULL,
+    CreateUserID  bigint NULL,
+    CreateTime    datetime NULL DEFAULT (getdate())
+)
+GO
+-- 考勤：签到人员 (IsCompanyCheckUser = 1：公司统一签到) 和考勤记录
+CREATE TABLE HR_WorkCheckUsers (
+    ID                  bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID              bigint NULL,
+    IsCompanyCheckUser  int NULL DEFAULT (0)
+)
+GO
+CREATE TABLE HR_WorkCheck (
+    ID      bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    UserID  bigint NULL
+)
+GO
+-- 员工组 (SystemUsers.QueryUserList F=2)
+CREATE TABLE System_GroupList (
+    ID         bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    GroupID    bigint NULL,
+    ContactID  bigint NULL
 )
 GO
 CREATE TABLE System_UserSetting (
@@ -216,7 +309,7 @@ CREATE PROCEDURE System_Users_UpdatePassword
     @UserID bigint, @Password varchar(100), @PasswordNoEnt varchar(100), @chargePwdDate datetime, @Optype smallint, @opUserID bigint
 AS
 BEGIN
-    UPDATE System_Users SET Password = @Password, ChargePwdDate = @chargePwdDate WHERE UserID = @UserID
+    UPDATE System_Users SET Password = @Password, ChargePwdDate = @chargePwdDate, LastUpdateDateTime = GETDATE() WHERE UserID = @UserID
     IF @@ROWCOUNT = 0 RETURN -100
     INSERT INTO System_OperationLog (UserID, Summary, TypeID) VALUES (@opUserID,
         CASE @Optype WHEN 2 THEN '重置员工' ELSE '修改员工' END + CAST(@UserID AS varchar(20)) + '的登录密码', 'Password')
@@ -243,7 +336,7 @@ AS
 BEGIN
     IF EXISTS (SELECT 1 FROM System_Users WHERE Account = @Account AND ISNULL(@Account, '') <> '' AND UserID <> @UserID) RETURN -101
     UPDATE System_Users SET UserName = @UserName, Account = @Account, AgentID = @AgentID, Password = @Password, DepartmentID = @DepartmentID,
-        UserStatus = @UserStatus, ValidityDate = @ValidityDate, Underlings = @Underlings, SpecialFunction = @SpecialFunction
+        UserStatus = @UserStatus, ValidityDate = @ValidityDate, Underlings = @Underlings, SpecialFunction = @SpecialFunction, LastUpdateDateTime = GETDATE()
     WHERE UserID = @UserID
     IF @@ROWCOUNT = 0 RETURN -100
     DELETE FROM System_RoleUser WHERE UserID = @UserID

@@ -69,6 +69,11 @@ namespace BelleRia.Tests
                 Assert.Equal("同步用户", Sql(db, "SELECT UserName FROM System_Users WHERE UserID = 9901"));
                 Assert.Equal("Stoped", Sql(db, "SELECT DataSyncState FROM System_Configs"));
             }
+            // a second push takes only what changed since the first (users by LastUpdateDateTime; by day also departments and user-departments by time)
+            Assert.Equal(100, new SystemUsers().UpdatePassword(9901, "abc123", DateTime.Now, 1, 1).Code);
+            Assert.Equal(0, new DBDataSync().DataSyncAllServer(1));
+            for (int db = 2; db <= 3; db++)
+                Assert.Equal(Util.Encode("abc123"), Sql(db, "SELECT Password FROM System_Users WHERE UserID = 9901"));
         }
 
         static long N(int db, string table) { return Count(db, table); }

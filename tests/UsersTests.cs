@@ -41,6 +41,7 @@ namespace BelleRia.Tests
             Assert.Contains(u.QueryUserTreeByDepartment("2", "2", -1, "alls"), e => e.Account == "lisi");
             Assert.Equal(100, u.ChoiceHistory(new Hashtable { { "@Accounts", "'wangwu'" } }).Code);
             Assert.Equal("王五", u.QueryChoiceHistory().Rows[0]["UserName"]);
+            Assert.Single(u.QueryForSelector(" And A.UserID=2").Rows);   // with education, contract, change and legal-unit joins
         }
 
         static long Add(string account, string name)
@@ -77,6 +78,11 @@ namespace BelleRia.Tests
             Assert.Equal(100, new SystemDepartment().SaveFixedPersons(new Hashtable { { "@DepartmentID", "2" }, { "@FixedPersons", 2 } }).Code);
             Assert.True(u.OverDeptFixed("2", ""));
             Assert.False(u.OverDeptFixed("2", "3"));
+            // 参数 1040051125/1 开启：离职中的员工 (FlowStatus 61，此前有过异动 6 和 4) 不计入编制
+            DataSource.Execute("Insert Into System_ParamValue (ParamTypeID, ParamValueID, ParamValueName, ParamValue) Values (1040051125, 1, N'不计离职人员', '1');"
+                + " Update System_Users Set FlowStatus='61' Where UserID=3; Insert Into HR_ChangeDetail (UserID, TypeID) Values (3, 4), (3, 6), (3, 1)", null);
+            Assert.Equal("1", new SystemDepartmentPost().findAll("2").Select("PostID='2'")[0]["OnPeopleNumber"].ToString());
+            Assert.False(u.OverDeptFixed("2", ""));
         }
 
         [Fact]
