@@ -70,11 +70,18 @@ CREATE TABLE System_Users (
     Evaluation varchar(50) NULL, BusinessLevel varchar(50) NULL, FinanceCompany varchar(50) NULL, Section varchar(50) NULL,
     RedGreenPoint varchar(50) NULL, PostType varchar(50) NULL, ContractDepartID bigint NULL, Constellation varchar(50) NULL,
     IsContract int NULL, RuitingChannel varchar(50) NULL, CareerGuide bigint NULL,
-    -- 最后修改时间：分区同步 (DBDataSync) 只推送此后改过的员工；写员工的过程置为 getdate()
+    -- 最后修改时间：分区同步 (DBDataSync) 只推送此后改过的员工；改动时由触发器置为 getdate()
     LastUpdateDateTime    datetime NULL DEFAULT (getdate())
 )
 GO
 CREATE INDEX IX_System_Users_UserID ON System_Users (UserID)
+GO
+CREATE TRIGGER System_Users_LastUpdate ON System_Users AFTER UPDATE
+AS
+BEGIN
+    SET NOCOUNT ON
+    UPDATE System_Users SET LastUpdateDateTime = GETDATE() WHERE ID IN (SELECT ID FROM inserted)
+END
 GO
 -- per-user rights and login state (CheckCode*: the forgotten-password SMS code)
 CREATE TABLE System_UserPermission (
@@ -309,7 +316,7 @@ CREATE PROCEDURE System_Users_UpdatePassword
     @UserID bigint, @Password varchar(100), @PasswordNoEnt varchar(100), @chargePwdDate datetime, @Optype smallint, @opUserID bigint
 AS
 BEGIN
-    UPDATE System_Users SET Password = @Password, ChargePwdDate = @chargePwdDate, LastUpdateDateTime = GETDATE() WHERE UserID = @UserID
+    UPDATE System_Users SET Password = @Password, ChargePwdDate = @chargePwdDate WHERE UserID = @UserID
     IF @@ROWCOUNT = 0 RETURN -100
     INSERT INTO System_OperationLog (UserID, Summary, TypeID) VALUES (@opUserID,
         CASE @Optype WHEN 2 THEN '重置员工' ELSE '修改员工' END + CAST(@UserID AS varchar(20)) + '的登录密码', 'Password')
@@ -336,7 +343,7 @@ AS
 BEGIN
     IF EXISTS (SELECT 1 FROM System_Users WHERE Account = @Account AND ISNULL(@Account, '') <> '' AND UserID <> @UserID) RETURN -101
     UPDATE System_Users SET UserName = @UserName, Account = @Account, AgentID = @AgentID, Password = @Password, DepartmentID = @DepartmentID,
-        UserStatus = @UserStatus, ValidityDate = @ValidityDate, Underlings = @Underlings, SpecialFunction = @SpecialFunction, LastUpdateDateTime = GETDATE()
+        UserStatus = @UserStatus, ValidityDate = @ValidityDate, Underlings = @Underlings, SpecialFunction = @SpecialFunction
     WHERE UserID = @UserID
     IF @@ROWCOUNT = 0 RETURN -100
     DELETE FROM System_RoleUser WHERE UserID = @UserID
