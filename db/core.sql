@@ -88,6 +88,13 @@ CREATE PROCEDURE System_CurrentLimit_Begin
 AS
 BEGIN
     SET NOCOUNT ON
+    -- 同一用户、同一地址的同一语句尚未结束：等它结束（End 是异步的），3 秒后仍在执行则不给ID，调用方拒绝执行 (-9876)
+    DECLARE @until datetime = DATEADD(second, 3, GETDATE())
+    WHILE EXISTS (SELECT 1 FROM System_CurrentLimit WHERE UserID = @UserID AND URL = @URL AND [SQL] = @SQL)
+    BEGIN
+        IF GETDATE() > @until BEGIN SELECT @ID = 0, @MSG = N'相同的请求正在执行，请稍后再试' RETURN 100 END
+        WAITFOR DELAY '00:00:00.001'
+    END
     INSERT INTO System_CurrentLimit (UserID, URL, [SQL], BeginTime) VALUES (@UserID, @URL, @SQL, GETDATE())
     SET @ID = SCOPE_IDENTITY()
     SET @MSG = ''

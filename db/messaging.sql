@@ -209,7 +209,7 @@ BEGIN
     RETURN 0
 END
 GO
--- login view: per user the number of log entries of @TypeID (untyped entries when empty) and the last one;
+-- login view: per user the number of logins (System_LoginLog, written by System_UserLogin; of client @TypeID when given) and the last one;
 -- @CID: comma-separated user IDs (all when empty)
 CREATE PROCEDURE System_UserLoginLog
     @CID    varchar(4000),
@@ -218,10 +218,10 @@ CREATE PROCEDURE System_UserLoginLog
 AS
 BEGIN
     SET NOCOUNT ON
-    SELECT A.UserID, B.UserName, COUNT(*) AS LoginCount, MAX(A.OperatorDate) AS LastDate
-    FROM System_OperationLog A LEFT JOIN System_Users B ON A.UserID = B.UserID
+    SELECT A.UserID, B.UserName, COUNT(*) AS LoginCount, MAX(A.LoginTime) AS LastDate
+    FROM System_LoginLog A LEFT JOIN System_Users B ON A.UserID = B.UserID
     WHERE (ISNULL(@CID, '') = '' OR A.UserID IN (SELECT F1 FROM dbo.f_splitstr(@CID, ',')))
-      AND ((ISNULL(@TypeID, '') = '' AND A.TypeID IS NULL) OR A.TypeID = @TypeID)
+      AND (ISNULL(@TypeID, '') = '' OR A.ClientMode = @TypeID)
     GROUP BY A.UserID, B.UserName
     ORDER BY A.UserID
     RETURN 0

@@ -477,7 +477,7 @@ AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @fAnc varchar(2000), @fName nvarchar(2000), @fLayer int, @fOrder varchar(200), @oldAnc varchar(2000), @oldName nvarchar(2000), @oldLayer int, @oldOrder varchar(200),
-            @newAnc varchar(2000), @newName nvarchar(2000), @newOrder varchar(200)
+            @newAnc varchar(2000), @newName nvarchar(2000), @newOrder varchar(200), @oldNo varchar(50)
     IF @FatherDepartmentID = '0' SET @FatherDepartmentID = ''
     IF EXISTS (SELECT 1 FROM System_Department WHERE DepartmentID = @DepartmentID AND ID <> @ID)
     BEGIN SELECT -1 AS NS_Code, N'部门编号已存在' AS NS_Msg RETURN -1 END
@@ -499,7 +499,13 @@ BEGIN
         SELECT 100 AS NS_Code, N'保存成功' AS NS_Msg
         RETURN 100
     END
-    SELECT @oldAnc = AncestorID + DepartmentID + '|', @oldName = AncestorName, @oldLayer = Layer, @oldOrder = OrderStr FROM System_Department WHERE ID = @ID
+    SELECT @oldNo = DepartmentID, @oldAnc = AncestorID + DepartmentID + '|', @oldName = AncestorName, @oldLayer = Layer, @oldOrder = OrderStr FROM System_Department WHERE ID = @ID
+    -- a new number: the children, the users' rights and the manage rows go with it
+    UPDATE System_Department SET FatherDepartmentID = @DepartmentID WHERE FatherDepartmentID = @oldNo
+    UPDATE System_UserDepartmentRight SET DepartmentID = @DepartmentID WHERE DepartmentID = @oldNo
+    UPDATE System_UserDepartmentManage SET DepartmentID = @DepartmentID WHERE DepartmentID = @oldNo
+    UPDATE System_Department_Manage SET DepartmentID = @DepartmentID WHERE DepartmentID = @oldNo
+    UPDATE System_Department_Manage SET ChildDepartmentID = @DepartmentID WHERE ChildDepartmentID = @oldNo
     UPDATE System_Department SET DepartmentID = @DepartmentID, FatherDepartmentID = @FatherDepartmentID, DepartmentName = @DepartmentName, AncestorID = @newAnc,
         AncestorName = @newName, Layer = @fLayer + 1, OrderID = @OrderID, OrderStr = @newOrder, TypeID = @TypeID WHERE ID = @ID
     UPDATE System_Department SET AncestorID = @newAnc + @DepartmentID + '|' + SUBSTRING(AncestorID, LEN(@oldAnc) + 1, 2000),
@@ -512,7 +518,7 @@ END
 GO
 -- enable (1) or disable (0) a department; disabling takes its subtree with it
 CREATE PROCEDURE System_Department_StatusSet
-    @DepartmentID varchar(50), @Status int, @UserID bigint
+    @DepartmentID varchar(50), @Status int, @UserID bigint = 0
 AS
 BEGIN
     SET NOCOUNT ON
@@ -632,13 +638,21 @@ BEGIN
     RETURN 100
 END
 GO
--- the departments in which a member acts in the role
+-- the departments in which a member acts in the role (no @RoleID: in each of the user's roles);
+-- 'clean' (login's repair) drops from the lists the departments that no longer exist
 CREATE PROCEDURE System_RoleUserDep_Update
-    @OpUserID bigint, @RoleID bigint, @UserID bigint, @DepartmentIDList nvarchar(max)
+    @OpUserID bigint, @RoleID bigint = 0, @UserID bigint, @DepartmentIDList nvarchar(max)
 AS
 BEGIN
     SET NOCOUNT ON
-    UPDATE System_RoleUser SET DepartmentIDList = @DepartmentIDList WHERE RoleID = @RoleID AND UserID = @UserID
+    IF @DepartmentIDList = 'clean'
+    BEGIN
+        UPDATE System_RoleUser SET DepartmentIDList = ISNULL((SELECT STRING_AGG(D.DepartmentID, ',') FROM System_Department D
+            WHERE ',' + System_RoleUser.DepartmentIDList + ',' LIKE '%,' + D.DepartmentID + ',%'), '')
+        WHERE UserID = @UserID AND (@RoleID = 0 OR RoleID = @RoleID) AND DepartmentIDList <> ''
+        RETURN 100
+    END
+    UPDATE System_RoleUser SET DepartmentIDList = @DepartmentIDList WHERE (@RoleID = 0 OR RoleID = @RoleID) AND UserID = @UserID
     IF @@ROWCOUNT = 0 RETURN -1
     RETURN 100
 END

@@ -14,6 +14,7 @@ CREATE TABLE System_Company (
     Contact         nvarchar(100) NULL,
     ContactPhone    varchar(100) NULL,
     ContactEmail    varchar(200) NULL,
+    Fax             varchar(100) NULL,
     Register        varchar(500) NULL,
     RegDate         datetime NULL,
     ValidityDate    datetime NULL,
@@ -59,12 +60,13 @@ CREATE PROCEDURE System_Config
     @Title        varchar(1000) = NULL,
     @SysTitle     varchar(1000) = NULL,
     @Address      varchar(1000) = NULL,
-    @Contact      varchar(1000) = NULL
+    @Contact      varchar(1000) = NULL,
+    @Fax          varchar(1000) = NULL
 AS
 BEGIN
     SET NOCOUNT ON;
     UPDATE System_Company SET CompanyName = ISNULL(@CompanyName, CompanyName), Title = ISNULL(@Title, Title),
-        SysTitle = ISNULL(@SysTitle, SysTitle), Address = ISNULL(@Address, Address), Contact = ISNULL(@Contact, Contact)
+        SysTitle = ISNULL(@SysTitle, SysTitle), Address = ISNULL(@Address, Address), Contact = ISNULL(@Contact, Contact), Fax = ISNULL(@Fax, Fax)
     RETURN 100
 END
 GO

@@ -302,6 +302,7 @@ BEGIN
     SELECT @ids = ',' + CAST(ISNULL(U.DepartmentID, 0) AS varchar(20)) + ',' + ISNULL(P.ManageDepartmentsID, '') + ',' + ISNULL(P.DepartmentsID, '') + ','
     FROM System_Users U LEFT JOIN System_UserPermission P ON P.UserID = U.UserID WHERE U.UserID = @UserID
     SELECT @ids = @ids + CAST(DepartmentID AS varchar(20)) + ',' FROM System_UserDepartment WHERE UserID = @UserID
+    SET @ids = REPLACE(@ids, '''', '')   -- the pages keep the ids quoted: '30','31'
     DELETE FROM System_UserDepartmentRight WHERE UserID = @UserID
     INSERT INTO System_UserDepartmentRight (UserID, DepartmentID)
     SELECT @UserID, D.DepartmentID FROM System_Department D

@@ -122,7 +122,10 @@ namespace BelleRia.Tests
             Assert.Equal(2, n);
             Assert.Equal("扫描日期变更", log.QueryCar(" AND A.UserID=8401", 1, 10, out n, null).Rows[0]["Summary"]);
             Assert.Equal(1, n);
-            Assert.Equal("1", log.QueryUserLoginView("8401", "").Rows[0]["LoginCount"].ToString());
+            Sql("INSERT INTO System_Users (UserID, Account) VALUES (8401, 'u8401')");
+            new SystemOnline().UserLogin(8401);
+            new SystemOnline().UserLogin(8401);
+            Assert.Equal("2", log.QueryUserLoginView("8401", "").Rows[0]["LoginCount"].ToString());   // the logins, not the log entries
         }
 
         [Fact]

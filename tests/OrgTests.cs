@@ -30,6 +30,11 @@ namespace BelleRia.Tests
             Assert.Equal("|1|72|71|4总部>D72>D71>D73", d73["AncestorID"] + d73["Layer"].ToString() + d73["AncestorName"]);
             Assert.Contains("ID:\"73\"", new SystemDepartment().GetJson("All"));
             Assert.Single(new SystemDepartment().queryDepartmentLike("73").Rows);   // the creator's rights reach it
+            Sql("INSERT INTO System_UserDepartmentManage (UserID, DepartmentID) VALUES (7000, '71')");
+            Assert.Equal(100, Dep(id71, "74", "72"));                                 // renumbered: child, rights and manage rows follow
+            Assert.Equal("74|1|72|74|", Rows("SELECT FatherDepartmentID + AncestorID FROM System_Department WHERE DepartmentID='73'").Rows[0][0]);
+            Assert.Equal(2, Rows("SELECT 1 FROM System_UserDepartmentRight WHERE UserID=1 AND DepartmentID='74' UNION ALL SELECT 1 FROM System_UserDepartmentManage WHERE DepartmentID='74'").Rows.Count);
+            Assert.Equal(100, Dep(id71, "71", "72"));
             Assert.Equal(100, Status("71", "0"));
             Assert.Equal(0, new SystemDepartment().findDepName("73").Rows[0]["Status"]);
             Assert.Equal(-2, new SystemDepartment().HistoryInsert("71", "Status", "0", (EDepartmentHistoryChangeType)1, "", "").Code);
@@ -57,6 +62,9 @@ namespace BelleRia.Tests
             int count;
             Assert.Equal(2, new SystemRoleUser().GetByQuery(1, 10, " And A.RoleID=" + role, "", out count).Rows.Count);
             Assert.True(new SystemRoleUser().Delete(role + "|7102", 1).Code > 0);
+            new SystemRoleUser().UpdateAreaInfo(role.ToString(), "7101", "2,9999,1");
+            new SystemRoleUser().UpdateAreaInfo(role.ToString(), "7101", "clean");   // the login's repair: drops the departments that no longer exist
+            Assert.Equal("1,2", Rows("SELECT DepartmentIDList FROM System_RoleUser WHERE UserID=7101").Rows[0][0]);
             Sql("INSERT INTO UI_Page (MenuID, PageName) VALUES ('901010','Dep.aspx') INSERT INTO UI_Controls (PageID) SELECT MAX(PageID) FROM UI_Page "
                 + "INSERT INTO UI_ControlProperty (ControlID, PropertyValue) SELECT MAX(ControlID), 'Save' FROM UI_Controls INSERT INTO ui_ControlRoleRights (ControlID, RoleID) SELECT MAX(ControlID), " + role + " FROM UI_Controls");
 
@@ -121,6 +129,10 @@ namespace BelleRia.Tests
             new SystemUserPermission().DelUserPower(new Hashtable { { "@DepartmentID", "1" }, { "@UserIDs", "7202" }, { "@ColumnName", "DocDepartmentsID" } });
             Assert.Single(new SystemUserPermission().queryDepartmentUserPower("1", "DocDepartmentsID").Select("UserID>=7201"));
             Assert.Equal(100, new SystemUserPermission().SetUserRight(7201).Code);
+            Sql("UPDATE System_Users SET DepartmentID = 0 WHERE UserID = 7202");
+            new SystemUserPermission().SetUserPower(new Hashtable { { "@DepartmentID", "1" }, { "@UserIDs", "7202" }, { "@ColumnName", "ManageDepartmentsID" } });
+            Assert.Equal(100, new SystemUserPermission().SetUserRight(7202).Code);   // '1' kept quoted: the head office and all under it
+            Assert.Single(Rows("SELECT 1 FROM System_UserDepartmentRight WHERE UserID=7202 AND DepartmentID='1'").Rows);
             TestSite.Request(7201);
             Assert.Equal(100, new SystemUserDepartmentManage().Save(new Hashtable { { "@DepartmentIDs", "1" } }).Code);
             Assert.Equal("总部", new SystemUserDepartmentManage().Query(7201).Rows[0]["DepartmentName"]);

@@ -269,6 +269,10 @@ namespace BelleRia.Tests
             CurrentLimitRule rule = new CurrentLimitRule();
             Assert.Equal(100, rule.Begin("SELECT * FROM System_Users WHERE UserID = 1").Code);
             Assert.Equal(1L, Count(1, "System_CurrentLimit WHERE [SQL] = 'select * from system_users ' AND UserID = 1"));
+            Assert.Equal(-9876, new CurrentLimitRule().Begin("SELECT * FROM System_Users WHERE UserID = 2").Code);   // still running: refused
+            rule.End();
+            rule = new CurrentLimitRule();
+            Assert.Equal(100, rule.Begin("SELECT * FROM System_Users WHERE UserID = 3").Code);   // ended (in the background): runs again
             rule.End();
             for (int i = 0; i < 50 && Count(1, "System_CurrentLimit WHERE [SQL] = 'select * from system_users '") > 0; i++) System.Threading.Thread.Sleep(100);
             Assert.Equal(0L, Count(1, "System_CurrentLimit WHERE [SQL] = 'select * from system_users '"));

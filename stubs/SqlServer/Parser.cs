@@ -16,6 +16,7 @@ public sealed class TryS : Stmt { public BlockS Try, Catch; }
 public sealed class RaiseS : Stmt { public List<Tok> Toks; }
 public sealed class LoopCtl : Stmt { public bool Break; }
 public sealed class NoopS : Stmt { }
+public sealed class WaitS : Stmt { public List<Tok> Delay; }
 
 public sealed class Parser
 {
@@ -81,6 +82,7 @@ public sealed class Parser
                 }
             case "EXEC": case "EXECUTE": i++; return new ExecS { Toks = Rest() };
             case "PRINT": i++; Expr(false); return new NoopS();
+            case "WAITFOR" when PeekIs("DELAY", 1): i += 2; return new WaitS { Delay = Expr(false) };
             case "GOTO": case "WAITFOR": i++; Rest(); return new NoopS();
             case "RAISERROR": case "THROW": { var s = new RaiseS { Toks = Rest(true) }; return s; }
             case "BREAK": i++; return new LoopCtl { Break = true };

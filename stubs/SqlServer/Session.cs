@@ -170,6 +170,7 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
                     return Run(t.Catch, sc);
                 }
             case RaiseS r: Raise(r.Toks, sc); return Flow.Next;
+            case WaitS w: Thread.Sleep(TimeSpan.Parse(Conv.Str(Eval(w.Delay, sc)))); return Flow.Next;
             default: return Flow.Next;
         }
     }
