@@ -196,7 +196,8 @@ Join  System_ModuleMenu A With(nolock) ON T.MenuID=a.MenuID
         /// <returns></returns>
         public string getParentId(string menuId)
         {
-            return null; 
+            DataTable dt = GetMenu(menuId);
+            return dt.Rows.Count > 0 ? dt.Rows[0]["FatherMenuID"].ToString() : null;
         }
 
         public DataTable findByUser(string userId)

@@ -76,6 +76,8 @@ namespace BelleRia.Tests
             Assert.Equal("", PublicFuction.CNullToStr(DBNull.Value));
             Assert.Equal(0, PublicFuction.CNullToInt("abc"));
             Assert.Equal(new DateTime(2026, 12, 7), new DateTime(2026, 12, 10).FirstDateOfWeek(false));
+            Assert.Equal("3", PublicFuction.GetNumberValue("12.34", -1));      // the 1st decimal
+            Assert.Equal(1, DateTime.Parse(DateTime.Today.Year + "-" + new PublicFrame().GetDateByFlag("monthEnd")).AddDays(1).Day);
         }
 
         [Fact]
@@ -92,6 +94,8 @@ namespace BelleRia.Tests
             string sql = PublicFunction.GetInsertSql(ht, "T");
             Assert.Contains("INSERT", sql.ToUpper());
             Assert.Equal("a%b", PublicFunction.unescape(PublicFunction.escape("a%b")));
+            Assert.False(PublicFuction.CheckString("'or 1=1"));
+            Assert.Equal("({ObteLix_Json_Index:0,Name:\"a\\\"b\"})", PublicFunction.Entity2Json(new { Name = "a\"b" }));
         }
 
         [Fact]

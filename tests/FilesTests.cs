@@ -65,6 +65,9 @@ namespace BelleRia.Tests
             long first = FileUoload.GetMaxFileID;
             Assert.True(first > 0);
             Assert.Equal(first + 1, new SystemFile().getFileId());
+            TestSite.Request(1, query: "ProjectID=99");     // a project without a database of its own: the main one
+            Assert.Equal(100, new SystemFile().Add(new System.Collections.Hashtable { { "FileID", first }, { "FileName", "p.txt" } }).Code);
+            Assert.Equal("p.txt", new SystemFile().QueryFileNew(first, 99).Rows[0]["FileName"]);
         }
 
         [SshdFact]
@@ -132,7 +135,7 @@ namespace BelleRia.Tests
             TestSite.Request(1);
             string file = Path.Combine(Temp, "bank.txt");
             string row = string.Join(",", Enumerable.Range(0, 24).Select(i => i == 4 ? "6222000011112222" : i == 10 ? "150.00" : i == 23 ? "成功" : "x"));
-            File.WriteAllText(file, "H,0001,20240105\n" + row + "\n");
+            File.WriteAllText(file, "H,0001,20240105\n" + row + "\n", Encoding.GetEncoding("GB18030"));
             DataTable dt = new Excel().LoadFromTxt(file);
             Assert.Equal(new object[] { "6222000011112222", "20240105", "150.00", "成功" }, dt.Rows[0].ItemArray);
         }

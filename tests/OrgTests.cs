@@ -151,7 +151,7 @@ namespace BelleRia.Tests
             TestSite.Request(1);
             Sql("INSERT INTO System_Menu (MenuID, MenuName, FatherMenuID, Layer) VALUES ('7701','Mobile','',1),('770101','Scan','7701',2) INSERT INTO System_Module (MenuID, MenuName) VALUES ('NMPS','App') INSERT INTO System_ModuleMenu (ModuleID, MenuID) VALUES ('NMPS','7701')");
             long role = Role("Mobile users");
-            new SystemRoleRight().batchSet(role.ToString(), Item("7701", "10000", Item("770101", "10000")));
+            new SystemRoleRight().batchSet(role.ToString(), Item("7701", "10000", new MenuItem { MenuId = "770101", MenuRight = "10000" }));   // an item without ViewRight
             new SystemRoles().update(new Hashtable { { "@HomePage", "2" } }, Id("SELECT ID FROM System_Roles WHERE RoleID=" + role));
             User(7301);
             new SystemRoleUser().add(role.ToString(), "7301");

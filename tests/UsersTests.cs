@@ -89,6 +89,9 @@ namespace BelleRia.Tests
             Assert.Contains(code, Q("Select MessageContent From CRM_MessageSend Where Destination='13800000003'").Rows[0][0].ToString());
             Assert.EndsWith("校验码错误", u.SendResetPassWord("13800000003", "x", "abc123").Summary);
             Assert.Equal(100, u.SendResetPassWord("13800000003", code, "abc123").Code);
+            Assert.EndsWith("校验码已经失效！", u.SendResetPassWord("13800000003", code, "abc456").Summary);
+            Assert.Equal(100, u.SendResetPassWord("13800000003").Code);
+            Assert.Equal(100, u.SendResetPassWord("13800000003", Q("Select CheckCode From System_UserPermission Where UserID=3").Rows[0][0].ToString()).Code);
             Assert.Single(new SystemUsers().login("wangwu", Util.Encode("abc123")).Rows);
 
             TcpListener smtp = new TcpListener(IPAddress.Loopback, 0);
@@ -158,6 +161,8 @@ namespace BelleRia.Tests
             Assert.Equal(100, o.UserLogin(1).Code);
             long logID = SystemUsers.LogID;
             Assert.Single(o.OnlineTime().Rows);
+            TestSite.Post(1, "default.aspx", "");      // the heartbeat of a page (from the client's address)
+            Assert.Equal(100, o.Online().Code);
             SystemOperationLog log = new SystemOperationLog();
             Assert.True(log.UserIslogin("1"));
             new MainUIUtil().DeleteOnLineInfo("1");

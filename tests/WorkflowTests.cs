@@ -55,9 +55,10 @@ namespace BelleRia.Tests
             WfAction a1 = Act(s1, s2.Info.StepID, '2', "1"), a2 = Act(s2, s3.Info.StepID, '2', "2"), a3 = Act(s3, 0, '5', "3");
             Assert.Equal(s1.Info.StepID, new Flow(flow.Info.FlowID).BeginStep.Info.StepID);
             Assert.Equal(s1.Info.StepID, s2.BackSteps[0].Info.StepID);
-            ActionContainer.FilePath = Path.Combine(Path.GetTempPath(), "belleria-wf-actions.bin");
             ActionContainer.getInstance().SetAction("报修完成", new BelleRia.Business.Workflow.CallBackAction(Done));
-            Assert.True(File.Exists(ActionContainer.FilePath));
+            ActionContainer.setInstance(null);
+            SysConfig.OnApplicationStart(AppDomain.CurrentDomain.BaseDirectory);      // a restart finds the callback again
+            Assert.NotNull(ActionContainer.getInstance().GetAction("报修完成"));
 
             Progress p = new Progress(new EMainProgress { FlowID = flow.Info.FlowID, BusinessID = long.Parse(svc), Title = "漏水" });
             p.save();
@@ -103,7 +104,7 @@ namespace BelleRia.Tests
         {
             TestSite.Request(9501);
             BPMUtility.BPMDBConnectionString = TestDatabase.ConnectionString.Replace("Catalog=BelleRia", "Catalog=BPMDB");
-            File.WriteAllText("Server.config", "<configuration><application><database><Server>127.0.0.1," + TestDatabase.Port
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server.config"), "<configuration><application><database><Server>127.0.0.1," + TestDatabase.Port
                 + "</Server><Database>BPMDB</Database><Uid>sa</Uid><Password>sa</Password></database></application></configuration>");
             Assert.Equal(100, BPMDataSource.Execute("INSERT INTO BPMInstTasks (ProcessName, State) VALUES (N'报销', 'Running') DECLARE @t int SET @t = SCOPE_IDENTITY()"
                 + " INSERT INTO BPMInstProcSteps (TaskID, NodeName, OwnerAccount, HandlerAccount, FinishAt, Comments) VALUES (@t, N'发起', 'bpm1', 'bpm1', GETDATE(), ''),"

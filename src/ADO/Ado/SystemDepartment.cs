@@ -21,7 +21,7 @@ namespace BelleRia.Ado
         /// <summary>
         /// 获取缓存中最后一次是什么时候新建
         /// </summary>
-        private static DateTime GetCreateTimeTime = DateTime.Now;
+        private static DateTime GetCreateTimeTime = DateTime.MinValue;
         private static DateTime _LastCreateTime = DateTime.MinValue;
         public static DateTime LastCreateTime
         {

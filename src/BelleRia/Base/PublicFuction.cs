@@ -515,7 +515,7 @@ namespace BelleRia.Base
         /// </summary>
         public static bool CheckString(string strValue)
         {
-            if (strValue.IndexOf("%") > 0 || strValue.IndexOf("'") > 0 || strValue.IndexOf("?") > 0)
+            if (strValue.IndexOf("%") >= 0 || strValue.IndexOf("'") >= 0 || strValue.IndexOf("?") >= 0)
             {
                 return false;
             }
@@ -1640,7 +1640,7 @@ namespace BelleRia.Base
             {
                 if (strNumber.Length < 2)
                     return "0";
-                return strNumber[1].Length + n > 0 ? strNumber[1].Substring(-n, 1) : "0";
+                return strNumber[1].Length + n >= 0 ? strNumber[1].Substring(-n - 1, 1) : "0";
             }
         }
         #endregion

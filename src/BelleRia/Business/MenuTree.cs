@@ -32,6 +32,7 @@ namespace BelleRia.Business
         public MenuItem()
         {
             OrderId = "";
+            ViewRight = 0;
             Childs = new MenuItem[0];
         }
     }

@@ -153,7 +153,7 @@ namespace BelleRia.Tools
             DataTable dt = new DataTable();
             DataSource.Query("select '' As 银行卡号,'' As 报盘日期, '' As 回盘金额,'' As 回盘结果  \nWhere 1<>1 ", null, dt);
 
-            StreamReader sr = new StreamReader(FileName, System.Text.Encoding.Default);
+            StreamReader sr = new StreamReader(FileName, System.Text.Encoding.GetEncoding("GB18030"));
             String line;
             String 报盘日期 = String.Empty;
             while ((line = sr.ReadLine()) != null)

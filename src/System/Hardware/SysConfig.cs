@@ -1,7 +1,10 @@
 namespace BelleRia.Base
 {
+    using BelleRia.Business.Workflow;
     using System.Collections.Specialized;
     using System.Configuration;
+    using System.IO;
+    using System.Runtime.Serialization.Formatters.Binary;
     using System.Xml;
 
     public class SysConfig : IConfigurationSectionHandler
@@ -54,6 +57,10 @@ namespace BelleRia.Base
         {
             appRoot = AppRoot;
             ConfigurationSettings.GetConfig("SysConfiguration");
+            //工作流回调存放在站点的App_Data，重启后取回
+            ActionContainer.FilePath = Path.Combine(Directory.CreateDirectory(Path.Combine(AppRoot, "App_Data")).FullName, "ActionContainer.bin");
+            if (File.Exists(ActionContainer.FilePath))
+                using (Stream stream = File.OpenRead(ActionContainer.FilePath)) ActionContainer.setInstance((ActionContainer)new BinaryFormatter().Deserialize(stream));
         }
 
         public static string ReadSetting(NameValueCollection settings, string key)

@@ -436,7 +436,7 @@ Where A.UserStatus=1
             pl.addParameter("@UserID", SqlDbType.VarChar, 20, SystemUsers.UserID);
             pl.addParameter("@IP", SqlDbType.VarChar, 20, SystemUsers.UserHostAddress);
             pl.addParameter("@LogID", SqlDbType.VarChar, 0, HttpContext.Current.Session["LogID"] != null ? HttpContext.Current.Session["LogID"].ToString() : "0");
-            pl.addParameter("@URL", SqlDbType.VarChar, 9999, HttpContext.Current.Request.Url);//模块在线计时
+            pl.addParameter("@URL", SqlDbType.VarChar, 9999, HttpContext.Current.Request.Url.ToString());//模块在线计时
             rt = DataSource.RunProc("System_Online_Time", pl);
             return rt;
         }

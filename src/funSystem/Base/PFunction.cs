@@ -750,7 +750,7 @@ namespace BelleRia.Base
                 if (objValue != null)
                 {
                     sb.Append(propertyName + ":\"" +
-                              (encodeHTML ? Str2JS(Str2Html(objValue.ToString())) : objValue.ToString()).Replace("\"", "\\\"") +
+                              (encodeHTML ? Str2JS(Str2Html(objValue.ToString())) : objValue.ToString().Replace("\"", "\\\"")) +
                               "\"");
                 }
                 else

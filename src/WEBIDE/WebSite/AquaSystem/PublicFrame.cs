@@ -109,7 +109,7 @@ namespace BelleRia
             }
             else if (Flag.Equals("monthEnd"))
             {
-                RetDate = DateTime.Today.ToString("yyyy-MM-dd").Substring(5, 2) + "-31";
+                RetDate = DateTime.Today.ToString("yyyy-MM-dd").Substring(5, 2) + "-" + DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Today.Month);
             }
             else if (Flag.Equals("weekBegin"))
             {

@@ -2796,6 +2796,8 @@ Where A.[DirectSupervisor] ={0}", UserID);
             , string joinPartyDate, string joinWorkDate, string isPolity, string isCrime, string school, string policePhone
             , string DisHistory, string SocialBase, string Archives, long userId)
         {
+            findById(userId.ToString());
+            string oldDepid = Datatable != null && Datatable.Rows.Count > 0 ? PublicFuction.CNullToStr(Datatable.Rows[0]["departmentID"]) : null;
             //离职历史、参保情况
             if (DisHistory != null)
             {
@@ -2998,8 +3000,6 @@ Where A.[DirectSupervisor] ={0}", UserID);
             {
                 Parameters.addParameter("@policePhone", policePhone);
             }
-            findById(userId.ToString());
-            string oldDepid = Datatable != null && Datatable.Rows.Count > 0 ? PublicFuction.CNullToStr(Datatable.Rows[0]["departmentID"]) : null;
             List<string> cacheKeyList = new List<string>();
             string key;
             if (!string.IsNullOrEmpty(departmentID))
@@ -3246,6 +3246,7 @@ Where A.[DirectSupervisor] ={0}", UserID);
             string password = !string.IsNullOrEmpty(Util.Decode(Pass)) ? Util.Decode(Pass) : Pass;
             long UserID = PublicFuction.CNullToInt64(User["UserID"]);
             rc = UpdatePassword(UserID, password, System.DateTime.Now, 1, UserID);
+            if (rc.Code > 0) DataSource.Execute("Update System_UserPermission Set CheckCodeRun=1 Where UserID=" + UserID, null);
             new SystemOperationLog().add(UserID.ToString(), string.Format("通过手机{0}重设密码", Phone), System.Web.HttpContext.Current.Request.UserHostAddress);
             return rc;
         }
@@ -3417,7 +3418,7 @@ Where A.UserID=@UserID And P.CheckCode=@Code ";
         /// <returns></returns>
         public ReturnCode UserForget(DataRow User, string CheckCode)
         {
-            string sql = "Update System_UserPermission Set CheckCode=@CheckCode,CheckCodeTime=GetDate() Where UserID=@UserID";
+            string sql = "Update System_UserPermission Set CheckCode=@CheckCode,CheckCodeTime=GetDate(),CheckCodeRun=0 Where UserID=@UserID";
             ParameterList pl = new ParameterList();
             pl.addParameter("@UserID", SqlDbType.BigInt, 0, PublicFuction.CNullToInt64(User["UserID"]));
             pl.addParameter("@CheckCode", SqlDbType.VarChar, 20, CheckCode);

@@ -644,7 +644,7 @@ namespace BelleRia.Ado
             string strAdvancedConn = new DBAccessPageUrl().GetConnString_DBType2(ProjectId);
             SqlConnection conn = new SqlConnection(strAdvancedConn);
             string strDBConn = GetSqlConn();
-            if (conn != null)
+            if (!string.IsNullOrEmpty(strAdvancedConn))
             {
                 DataSource.Query(conn, strSql.ToString(), ht, dt);
             }
@@ -1166,9 +1166,9 @@ namespace BelleRia.Ado
 
                 strSql.Append("Commit Transaction");
 
-                if(ProjectId!=0)
+                string  strAdvancedConn = new DBAccessPageUrl().GetConnString_DBType2(ProjectId);
+                if(!string.IsNullOrEmpty(strAdvancedConn))
                 {
-                    string  strAdvancedConn = new DBAccessPageUrl().GetConnString_DBType2(ProjectId);
                     SqlConnection conn = new SqlConnection(strAdvancedConn);
                     rc = DataSource.Execute(conn, strSql.ToString(), null);
                 }
@@ -1358,7 +1358,7 @@ namespace BelleRia.Ado
 
             string strAdvancedConn = new DBAccessPageUrl().GetConnString_DBType2(ProjectId);
             SqlConnection conn = new SqlConnection(strAdvancedConn);
-            if (conn != null)
+            if (!string.IsNullOrEmpty(strAdvancedConn))
             {
                 return DataSource.Execute(conn, strSql, ht);
             }

@@ -36,7 +36,7 @@ namespace BelleRia.Matrix
             {
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
-                xmlDoc.Load("Server.config");
+                xmlDoc.Load(System.IO.Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "Server.config"));
                 String server = xmlDoc.SelectSingleNode("/configuration/application/database/Server").InnerText.ToString();
                 String uid = xmlDoc.SelectSingleNode("/configuration/application/database/Uid").InnerText.ToString();
                 String password = xmlDoc.SelectSingleNode("/configuration/application/database/Password").InnerText.ToString();
