@@ -55,9 +55,10 @@ namespace BelleRia.Tests
             WfAction a1 = Act(s1, s2.Info.StepID, '2', "1"), a2 = Act(s2, s3.Info.StepID, '2', "2"), a3 = Act(s3, 0, '5', "3");
             Assert.Equal(s1.Info.StepID, new Flow(flow.Info.FlowID).BeginStep.Info.StepID);
             Assert.Equal(s1.Info.StepID, s2.BackSteps[0].Info.StepID);
-            ActionContainer.FilePath = Path.Combine(Path.GetTempPath(), "belleria-wf-actions.bin");
             ActionContainer.getInstance().SetAction("报修完成", new BelleRia.Business.Workflow.CallBackAction(Done));
-            Assert.True(File.Exists(ActionContainer.FilePath));
+            ActionContainer.setInstance(null);
+            SysConfig.OnApplicationStart(AppDomain.CurrentDomain.BaseDirectory);      // a restart finds the callback again
+            Assert.NotNull(ActionContainer.getInstance().GetAction("报修完成"));
 
             Progress p = new Progress(new EMainProgress { FlowID = flow.Info.FlowID, BusinessID = long.Parse(svc), Title = "漏水" });
             p.save();
