@@ -61,6 +61,11 @@ namespace BelleRia.Tests
             Assert.Equal(a + "," + b, Q("Select Underlings From System_Users Where UserID=2").Rows[0][0]);
             Assert.Equal(100, u.Update(b, "孙七", "sunqi", "", Util.Encode("123456"), "1", "1", "1", DateTime.MinValue, 0, "", "", "", "", "", "", "127.0.0.1", 1, new Hashtable()).Code);
             Assert.Equal("1", u.findUser(b.ToString()).Rows[0]["DepartmentID"].ToString());
+            // the 58-field staff form: height, department and social insurance changed, the rest left as they are
+            Assert.Equal(100, new SystemUsers().upInfo("175", null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, "2",
+                null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null,
+                null, null, null, null, null, null, null, null, null, null, null, null, "社保", null, b));
+            Assert.Equal("175|2|社保", string.Join("|", Q("Select Height, DepartmentID, SocialBase From System_Users Where UserID=" + b).Rows[0].ItemArray));
             Assert.Equal(2, Q("Select 1 From System_Users_History Where ChangeType=1 And OpUserID=1 And UserID IN(" + a + "," + b + ")").Rows.Count);
             Assert.Equal(100, u.delete(a).Code);
             Assert.Empty(u.findUser(a.ToString()).Rows);
