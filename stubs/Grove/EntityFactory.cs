@@ -1,11 +1,9 @@
 // Stands in for Grove ORM (not served): the DataTable/KeyField/DataField mapping attributes and the
 // EntityFactory members that BelleRia.Entities.ResourceUtil calls, reading through System.Data.SqlClient.
-// The connection string is the project's own: config section "SysConfiguration", key "ConnectionString"
-// (read by the project's BelleRia.Base.SysConfig handler, which keeps it in SysConfig.ConnectionString).
+// The connection string is the project's own SysConfig.ConnectionString as it stands (read from the config section
+// "SysConfiguration" by the project's BelleRia.Base.SysConfig handler, or set by the program).
 using System;
 using System.Collections;
-using System.Collections.Specialized;
-using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
@@ -38,8 +36,6 @@ namespace Grove.ORM
         {
             get
             {
-                NameValueCollection nv = ConfigurationManager.GetSection("SysConfiguration") as NameValueCollection;
-                if (nv != null) return nv["ConnectionString"];
                 Type t = Type.GetType("BelleRia.Base.SysConfig, BelleRia");
                 return t == null ? null : (string)t.GetProperty("ConnectionString").GetValue(null, null);
             }

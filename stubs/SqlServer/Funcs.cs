@@ -22,6 +22,10 @@ public static class Funcs
         return Arith(a, b, '+');   // a string beside a number converts to the number, as in SQL Server
     }
 
+    /// <summary>T-SQL '-': a date minus a number takes days off.</summary>
+    public static object Sub(object a, object b) => N(a) is string da && IsNum(N(b)) && da.Length >= 8 && da.Contains('-') && Conv.Date(da) is DateTime d
+        ? Conv.DtText(d.AddDays(-Conv.Dbl(b).Value)) : Arith(a, b, '-');
+
     public static object Arith(object a, object b, char op)
     {
         a = N(a); b = N(b);
@@ -72,7 +76,9 @@ public static class Funcs
         "weekday" => (int)d.DayOfWeek + 1, "hour" => d.Hour, "minute" => d.Minute, "second" => d.Second, "millisecond" => d.Millisecond, _ => 0,
     };
 
-    static string LikeToRegex(string p) => "^" + Regex.Replace(p, @"[%_\[\]]|[^%_\[\]]+", m => m.Value switch { "%" => ".*", "_" => ".", "[" => "[", "]" => "]", _ => Regex.Escape(m.Value) }) + "$";
+    /// <summary>A LIKE pattern as a regex: % _ and the classes [abc] [a-c] [^a] (so [%] [_] [[] are literal), the escape character quoting the next one.</summary>
+    static string LikeToRegex(string p, string esc = null) => "^" + Regex.Replace(p, (esc == null ? "" : Regex.Escape(esc) + "(.)|") + @"\[\^?\]?[^\]]*\]|[%_]|.", m => m.Groups[1].Success ? Regex.Escape(m.Groups[1].Value)
+        : m.Value switch { "%" => ".*", "_" => ".", _ => m.Length > 2 ? "[" + m.Value[1..^1].Replace("\\", "\\\\").Replace("[", "\\[") + "]" : Regex.Escape(m.Value) }) + "$";
 
     public static void Register(Session s)
     {
@@ -84,6 +90,7 @@ public static class Funcs
         F("newid", a => Guid.NewGuid().ToString().ToUpperInvariant(), false);
         F("rand", a => Rng.NextDouble(), false);
         F("__add", a => Add(a[0], a[1]));
+        F("__sub", a => Sub(a[0], a[1]));
         F("__convert", a => Conv.To(a[1], (string)a[0], a.Length > 2 && a[2] != null ? (int)L(a[2]) : -1));
         F("__dt", a => a[0] is string x && Conv.Date(x) is DateTime d ? Conv.DtText(d) : a[0]);
         F("len", a => S(a[0])?.TrimEnd(' ').Length);
@@ -101,6 +108,7 @@ public static class Funcs
             var m = Regex.Match(str, rx.Substring(1, rx.Length - 2), RegexOptions.IgnoreCase);
             return m.Success ? m.Index + 1L : 0L;
         });
+        F("like", a => a[0] == null || a[1] == null ? null : Regex.IsMatch(S(a[1]), LikeToRegex(S(a[0]), a.Length > 2 ? S(a[2]) : null), RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant) ? 1L : 0L);   // T-SQL LIKE (SQLite's has no [...] classes)
         F("__left", a => S(a[0]) is string x ? x.Substring(0, (int)Math.Clamp(L(a[1]), 0, x.Length)) : null);
         F("__right", a => S(a[0]) is string x ? x.Substring(x.Length - (int)Math.Clamp(L(a[1]), 0, x.Length)) : null);
         F("stuff", a =>

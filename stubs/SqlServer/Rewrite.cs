@@ -3,7 +3,7 @@ namespace SqlServerStub;
 
 public sealed class Sql
 {
-    public string Text; public List<string> Vars; public Action Cleanup;
+    public string Text; public List<string> Vars; public Action Cleanup; public string[] Types;
     public Sql(string text, List<string> vars, Action cleanup) { Text = text; Vars = vars; Cleanup = cleanup; }
     public Sql Prefix(string p) => new(p + Text, Vars, Cleanup);
     public Sql Wrap(string a, string b) => new(a + Text + b, Vars, Cleanup);
@@ -21,11 +21,12 @@ public sealed partial class Session
     {
         var cleanup = new List<string>();
         var t = Pass1(new List<Tok>(src), sc, cleanup);
-        Top(t); OffsetFetch(t); Aliases(t); DmlFix(t); InsertIdent(t); ForXml(t); Compare(t, sc); DecText(t, sc);
+        Top(t); OffsetFetch(t); Aliases(t); DmlFix(t); InsertIdent(t); ForXml(t); NoPredicateValue(t); Compare(t, sc); DecText(t, sc);
+        var types = ItemTypes(t, sc);
         t = Plus(t);
         var vars = t.Where(x => x.Kind == K.Var).Select(x => x.V).Distinct().ToList();
         Action clean = cleanup.Count == 0 ? null : () => { foreach (var n in cleanup) try { NonQuery("DROP TABLE IF EXISTS temp.\"" + n + "\""); } catch { } };
-        return new Sql(Lexer.Join(t), vars, clean);
+        return new Sql(Lexer.Join(t), vars, clean) { Types = types };
     }
 
     List<Tok> Pass1(List<Tok> s, Scope sc, List<string> cleanup)
@@ -72,6 +73,7 @@ public sealed partial class Session
             {
                 var lw = x.V.ToLowerInvariant();
                 if (Renames.TryGetValue(lw, out var rn)) { lw = rn; x = new Tok(K.Word, rn); }
+                if (lw == "round" && Args(s, i + 1).Count is < 2 or > 3) throw new SqlError("The round function requires 2 to 3 arguments.", 174);
                 if (lw is "scope_identity" or "ident_current") { o.Add(new Tok(K.Var, "@__identity")); i = Match(s, i + 1); continue; }
                 if (lw is "error_message" or "error_number") { o.Add(new Tok(K.Var, lw == "error_message" ? "@__errmsg" : "@__errnum")); i = Match(s, i + 1); continue; }
                 if (lw == "convert")
@@ -296,6 +298,27 @@ public sealed partial class Session
         }
     }
 
+    /// <summary>A comparison is no value in T-SQL: one in a select list outside CASE WHEN ... THEN, IIF's test or a subquery is a syntax error.</summary>
+    static void NoPredicateValue(List<Tok> t)
+    {
+        for (int i = 0; i < t.Count; i++)
+        {
+            if (!t[i].Is("SELECT")) continue;
+            var outer = new Stack<bool>(); bool cond = false;
+            for (int j = i + 1, e = SelectListEnd(t, i + 1); j < e; j++)
+            {
+                var x = t[j];
+                if (x.Op("(") && j + 1 < t.Count && (t[j + 1].Is("SELECT") || t[j - 1].Is("iif") || t[j - 1].Is("OVER"))) j = Match(t, j);
+                else if (x.Op("(")) outer.Push(cond);
+                else if (x.Is("CASE")) { outer.Push(cond); cond = false; }
+                else if ((x.Op(")") || x.Is("END")) && outer.Count > 0) cond = outer.Pop();
+                else if (x.Is("WHEN")) cond = true;
+                else if (x.Is("THEN") || x.Is("ELSE")) cond = false;
+                else if (!cond && x.Kind == K.Op && CmpOps.Contains(x.V)) throw new SqlError($"Incorrect syntax near '{x.V}'.", 102);
+            }
+        }
+    }
+
     /// <summary>A comparison of a number with a string converts the string to the number's type (data type precedence).</summary>
     static readonly HashSet<string> CmpOps = new() { "=", "<>", "!=", "<", ">", "<=", ">=" };
     static readonly System.Text.RegularExpressions.Regex NumRx = new(@"^\s*[-+]?(\d+\.?\d*|\.\d+)\s*$");
@@ -307,6 +330,18 @@ public sealed partial class Session
         bool IsStr(Tok x) => x.Kind == K.Var && sc.Vars.TryGetValue(x.V, out var v) && v.Type != null && Typing.Map(v.Type)?.Kind == TK.Str;
         for (int k = 1; k + 1 < t.Count; k++)
         {
+            if (t[k].Is("IN") && t[k + 1].Op("(") && !t[k + 2].Is("SELECT"))   // a string (variable or CONVERT to text) IN (1, 2): the string converts to the numbers' type
+            {
+                int l = k > 1 && t[k - 1].Is("NOT") ? k - 2 : k - 1, o = l;
+                if (t[l].Op(")")) for (int d = 0; o > 0; o--) { if (t[o].Op(")")) d++; else if (t[o].Op("(") && --d == 0) break; }
+                var items = t.GetRange(k + 2, Match(t, k + 1) - k - 2);
+                if (items.Any(x => x.Kind == K.Num) && (IsStr(t[l]) || o > 0 && o < l && t[o - 1].Is("__convert") && t[o + 1].Kind == K.Str && Typing.Map(t[o + 1].V)?.Kind == TK.Str))
+                {
+                    t.Insert(l + 1, new Tok(K.Op, ")"));
+                    t.InsertRange(o < l ? o - 1 : l, new[] { new Tok(K.Word, "__convert"), new Tok(K.Op, "("), new Tok(K.Str, items.Any(x => x.Kind == K.Num && x.V.Contains('.')) ? "float" : "bigint"), new Tok(K.Op, ",") });
+                    k += 5;
+                }
+            }
             bool inList = t[k].Is("IN") && t[k + 1].Op("(") && !t[k + 2].Is("SELECT") && NumType(k > 1 && t[k - 1].Is("NOT") ? t[k - 2] : t[k - 1]) != null;
             if (inList || t[k - 1].Is("CASE") && NumType(t[k]) != null && t[k + 1].Is("WHEN"))   // x IN ('0', '1'), CASE x WHEN '0'
                 for (int j = k + 2, d = 0, e = inList ? Match(t, k + 1) : t.Count - 1; j < e; j++)
@@ -378,6 +413,59 @@ public sealed partial class Session
         return null;
     }
 
+    // ---------------------------------------------------------------- the T-SQL type of a select list's expressions (SQLite declares none: an empty result would give text)
+    static readonly Dictionary<string, string> FnTypes = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["count"] = "int", ["len"] = "int", ["charindex"] = "int", ["datediff"] = "int", ["datepart"] = "int", ["year"] = "int", ["month"] = "int", ["day"] = "int",
+        ["getdate"] = "datetime", ["dateadd"] = "datetime", ["__left"] = "nvarchar", ["__right"] = "nvarchar", ["substring"] = "nvarchar", ["replace"] = "nvarchar",
+        ["ltrim"] = "nvarchar", ["rtrim"] = "nvarchar", ["upper"] = "nvarchar", ["lower"] = "nvarchar", ["stuff"] = "nvarchar", ["group_concat"] = "nvarchar",
+    };
+    static readonly HashSet<string> ArgTyped = new(StringComparer.OrdinalIgnoreCase) { "ifnull", "coalesce", "nullif", "max", "min", "sum", "avg", "abs", "round", "floor", "ceiling" };
+
+    /// <summary>The types of a SELECT's items (null where the expression does not show it, or for a UNION or *).</summary>
+    string[] ItemTypes(List<Tok> t, Scope sc)
+    {
+        if (t.Count < 2 || !t[0].Is("SELECT") || new[] { "UNION", "EXCEPT", "INTERSECT" }.Any(w => FindTop(t, 1, w) >= 0)) return null;
+        int st = t[1].Is("DISTINCT") || t[1].Is("ALL") ? 2 : 1;
+        var items = Args(t.GetRange(st, SelectListEnd(t, st) - st), 0);
+        if (items.Any(it => it.Count == 0 || it[^1].Op("*"))) return null;
+        return items.Select(it =>
+        {
+            int n = it.Count > 2 && it[^2].Is("AS") ? it.Count - 2 : it.Count > 1 && it[^1].IsName && !it[^1].Is("END") && !it[^2].Op(".") && (it[^2].Op(")") || it[^2].Kind != K.Op) ? it.Count - 1 : it.Count;
+            try { return TypeOf(it.GetRange(0, n), t, sc); } catch (SqlError) { return null; }
+        }).ToArray();
+    }
+
+    string TypeOf(List<Tok> e, List<Tok> all, Scope sc)
+    {
+        if (e.Count == 1)
+            return e[0].Kind == K.Num ? (e[0].V.Contains('.') ? "numeric" : "int") : e[0].Kind == K.Str ? "varchar"
+                : e[0].Kind == K.Var ? (sc.Vars.TryGetValue(e[0].V, out var v) ? v.Type : null) : e[0].IsName && !e[0].Is("NULL") ? Declared(ColumnType(all, null, e[0].V)) : null;
+        if (e.Count == 3 && e[0].IsName && e[1].Op(".") && e[2].IsName) return Declared(ColumnType(all, e[0], e[2].V));
+        if (e[0].Op("(") && Match(e, 0) == e.Count - 1) return e[1].Is("SELECT") ? null : TypeOf(e.GetRange(1, e.Count - 2), all, sc);
+        if (e.Count > 2 && e[0].Kind == K.Word && e[1].Op("(") && Match(e, 1) == e.Count - 1)
+        {
+            if (e[0].Is("__convert")) return e[2].V.Split('|')[0];
+            if (FnTypes.TryGetValue(e[0].V, out var ft)) return ft;
+            return ArgTyped.Contains(e[0].V) ? Args(e, 1).Select(a => TypeOf(a, all, sc)).FirstOrDefault(x => x != null) : FindRoutine(e[0].V)?.RetType;
+        }
+        // CASE: the highest type of its results; arithmetic: of its operands
+        bool cas = e[0].Is("CASE") && e[^1].Is("END"); var parts = new List<List<Tok>> { cas ? null : new() };
+        for (int i = cas ? 1 : 0, d = 0; i < (cas ? e.Count - 1 : e.Count); i++)
+        {
+            var x = e[i];
+            if (d == 0 && (cas ? x.Is("WHEN") || x.Is("THEN") || x.Is("ELSE") : x.Kind == K.Op && x.V is "+" or "-" or "*" or "/" or "%")) { parts.Add(new List<Tok>()); if (cas && x.Is("WHEN")) parts[^1] = null; continue; }
+            if (x.Op("(") || x.Is("CASE")) d++; else if (x.Op(")") || x.Is("END")) d--;
+            parts[^1]?.Add(x);
+        }
+        if (parts.Count == 1) return null;   // neither: unknown
+        var types = parts.Where(p => p != null && p.Count > 0 && !(p.Count == 1 && p[0].Is("NULL"))).Select(p => TypeOf(p, all, sc)).ToList();
+        if (types.Count == 0 || types.Contains(null)) return null;
+        return types.OrderByDescending(x => Typing.Map(x) is ColType c ? c.Kind switch { TK.Dt => 70, TK.Flt => 60, TK.Dec => 50, TK.Int => 40 + c.Len, TK.Bit => 30, _ => 0 } : 0).First();
+    }
+
+    static string Declared(string type) => type == "INTEGER" ? null : type;   // an IDENTITY column: int or bigint, as __ident says
+
     static bool IsClauseWord(Tok t) => t.Kind == K.Word && t.U is "INNER" or "LEFT" or "RIGHT" or "JOIN" or "WHERE" or "CROSS" or "FULL" or "ON" or "OUTER";
     static int Depth(List<Tok> t, int upto) { int d = 0; for (int i = 0; i < upto; i++) { if (t[i].Op("(")) d++; else if (t[i].Op(")")) d--; } return d; }
     static int FindTop(List<Tok> t, int st, string w)
@@ -422,7 +510,7 @@ public sealed partial class Session
         }
     }
 
-    // ---------------------------------------------------------------- '+': addition or concatenation, decided at run time
+    // ---------------------------------------------------------------- '+': addition or concatenation, '-' subtraction (of days from a date), decided at run time
     static readonly HashSet<string> Kw = new(StringComparer.OrdinalIgnoreCase)
     { "SELECT","FROM","WHERE","AND","OR","NOT","AS","ON","JOIN","INNER","LEFT","RIGHT","OUTER","FULL","CROSS","IS","IN","LIKE","BETWEEN","THEN","ELSE","WHEN","END","CASE",
       "BY","ORDER","GROUP","HAVING","DESC","ASC","DISTINCT","SET","VALUES","INTO","EXISTS","UNION","ALL","LIMIT","OFFSET","ESCAPE","UPDATE","DELETE","INSERT","OVER","PARTITION",
@@ -471,13 +559,8 @@ public sealed partial class Session
             while (k2 + 1 < items.Count && PlusMinus(items[k2]))
             {
                 int k3 = Term(items, atom, k2 + 1, out var term); if (k3 < 0) break;
-                if (items[k2][0].V == "+")
-                {
-                    var n = new List<Tok> { new(K.Word, "__add"), new(K.Op, "(") }; n.AddRange(acc); n.Add(new Tok(K.Op, ",")); n.AddRange(term); n.Add(new Tok(K.Op, ")"));
-                    acc = n;
-                }
-                else { acc.Add(items[k2][0]); acc.AddRange(term); }
-                k2 = k3;
+                var n = new List<Tok> { new(K.Word, items[k2][0].V == "+" ? "__add" : "__sub"), new(K.Op, "(") }; n.AddRange(acc); n.Add(new Tok(K.Op, ",")); n.AddRange(term); n.Add(new Tok(K.Op, ")"));
+                acc = n; k2 = k3;
             }
             o.AddRange(acc); k = k2;
         }

@@ -104,6 +104,13 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
         TempIdent.Clear();
     }
 
+    /// <summary>Lets go of the databases attached for "db..table" names (SQLite would look up unqualified names in them too).</summary>
+    public void Detach()
+    {
+        foreach (var db in attached.ToList())
+            try { NonQuery("DETACH DATABASE \"" + db + "\""); attached.Remove(db); } catch (SqliteException) { }
+    }
+
     public void Dispose() { try { if (TranCount > 0) NonQuery("ROLLBACK"); } catch { } Conn?.Dispose(); }
 
     // ---------------------------------------------------------------- batches
@@ -339,7 +346,7 @@ CREATE VIEW IF NOT EXISTS sys_columns AS SELECT name, id AS object_id, colid AS 
             using var r = c.ExecuteReader();
             affected = 0;
             if (r.FieldCount == 0) { affected = r.RecordsAffected; return null; }
-            var rs = Typing.Read(this, r, metaOnly, RowLimit);
+            var rs = Typing.Read(this, r, metaOnly, RowLimit, q.Types);
             affected = rs.Rows.Count;
             return rs;
         }

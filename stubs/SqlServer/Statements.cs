@@ -436,6 +436,10 @@ public sealed partial class Session
     public object Call(Routine r, List<(string name, object value)> args, Dictionary<string, object> outputs = null, Func<Scope, string> tvfTable = null)
     {
         var sc = new Scope { IsFunction = r.Kind != "P" };
+        if (args.Count > r.Params.Count) throw new SqlError($"Procedure or function {r.Name} has too many arguments specified.", 8144);
+        foreach (var a in args)
+            if (a.name != null && !r.Params.Any(p => p.Name.Equals(a.name, StringComparison.OrdinalIgnoreCase)))
+                throw new SqlError($"{a.name} is not a parameter for procedure {r.Name}.", 8145);
         for (int k = 0; k < r.Params.Count; k++)
         {
             var p = r.Params[k];

@@ -89,6 +89,7 @@ public sealed class Tds
                     case 0x06: Done(0xFD, 0x20, 0); break;
                     default: Error(new SqlError("Unsupported TDS packet type " + type)); Done(0xFD, 0x02, 0); break;
                 }
+                if (s.Conn != null && s.TranCount == 0) s.Detach();   // a name without "db.." resolves in the connection's own database only
                 Flush();
             }
         }

@@ -41,7 +41,7 @@ public static class Conv
     }
     public static string DtText(DateTime d) => d.ToString(DtFmt, IC);
 
-    public static object Num(string s) => long.TryParse(s, NumberStyles.Integer, IC, out var l) ? l : double.TryParse(s, NumberStyles.Float, IC, out var d) ? d
+    public static object Num(string s) => long.TryParse(s, NumberStyles.Integer, IC, out var l) ? (object)l : double.TryParse(s, NumberStyles.Float, IC, out var d) ? d
         : throw new SqlError($"Conversion failed when converting the varchar value '{s}' to data type int.", 245);
 
     public static long? Long(object v) => v switch
@@ -183,7 +183,7 @@ public static class Typing
     static readonly Regex IdRx = new(@"^[\p{L}_][\p{L}\p{N}_$#@]*$");
     static readonly Regex DtRx = new(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}$");
 
-    public static ResultSet Read(Session s, SqliteDataReader r, bool metaOnly, long limit)
+    public static ResultSet Read(Session s, SqliteDataReader r, bool metaOnly, long limit, string[] types = null)
     {
         int n = r.FieldCount; var rs = new ResultSet(); var decl = new string[n];
         System.Data.DataTable schema = null;
@@ -216,7 +216,7 @@ public static class Typing
             }
         for (int i = 0; i < n; i++)
         {
-            var t = decl[i] != null ? Map(decl[i]) : null;
+            var t = Map(decl[i] ?? (types != null && i < types.Length ? types[i] : null) ?? "");
             t ??= Infer(rs.Raw, i);
             if (t.Kind == TK.Str && t.Len != -1 && rs.Raw.Any(v => v[i] is string x && x.Length > 4000)) t = new ColType(TK.Str, -1);
             if (t.Kind == TK.Str && t.Len > 0) t = ColType.NStr;
