@@ -130,7 +130,8 @@ namespace BelleRia.Tests
         public void J27_J28_developers_files_and_directories()
         {
             TestSite.Request(1);
-            int id = new SystemDeveloper().add("万科", "王石", "深圳", "0755", null, null, "0", "2020-01-01");
+            int id = new SystemDeveloper().add("万科", "王_石", "深圳", "0755", null, null, "0", "2020-01-01");
+            Assert.Single(new SystemDeveloper().find(null, PublicFuction.EscapeLikeStr("_"), null, null, null).Rows);
             SystemDeveloperFile df = new SystemDeveloperFile();
             Assert.Equal(100, df.add(id.ToString(), "1", "9001"));
             Assert.Equal(100, df.update(id.ToString(), "1", "9002", Convert.ToInt64(df.find(id).Rows[0]["ID"])));

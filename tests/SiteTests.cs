@@ -35,6 +35,7 @@ namespace BelleRia.Tests
             }
             Assert.Contains("\"NWRespCode\":\"0000\"", Post("SYS_Expression_Validate", "{\"ExpressionText\":\"1+2\"}"));
             Assert.DoesNotContain("\"NWRespCode\":\"0000\"", Post("SYS_Expression_Validate", "{\"ExpressionText\":\"1+\"}"));
+            Assert.DoesNotContain("\"NWRespCode\":\"0000\"", Post("SYS_Expression_Validate", "{\"ExpressionText\":\"取整(1.5)\"}"));   // ROUND needs its length
             Assert.Contains("基本工资", Post("SYS_Expression_getBusinessField", "{\"ModuleName\":\"工资\"}"));
         }
 

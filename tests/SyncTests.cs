@@ -252,6 +252,8 @@ namespace BelleRia.Tests
             DataTable dt = new DataTable();
             Assert.Equal(100, DataSource.Query("SELECT DBPartitionID FROM System_Configs", null, dt, "2,3").Code);
             Assert.Equal(new[] { "2:2", "3:3" }, dt.Rows.Cast<DataRow>().Select(r => r[0] + ":" + r["ObteLix_DbId"]).OrderBy(s => s).ToArray());
+            Assert.Equal(100, DataSource.Query("SELECT ISNULL(COUNT(*), 0) AS N FROM System_Configs WHERE DBPartitionID = 2 GROUP BY DBPartitionID", null, dt = new DataTable(), "2,3").Code);
+            Assert.Equal("1:2", string.Join(",", dt.Rows.Cast<DataRow>().Select(r => r["N"] + ":" + r["ObteLix_DbId"])));   // partition 3 gives no row
 
             // the precincts chosen on a page ("PrecinctID_DBID") go each to its partition, with the one in Sys_SegmentId
             TestSite.Request(1, "http://localhost/default.aspx", "Sys_SegmentId=3");

@@ -58,6 +58,7 @@ namespace BelleRia.Tests
             long a = Add("zhaoliu", "赵六"), b = Add("sunqi", "孙七");
             Assert.Contains(u.QueryUserTreeByDepartment("2", "2", -1, "alls"), e => e.UserID == b);
             Assert.Equal(a + "," + b, Q("Select Underlings From System_Users Where UserID=2").Rows[0][0]);
+            Assert.Equal(2, u.findByManager("2").Rows.Count);
             Assert.Equal(100, u.Update(b, "孙七", "sunqi", "", Util.Encode("123456"), "1", "1", "1", DateTime.MinValue, 0, "", "", "", "", "", "", "127.0.0.1", 1, new Hashtable()).Code);
             Assert.Equal("1", u.findUser(b.ToString()).Rows[0]["DepartmentID"].ToString());
             Assert.Equal(2, Q("Select 1 From System_Users_History Where ChangeType=1 And OpUserID=1 And UserID IN(" + a + "," + b + ")").Rows.Count);

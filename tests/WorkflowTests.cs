@@ -175,6 +175,8 @@ namespace BelleRia.Tests
             Assert.Equal(" BPMDB..", BPMDBSetting.DBNameSql);
             BelleRia.Matrix.BPMDB.GetData(dt = new DataTable(), "SELECT COUNT(*) FROM BPMInstTasks WHERE TaskID = " + t[0]);
             Assert.Equal(1, Convert.ToInt32(dt.Rows[0][0]));
+            Assert.Single(BPMUtility.FindTask(t[0]).Rows);   // BPMDB..BPMInstTasks from the main database; without the prefix the name is not there
+            Assert.Equal(-110, DataSource.Query("SELECT COUNT(*) FROM BPMInstTasks", null, new DataTable()).Code);
         }
     }
 }
