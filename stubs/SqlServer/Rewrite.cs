@@ -438,6 +438,7 @@ public sealed partial class Session
 
     string TypeOf(List<Tok> e, List<Tok> all, Scope sc)
     {
+        if (e.Count == 0) return null;
         if (e.Count == 1)
             return e[0].Kind == K.Num ? (e[0].V.Contains('.') ? "numeric" : "int") : e[0].Kind == K.Str ? "varchar"
                 : e[0].Kind == K.Var ? (sc.Vars.TryGetValue(e[0].V, out var v) ? v.Type : null) : e[0].IsName && !e[0].Is("NULL") ? Declared(ColumnType(all, null, e[0].V)) : null;
