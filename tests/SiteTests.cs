@@ -29,6 +29,7 @@ namespace BelleRia.Tests
         {
             Assert.Contains("\"NWRespCode\":\"0000\"", Post("SYS_Expression_Validate", "{\"ExpressionText\":\"GradeLevel*2+DisCountQuota\"}"));
             Assert.DoesNotContain("\"NWRespCode\":\"0000\"", Post("SYS_Expression_Validate", "{\"ExpressionText\":\"1+\"}"));
+            Assert.DoesNotContain("\"NWRespCode\":\"0000\"", Post("SYS_Expression_Validate", "{\"ExpressionText\":\"取整(1.5)\"}"));   // ROUND needs its length
             Assert.Contains("职级", Post("SYS_Expression_getBusinessField", "{\"ModuleName\":\"人事\"}"));   // the shipped fields
         }
 
