@@ -68,6 +68,9 @@ namespace BelleRia.Tests
                 null, null, null, null, null, null, null, null, null, null, null, null, "社保", null, b));
             Assert.Equal("175|2|社保", string.Join("|", Q("Select Height, DepartmentID, SocialBase From System_Users Where UserID=" + b).Rows[0].ItemArray));
             Assert.Equal(2, Q("Select 1 From System_Users_History Where ChangeType=1 And OpUserID=1 And UserID IN(" + a + "," + b + ")").Rows.Count);
+            long c = new SystemUsers().addInfo(null, null, null, null, null, null, null, null, "周八", null, null, null, null, null, null, null, null, null, null, null, "2",
+                null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, "物业公司", null, null, null, null, null);   // the HR form: its work company is written with the employee
+            Assert.Equal("物业公司", Q("Select WorkCompany From System_Users Where UserID=" + c).Rows[0][0]);
             Assert.Equal(100, u.delete(a).Code);
             Assert.Empty(u.findUser(a.ToString()).Rows);
         }

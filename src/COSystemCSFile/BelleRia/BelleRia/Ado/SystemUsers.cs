@@ -2529,13 +2529,6 @@ Where A.[DirectSupervisor] ={0}", UserID);
             if (publicCatsh != null) Parameters.addParameter("@publicCatsh", publicCatsh);
             if (privadeCash != null) Parameters.addParameter("@privadeCash", privadeCash);
             Parameters.addParameter("@UserStatus", PublicFuction.CNullToInt(new SystemParamValue().getParamValue("10400513", "4")) == 1 ? "1" : "2");
-            long returnCode = 0;
-            returnCode = submit(OperatorType.add);
-            if (returnCode >= 0)
-            {
-                returnCode = nUserID;
-                HistoryInsert(nUserID, "", "", EUserHistoryChangeType.Create, "", "");
-            }
             if (userType != null) Parameters.addParameter("@userType", userType);
             if (workCompany != null) Parameters.addParameter("@workCompany", workCompany);
             if (joinPartyDate != null && !joinPartyDate.Equals(""))
@@ -2548,6 +2541,13 @@ Where A.[DirectSupervisor] ={0}", UserID);
             }
             if (isPolity != null) Parameters.addParameter("@isPolity", isPolity);
             if (isCrime != null) Parameters.addParameter("@isCrime", isCrime);
+            long returnCode = 0;
+            returnCode = submit(OperatorType.add);
+            if (returnCode >= 0)
+            {
+                returnCode = nUserID;
+                HistoryInsert(nUserID, "", "", EUserHistoryChangeType.Create, "", "");
+            }
             if (!string.IsNullOrEmpty(departmentID))
             {
                 List<string> cacheKeyList = new List<string>();
@@ -2645,18 +2645,6 @@ Where A.[DirectSupervisor] ={0}", UserID);
                 Parameters.addParameter("@IDType", IDType);
             }
             Parameters.addParameter("@UserStatus", PublicFuction.CNullToInt(new SystemParamValue().getParamValue("10400513", "4")) == 1 ? "1" : "2");
-            long returnCode = 0;
-            returnCode = submit(OperatorType.add);
-            if (returnCode >= 0)
-            {
-                returnCode = nUserID;
-                //插入员工信息同时插入工作所属系统
-                if (BelongSystem != "")
-                {
-                    UserBelongSystemInsert(nUserID, BelongSystem);
-                }
-                HistoryInsert(nUserID, "", "", EUserHistoryChangeType.Create, "", "");
-            }
             if (userType != null) Parameters.addParameter("@userType", userType);
             if (workCompany != null) Parameters.addParameter("@workCompany", workCompany);
             if (joinPartyDate != null && !joinPartyDate.Equals(""))
@@ -2669,6 +2657,18 @@ Where A.[DirectSupervisor] ={0}", UserID);
             }
             if (isPolity != null) Parameters.addParameter("@isPolity", isPolity);
             if (isCrime != null) Parameters.addParameter("@isCrime", isCrime);
+            long returnCode = 0;
+            returnCode = submit(OperatorType.add);
+            if (returnCode >= 0)
+            {
+                returnCode = nUserID;
+                //插入员工信息同时插入工作所属系统
+                if (BelongSystem != "")
+                {
+                    UserBelongSystemInsert(nUserID, BelongSystem);
+                }
+                HistoryInsert(nUserID, "", "", EUserHistoryChangeType.Create, "", "");
+            }
             if (!string.IsNullOrEmpty(departmentID))
             {
                 List<string> cacheKeyList = new List<string>();
