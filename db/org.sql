@@ -505,8 +505,8 @@ BEGIN
     SELECT @newAnc = @fAnc, @newName = @fName + @DepartmentName, @newOrder = ISNULL(@fOrder, '') + RIGHT('000' + CAST(@OrderID AS varchar(10)), 3)
     IF @ID = 0
     BEGIN
-        INSERT INTO System_Department (DepartmentID, FatherDepartmentID, DepartmentName, AncestorID, AncestorName, Layer, OrderID, OrderStr, TypeID)
-        VALUES (@DepartmentID, @FatherDepartmentID, @DepartmentName, @newAnc, @newName, @fLayer + 1, @OrderID, @newOrder, @TypeID)
+        INSERT INTO System_Department (DepartmentID, FatherDepartmentID, DepartmentName, OrderID, TypeID)   -- the tree fields: System_Department_Tree
+        VALUES (@DepartmentID, @FatherDepartmentID, @DepartmentName, @OrderID, @TypeID)
         INSERT INTO System_UserDepartmentRight (UserID, DepartmentID)
         SELECT DISTINCT R.UserID, @DepartmentID FROM System_UserDepartmentRight R WHERE R.DepartmentID = @FatherDepartmentID
         SELECT 100 AS NS_Code, N'保存成功' AS NS_Msg
@@ -529,7 +529,7 @@ BEGIN
     RETURN 100
 END
 GO
--- a department added without its tree fields (SystemDepartment.add) takes them from its father as System_Department_Save gives them
+-- a department added without its tree fields (System_Department_Save, SystemDepartment.add) takes them from its father
 CREATE TRIGGER System_Department_Tree ON System_Department AFTER INSERT
 AS
 BEGIN
