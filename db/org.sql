@@ -513,8 +513,10 @@ BEGIN
         RETURN 100
     END
     SELECT @oldNo = DepartmentID, @oldAnc = AncestorID + DepartmentID + '|', @oldName = AncestorName, @oldLayer = Layer, @oldOrder = OrderStr FROM System_Department WHERE ID = @ID
-    -- a new number: the children, the users' rights and the manage rows go with it
+    -- a new number: the children, the staff, the users' rights and the manage rows go with it
     UPDATE System_Department SET FatherDepartmentID = @DepartmentID WHERE FatherDepartmentID = @oldNo
+    UPDATE System_Users SET DepartmentID = @DepartmentID WHERE CAST(DepartmentID AS varchar(50)) = @oldNo AND @oldNo <> @DepartmentID
+    UPDATE System_UserDepartment SET DepartmentID = @DepartmentID, UpdateTime = getdate() WHERE CAST(DepartmentID AS varchar(50)) = @oldNo AND @oldNo <> @DepartmentID
     UPDATE System_UserDepartmentRight SET DepartmentID = @DepartmentID WHERE DepartmentID = @oldNo
     UPDATE System_UserDepartmentManage SET DepartmentID = @DepartmentID WHERE DepartmentID = @oldNo
     UPDATE System_Department_Manage SET DepartmentID = @DepartmentID WHERE DepartmentID = @oldNo

@@ -497,13 +497,13 @@ BEGIN
 END
 GO
 
--- the administrator (UserID 1, password 123456 encoded) in the head office, and two employees of the sales department
+-- the administrator (UserID 1, password 123456 encoded; UserName admin makes him the super operator of PublicFrame.IsSuperOperator) in the head office, and two employees of the sales department
 INSERT INTO System_Department (DepartmentID, FatherDepartmentID, DepartmentName, AncestorID, AncestorName, Layer, OrderStr) VALUES
  (1, '', N'总部', '|', N'总部', 1, '001'),
  (2, '1', N'销售部', '|1|', N'总部/销售部', 2, '001002')
 GO
 INSERT INTO System_Users (UserID, Account, Password, UserName, DepartmentID, UserStatus, IsDifficulty, Post, CertificateName, MobilePhone, Email) VALUES
- (1, 'admin', 'hsoxURzO2oM=', N'管理员', 1, 1, 1, '1', 'A001', '13800000001', 'admin@localhost'),
+ (1, 'admin', 'hsoxURzO2oM=', 'admin', 1, 1, 1, '1', 'A001', '13800000001', 'admin@localhost'),
  (2, 'lisi', 'hsoxURzO2oM=', N'李四', 2, 1, 1, '2', 'A002', '13800000002', 'lisi@localhost'),
  (3, 'wangwu', 'hsoxURzO2oM=', N'王五', 2, 1, 1, '2', 'A003', '13800000003', 'wangwu@localhost')
 GO

@@ -36,7 +36,7 @@ namespace BelleRia.Tests
             TestSite.Request(8101);
             DataTable read = m.ReadMessage("1");
             Assert.Equal("下午三点开会", read.Rows[0]["Content"]);
-            Assert.Equal("管理员", read.Rows[0]["UserName"]);
+            Assert.Equal("admin", read.Rows[0]["UserName"]);
             Assert.Equal(0, m.getNewMessageCount("8101"));
             Assert.Equal(1, m.getNewMessageCount("8102"));
         }

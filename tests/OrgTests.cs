@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Data;
+using System.Linq;
 using BelleRia.Ado;
 using BelleRia.Base;
 using BelleRia.Business;
@@ -30,10 +31,11 @@ namespace BelleRia.Tests
             Assert.Equal("|1|72|71|4总部>D72>D71>D73", d73["AncestorID"] + d73["Layer"].ToString() + d73["AncestorName"]);
             Assert.Contains("ID:\"73\"", new SystemDepartment().GetJson("All"));
             Assert.Single(new SystemDepartment().queryDepartmentLike("73").Rows);   // the creator's rights reach it
-            Sql("INSERT INTO System_UserDepartmentManage (UserID, DepartmentID) VALUES (7000, '71')");
-            Assert.Equal(100, Dep(id71, "74", "72"));                                 // renumbered: child, rights and manage rows follow
+            Sql("INSERT INTO System_UserDepartmentManage (UserID, DepartmentID) VALUES (7000, '71') INSERT INTO System_Users (UserID, Account, DepartmentID, UserStatus) VALUES (7002, 'u7002', 71, '0') INSERT INTO System_UserDepartment (UserID, DepartmentID) VALUES (7002, 71)");
+            Assert.Equal(100, Dep(id71, "74", "72"));                                 // renumbered: child, staff, rights and manage rows follow
             Assert.Equal("74|1|72|74|", Rows("SELECT FatherDepartmentID + AncestorID FROM System_Department WHERE DepartmentID='73'").Rows[0][0]);
-            Assert.Equal(2, Rows("SELECT 1 FROM System_UserDepartmentRight WHERE UserID=1 AND DepartmentID='74' UNION ALL SELECT 1 FROM System_UserDepartmentManage WHERE DepartmentID='74'").Rows.Count);
+            Assert.Equal(4, Rows("SELECT 1 FROM System_UserDepartmentRight WHERE UserID=1 AND DepartmentID='74' UNION ALL SELECT 1 FROM System_UserDepartmentManage WHERE DepartmentID='74'"
+                + " UNION ALL SELECT 1 FROM System_Users WHERE UserID=7002 AND DepartmentID=74 UNION ALL SELECT 1 FROM System_UserDepartment WHERE UserID=7002 AND DepartmentID=74").Rows.Count);
             Assert.Equal(100, Dep(id71, "71", "72"));
             Assert.Equal(100, Status("71", "0"));
             Assert.Equal(0, new SystemDepartment().findDepName("73").Rows[0]["Status"]);
@@ -57,6 +59,9 @@ namespace BelleRia.Tests
             DataRow d75 = new SystemDepartment().findDepName("75").Rows[0];
             Assert.Equal("|1|74|3总部>D74>D75001000002", d75["AncestorID"] + d75["Layer"].ToString() + d75["AncestorName"] + d75["OrderStr"]);
             Assert.Equal("74", new DepartmentTree1().findParentById("75").DepartmentId);
+            Assert.Equal(100, Dep(0, "76", "1"));
+            new SystemDepartment().UpdateLayer(Id("SELECT ID FROM System_Department WHERE DepartmentID='74'"), "1", 4);   // 74 and its subtree only
+            Assert.Equal("74:4,75:5,76:2", string.Join(",", Rows("SELECT DepartmentID + ':' + CAST(Layer AS varchar(5)) FROM System_Department WHERE DepartmentID IN ('74','75','76') ORDER BY DepartmentID").Select().Select(r => r[0])));
         }
 
         [Fact]

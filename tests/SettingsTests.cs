@@ -189,8 +189,11 @@ namespace BelleRia.Tests
         [Fact]
         public void J80_J81_page_helpers_and_list_controls()
         {
-            System.Web.HttpContext ctx = TestSite.Request(1);
-            ctx.Session["userName"] = "admin";
+            System.Web.HttpContext ctx = TestSite.Request();
+            new SystemUsers().login("lisi", Util.Encode("123456"));
+            Assert.False(new PublicFrame(ctx.Session).IsSuperOperator());
+            ctx = TestSite.Request();
+            new SystemUsers().login("admin", Util.Encode("123456"));
             Assert.True(new PublicFrame(ctx.Session).IsSuperOperator());
             PublicFuction.PopMsg("保存成功");
             Assert.Contains("alert(\"保存成功\")", TestSite.Output.ToString());

@@ -1200,8 +1200,8 @@ Select @DepartmentID=Convert(varchar(20),DepartmentID) From System_Department  W
         public void UpdateLayer(long id, string FatherDepartmentID, int layer)
         {
             string Sql = "Declare @layer int ,@FatherDepartmentID varchar(20),@id bigint,@OldLayer int,@AncestorID varchar(300) \n"
-                + "Select @layer=" + layer + ",@id=" + id + ",@FatherDepartmentID='" + EscapeSql(FatherDepartmentID) + "',@OldLayer=Layer,@AncestorID=AncestorID From System_Department Where ID=" + id + " \n"
-                + "Update System_Department Set Layer=Layer+(@Layer-@OldLayer) Where AncestorID like  @AncestorID+'%' \n \n ";
+                + "Select @layer=" + layer + ",@id=" + id + ",@FatherDepartmentID='" + EscapeSql(FatherDepartmentID) + "',@OldLayer=Layer,@AncestorID=AncestorID+DepartmentID+'|' From System_Department Where ID=" + id + " \n"
+                + "Update System_Department Set Layer=Layer+(@Layer-@OldLayer) Where ID=@id or AncestorID like  @AncestorID+'%' \n \n ";
             DataSource.Execute(Sql, null);
         }
         public DataTable GetTree(System.Collections.Hashtable ht)
