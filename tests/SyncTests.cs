@@ -271,6 +271,28 @@ namespace BelleRia.Tests
         }
 
         [Fact]
+        public void J62_merges_row_numbers_counts_and_identity_sums_with_an_empty_partition()
+        {
+            DBAccessPageUrl.IsUsingDBRoute = true;
+            ReadSplitting(true);   // the page folder's partitions: 2 and its replica 3
+            try
+            {
+                TestSite.Request(1, "http://localhost/Charge/List.aspx");
+                DataTable dt = new DataTable();
+                Assert.Equal(100, DataSource.QueryAllDB("SELECT ROW_NUMBER() OVER (ORDER BY ID) AS RN, COUNT(*) OVER () AS N, ID + 1 AS NextID FROM System_Configs WHERE DBPartitionID = 2", null, dt).Code);
+                Assert.Equal(new[] { typeof(long), typeof(int), typeof(long) }, new[] { dt.Columns["RN"].DataType, dt.Columns["N"].DataType, dt.Columns["NextID"].DataType });
+                Assert.Equal("1:1:2", string.Join(",", dt.Rows.Cast<DataRow>().Select(r => r["RN"] + ":" + r["N"] + ":" + r["NextID"])));   // partition 3 gives no row
+                Assert.Equal(100, DataSource.QueryAllDB("SELECT MAX(ID) AS M FROM System_Configs WHERE DBPartitionID = 2 GROUP BY DBPartitionID", null, dt = new DataTable()).Code);
+                Assert.Equal(typeof(long), dt.Columns["M"].DataType);
+            }
+            finally
+            {
+                DBAccessPageUrl.IsUsingDBRoute = false;
+                ReadSplitting(false);
+            }
+        }
+
+        [Fact]
         public void J63_throttles_each_statement_while_it_runs()
         {
             CurrentLimitRule rule = new CurrentLimitRule();

@@ -409,7 +409,7 @@ public sealed partial class Session
             if (!(x.Kind is K.Word or K.QId or K.Temp)) continue;
             using var c = Conn.CreateCommand(); c.CommandText = "SELECT type FROM pragma_table_info($t) WHERE name = $c COLLATE NOCASE";
             c.Parameters.AddWithValue("$t", x.V); c.Parameters.AddWithValue("$c", col);
-            if (c.ExecuteScalar() is string s) return s;
+            if (c.ExecuteScalar() is string s) return s == "INTEGER" ? Typing.IdentType(this, x.V, col) ?? "bigint" : s;   // an IDENTITY column: int or bigint, as __ident says
         }
         return null;
     }
@@ -417,7 +417,7 @@ public sealed partial class Session
     // ---------------------------------------------------------------- the T-SQL type of a select list's expressions (SQLite declares none: an empty result would give text)
     static readonly Dictionary<string, string> FnTypes = new(StringComparer.OrdinalIgnoreCase)
     {
-        ["count"] = "int", ["len"] = "int", ["charindex"] = "int", ["datediff"] = "int", ["datepart"] = "int", ["year"] = "int", ["month"] = "int", ["day"] = "int",
+        ["count"] = "int", ["row_number"] = "bigint", ["rank"] = "bigint", ["dense_rank"] = "bigint", ["len"] = "int", ["charindex"] = "int", ["datediff"] = "int", ["datepart"] = "int", ["year"] = "int", ["month"] = "int", ["day"] = "int",
         ["getdate"] = "datetime", ["dateadd"] = "datetime", ["__left"] = "nvarchar", ["__right"] = "nvarchar", ["substring"] = "nvarchar", ["replace"] = "nvarchar",
         ["ltrim"] = "nvarchar", ["rtrim"] = "nvarchar", ["upper"] = "nvarchar", ["lower"] = "nvarchar", ["stuff"] = "nvarchar", ["group_concat"] = "nvarchar",
     };
@@ -442,8 +442,9 @@ public sealed partial class Session
         if (e.Count == 0) return null;
         if (e.Count == 1)
             return e[0].Kind == K.Num ? (e[0].V.Contains('.') ? "numeric" : "int") : e[0].Kind == K.Str ? "varchar"
-                : e[0].Kind == K.Var ? (sc.Vars.TryGetValue(e[0].V, out var v) ? v.Type : null) : e[0].IsName && !e[0].Is("NULL") ? Declared(ColumnType(all, null, e[0].V)) : null;
-        if (e.Count == 3 && e[0].IsName && e[1].Op(".") && e[2].IsName) return Declared(ColumnType(all, e[0], e[2].V));
+                : e[0].Kind == K.Var ? (sc.Vars.TryGetValue(e[0].V, out var v) ? v.Type : null) : e[0].IsName && !e[0].Is("NULL") ? ColumnType(all, null, e[0].V) : null;
+        if (e.Count == 3 && e[0].IsName && e[1].Op(".") && e[2].IsName) return ColumnType(all, e[0], e[2].V);
+        int ov = FindTop(e, 0, "OVER"); if (ov > 0 && ov + 1 < e.Count && e[ov + 1].Op("(") && Match(e, ov + 1) == e.Count - 1) return TypeOf(e.GetRange(0, ov), all, sc);   // a window function: the function's type
         if (e[0].Op("(") && Match(e, 0) == e.Count - 1) return e[1].Is("SELECT") ? null : TypeOf(e.GetRange(1, e.Count - 2), all, sc);
         if (e.Count > 2 && e[0].Kind == K.Word && e[1].Op("(") && Match(e, 1) == e.Count - 1)
         {
@@ -465,8 +466,6 @@ public sealed partial class Session
         if (types.Count == 0 || types.Contains(null)) return null;
         return types.OrderByDescending(x => Typing.Map(x) is ColType c ? c.Kind switch { TK.Dt => 70, TK.Flt => 60, TK.Dec => 50, TK.Int => 40 + c.Len, TK.Bit => 30, _ => 0 } : 0).First();
     }
-
-    static string Declared(string type) => type == "INTEGER" ? null : type;   // an IDENTITY column: int or bigint, as __ident says
 
     static bool IsClauseWord(Tok t) => t.Kind == K.Word && t.U is "INNER" or "LEFT" or "RIGHT" or "JOIN" or "WHERE" or "CROSS" or "FULL" or "ON" or "OUTER";
     static int Depth(List<Tok> t, int upto) { int d = 0; for (int i = 0; i < upto; i++) { if (t[i].Op("(")) d++; else if (t[i].Op(")")) d--; } return d; }
