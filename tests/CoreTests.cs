@@ -46,6 +46,16 @@ namespace BelleRia.Tests
         }
 
         [Fact]
+        public void J61_reads_a_decimal_column_at_its_declared_scale()
+        {
+            TestSite.Request(1);
+            DataSource.Execute("INSERT INTO Wygl_Charge_BankQuota (BankName, Quota) VALUES ('刻度', 1), ('刻度', 1.5)", null);
+            DataTable dt = new DataTable();
+            DataSource.Query("SELECT Quota FROM Wygl_Charge_BankQuota WHERE BankName = '刻度' ORDER BY Quota", null, dt);
+            Assert.Equal(new[] { "1.00", "1.50" }, new[] { dt.Rows[0][0].ToString(), dt.Rows[1][0].ToString() });
+        }
+
+        [Fact]
         public void J45_J64_table_class_inserts_updates_and_reads_a_blob()
         {
             TestSite.Request(1);

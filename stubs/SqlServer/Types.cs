@@ -191,14 +191,15 @@ public static class Typing
         {
             string d = null; try { d = r.GetDataTypeName(i); } catch { }
             if (d is "REAL" or "TEXT" or "BLOB") d = null;
-            if (d == "INTEGER")
+            bool dec = d != null && Base(d) is "decimal" or "numeric";   // the reader drops a decimal column's (precision, scale): its declaration has them
+            if (d == "INTEGER" || dec)
             {
                 d = null;
                 try
                 {
                     schema ??= r.GetSchemaTable();
                     var row = schema.Rows[i];
-                    if (row["BaseColumnName"] is string bc && row["BaseTableName"] is string bt) d = IdentType(s, bt, bc) ?? "bigint";
+                    if (row["BaseColumnName"] is string bc && row["BaseTableName"] is string bt) d = dec ? s.TableInfo(bt, false).First(c => c.name.Equals(bc, StringComparison.OrdinalIgnoreCase)).type : IdentType(s, bt, bc) ?? "bigint";
                 }
                 catch { }
             }
@@ -221,11 +222,11 @@ public static class Typing
             if (t.Kind == TK.Str && t.Len != -1 && rs.Raw.Any(v => v[i] is string x && x.Length > 4000)) t = new ColType(TK.Str, -1);
             if (t.Kind == TK.Str && t.Len > 0) t = ColType.NStr;
             if (t.Kind == TK.Bin && t.Len != -1 && rs.Raw.Any(v => v[i] is byte[] b && b.Length > 8000)) t = new ColType(TK.Bin, -1);
-            if (t.Kind == TK.Dec && !(decl[i] ?? "").Contains("money"))
+            if (t.Kind == TK.Dec && decl[i] == null)   // a column keeps its declared precision and scale (decimal(18,2): 1.00); an expression its type's scale or more, as its values need
             {
                 int sc = 0;
                 foreach (var v in rs.Raw) if (v[i] != null && Conv.Dec(SafeDec(v[i])) is decimal m) sc = Math.Max(sc, (decimal.GetBits(m)[3] >> 16) & 0xFF);
-                t = new ColType(TK.Dec, 17, 38, (byte)Math.Min(sc, 12));
+                t = new ColType(TK.Dec, 17, 38, (byte)Math.Max(t.Scale, Math.Min(sc, 12)));
             }
             rs.Cols[i].Type = t;
         }
