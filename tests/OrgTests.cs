@@ -57,6 +57,9 @@ namespace BelleRia.Tests
             DataRow d75 = new SystemDepartment().findDepName("75").Rows[0];
             Assert.Equal("|1|74|3总部>D74>D75001000002", d75["AncestorID"] + d75["Layer"].ToString() + d75["AncestorName"] + d75["OrderStr"]);
             Assert.Equal("74", new DepartmentTree1().findParentById("75").DepartmentId);
+            Assert.Equal(200, new SystemDepartment().add("76", "D76", "", null, null, null, null, "2", null, null) + Dep(0, "77", ""));   // top level: no father
+            DataRow d76 = new SystemDepartment().findDepName("76").Rows[0], d77 = new SystemDepartment().findDepName("77").Rows[0];
+            Assert.Equal("D76002D77000", d76["AncestorName"] + d76["OrderStr"].ToString() + d77["AncestorName"] + d77["OrderStr"]);
         }
 
         [Fact]

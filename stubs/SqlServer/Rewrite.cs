@@ -274,6 +274,25 @@ public sealed partial class Session
             if (!(tn.Equals(target.V, StringComparison.OrdinalIgnoreCase) || (alias != null && alias.V.Equals(target.V, StringComparison.OrdinalIgnoreCase)))) return;
             var sets = o.GetRange(set + 1, from - set - 1);
             var joins = o.GetRange(after, o.Count - after);
+            int je = FindTop(joins, 0, "WHERE"); if (je < 0) je = joins.Count;
+            if (FindTop(joins.GetRange(0, je), 0, "LEFT") >= 0)
+            {
+                // ... LEFT JOIN f ON f.x = a.y: SQLite's FROM cannot name the target, so a copy of its row (__a) stands in for it there, and a row without f is still updated
+                var me = alias ?? tableTok; var sel = new List<Tok> { new(K.Op, "("), new(K.Word, "SELECT"), new(K.Word, "rowid"), new(K.Word, "AS"), new(K.Word, "__rid") };
+                for (int j = 0; j + 2 < je; j++)
+                    if ((joins[j].IsName || joins[j].Kind == K.Temp) && joins[j].V.Equals(me.V, StringComparison.OrdinalIgnoreCase) && joins[j + 1].Op(".") && (j == 0 || !joins[j - 1].Op(".")))
+                    {
+                        joins[j] = new Tok(K.Word, "__a");
+                        if (!sel.Skip(5).Any(c => c.V.Equals(joins[j + 2].V, StringComparison.OrdinalIgnoreCase))) { sel.Add(new Tok(K.Op, ",")); sel.Add(joins[j + 2]); }
+                    }
+                sel.AddRange(new[] { new Tok(K.Word, "FROM"), tableTok, new Tok(K.Op, ")"), new Tok(K.Word, "AS"), new Tok(K.Word, "__a") });
+                o.Clear(); o.Add(new Tok(K.Word, "UPDATE")); o.Add(tableTok);
+                if (alias != null) { o.Add(new Tok(K.Word, "AS")); o.Add(alias); }
+                o.Add(new Tok(K.Word, "SET")); o.AddRange(sets); o.Add(new Tok(K.Word, "FROM")); o.AddRange(sel); o.AddRange(joins.GetRange(0, je));
+                o.AddRange(new[] { new Tok(K.Word, "WHERE"), new Tok(K.Word, "__a"), new Tok(K.Op, "."), new Tok(K.Word, "__rid"), new Tok(K.Op, "="), me, new Tok(K.Op, "."), new Tok(K.Word, "rowid") });
+                if (je < joins.Count) { o.Add(new Tok(K.Word, "AND")); o.Add(new Tok(K.Op, "(")); o.AddRange(joins.Skip(je + 1)); o.Add(new Tok(K.Op, ")")); }
+                return;
+            }
             var conds = new List<List<Tok>>(); var froms = new List<Tok>(); int where = -1;
             for (int j = 0; j < joins.Count; j++)
             {
