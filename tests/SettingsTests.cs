@@ -132,6 +132,7 @@ namespace BelleRia.Tests
             TestSite.Request(1);
             int id = new SystemDeveloper().add("万科", "王_石", "深圳", "0755", null, null, "0", "2020-01-01");
             Assert.Single(new SystemDeveloper().find(null, PublicFuction.EscapeLikeStr("_"), null, null, null).Rows);
+            Assert.True(new SystemDeveloper().deleteAll("") < 0);                    // IN (): a syntax error, as on SQL Server
             SystemDeveloperFile df = new SystemDeveloperFile();
             Assert.Equal(100, df.add(id.ToString(), "1", "9001"));
             Assert.Equal(100, df.update(id.ToString(), "1", "9002", Convert.ToInt64(df.find(id).Rows[0]["ID"])));

@@ -31,6 +31,7 @@ public sealed class Parser
     public static BlockS Parse(string text)
     {
         var p = new Parser(Lexer.Lex(text), text);
+        for (int k = 0; k + 2 < p.t.Count; k++) if (p.t[k].Is("IN") && p.t[k + 1].Op("(") && p.t[k + 2].Op(")")) throw new SqlError("Incorrect syntax near ')'.", 102);   // IN (): an empty list
         var b = new BlockS();
         while (p.i < p.t.Count) { var s = p.Statement(); if (s != null) b.Body.Add(s); }
         return b;
