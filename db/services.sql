@@ -17,6 +17,10 @@ GO
 INSERT INTO System_CodeRole (CodeTypeID, CodeTypeName, Prefix, Length, Postfix, BeginNo, CodeRole, LastGetCodeDate) VALUES ('10400502', N'用户编号', '', 6, '', 1001, '2', '2020-01-01')
 GO
 
+-- 主库经同义词看 BPM 库的投诉处理单 (GenNum 不带 BPM 标志时经 DataSource 读它)
+CREATE SYNONYM BPM_投诉处理单 FOR BPMDB.dbo.BPM_投诉处理单
+GO
+
 -- 以下在 BPM 库 (BPMDB, 参数 100801/2; db/bpm.sql 建库)
 USE BPMDB
 GO

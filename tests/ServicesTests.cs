@@ -40,6 +40,7 @@ namespace BelleRia.Tests
             Sql("INSERT INTO BPMDB..BPM_投诉处理单 (WorkOrderID, ServicesID, CustomerRoomID) VALUES ('" + g.GetWorkOrderID() + "', '" + GenNum.GetServicesID() + "', 5)");
             Sql("INSERT INTO BPMDB..BPM_投诉处理单 (WorkOrderID, ServicesID, CreateDate) VALUES ('201001000041', '201001000041', '2010-01-05')");
             Assert.Equal(Month + "000002", g.GetWorkOrderID());
+            Assert.Equal(Month + "000002", new GenNum().GetWorkOrderID());             // the main database sees BPMDB's forms (synonym)
             Assert.Equal(Month + "000002", GenNum.GetServicesID());
             Assert.Equal("1", GenNum.GetComplaintsCountByHouseID("5"));
         }

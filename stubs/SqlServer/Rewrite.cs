@@ -48,6 +48,7 @@ public sealed partial class Session
                     o.Add(x); continue;
                 case K.Word: case K.QId:
                     if (x.Kind == K.Word && sc.Tables.TryGetValue(x.V.ToLowerInvariant(), out var tt) && !(o.Count > 0 && o[^1].Op("."))) { o.Add(new Tok(K.Temp, tt)); continue; }   // a trigger's inserted/deleted
+                    if (!(o.Count > 0 && o[^1].Op(".")) && nx?.Op(".") != true && nx?.Op("(") != true && Synonym(x.V) is string sn) { s.RemoveAt(i); s.InsertRange(i, Lexer.Lex(sn)); i--; continue; }   // a synonym: the name of its object
                     break;
                 default: o.Add(x); continue;
             }

@@ -363,7 +363,7 @@ public sealed partial class Session
     void RegisterFunctions()
     {
         Funcs.Register(this);
-        routinesCache = null;
+        routinesCache = null; synonyms = null;
         using var c = Conn.CreateCommand(); c.CommandText = "SELECT name, def FROM __procs WHERE kind = 'FN'";
         var l = new List<(string, string)>();
         using (var r = c.ExecuteReader()) while (r.Read()) l.Add((r.GetString(0), r.GetString(1)));

@@ -32,6 +32,13 @@ public sealed partial class Session
                     if (t[i].Is("CLUSTERED") || t[i].Is("NONCLUSTERED")) i++;
                     if (t[i].Is("INDEX")) { CreateIndex(t, i + 1, unique, sc); return; }
                     if (t[i].Is("DATABASE")) { Ensure(t[i + 1].V); return; }
+                    if (t[i].Is("SYNONYM"))   // kept with the routines (sysobjects type SN); names resolve to its object (Synonym)
+                    {
+                        var (sn, _, nx) = Name(t, 2);
+                        using var c = Conn.CreateCommand(); c.CommandText = "INSERT INTO __procs(name, kind, def) VALUES ($n, 'SN', $d)";
+                        c.Parameters.AddWithValue("$n", sn); c.Parameters.AddWithValue("$d", string.Concat(t.Skip(nx + 1).Select(x => x.Kind == K.QId ? "[" + x.V + "]" : x.V)));
+                        c.ExecuteNonQuery(); synonyms = null; return;
+                    }
                     return;   // CREATE TYPE/SCHEMA/STATISTICS/...: nothing to do
                 }
             case "DROP": DropObj(t); return;
@@ -427,12 +434,26 @@ public sealed partial class Session
         if (routinesCache == null)
         {
             var d = new Dictionary<string, Routine>(StringComparer.OrdinalIgnoreCase);
-            using var c = Conn.CreateCommand(); c.CommandText = "SELECT name, def FROM __procs WHERE kind <> 'TR'";
+            using var c = Conn.CreateCommand(); c.CommandText = "SELECT name, def FROM __procs WHERE kind NOT IN ('TR', 'SN')";
             using var r = c.ExecuteReader();
             while (r.Read()) d[r.GetString(0)] = ParseRoutine(r.GetString(1));
             routinesCache = d;
         }
         return routinesCache.TryGetValue(name, out var x) ? x : null;
+    }
+
+    Dictionary<string, string> synonyms;
+    /// <summary>The object a synonym stands for (db.schema.name), or null.</summary>
+    string Synonym(string name)
+    {
+        if (synonyms == null)
+        {
+            synonyms = new(StringComparer.OrdinalIgnoreCase);
+            using var c = Conn.CreateCommand(); c.CommandText = "SELECT name, def FROM __procs WHERE kind = 'SN'";
+            using var r = c.ExecuteReader();
+            while (r.Read()) synonyms[r.GetString(0)] = r.GetString(1);
+        }
+        return synonyms.TryGetValue(name, out var x) ? x : null;
     }
 
     /// <summary>Runs a routine; arguments are matched by name or position. Returns the RETURN value.</summary>
