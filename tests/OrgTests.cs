@@ -59,9 +59,12 @@ namespace BelleRia.Tests
             DataRow d75 = new SystemDepartment().findDepName("75").Rows[0];
             Assert.Equal("|1|74|3总部>D74>D75001000002", d75["AncestorID"] + d75["Layer"].ToString() + d75["AncestorName"] + d75["OrderStr"]);
             Assert.Equal("74", new DepartmentTree1().findParentById("75").DepartmentId);
-            Assert.Equal(100, Dep(0, "76", "1"));
+            Assert.Equal(200, new SystemDepartment().add("76", "D76", "", null, null, null, null, "2", null, null) + Dep(0, "77", ""));   // top level: no father
+            DataRow d76 = new SystemDepartment().findDepName("76").Rows[0], d77 = new SystemDepartment().findDepName("77").Rows[0];
+            Assert.Equal("D76002D77000", d76["AncestorName"] + d76["OrderStr"].ToString() + d77["AncestorName"] + d77["OrderStr"]);
+            Assert.Equal(100, Dep(0, "78", "1"));
             new SystemDepartment().UpdateLayer(Id("SELECT ID FROM System_Department WHERE DepartmentID='74'"), "1", 4);   // 74 and its subtree only
-            Assert.Equal("74:4,75:5,76:2", string.Join(",", Rows("SELECT DepartmentID + ':' + CAST(Layer AS varchar(5)) FROM System_Department WHERE DepartmentID IN ('74','75','76') ORDER BY DepartmentID").Select().Select(r => r[0])));
+            Assert.Equal("74:4,75:5,78:2", string.Join(",", Rows("SELECT DepartmentID + ':' + CAST(Layer AS varchar(5)) FROM System_Department WHERE DepartmentID IN ('74','75','78') ORDER BY DepartmentID").Select().Select(r => r[0])));
         }
 
         [Fact]
