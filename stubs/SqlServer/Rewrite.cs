@@ -429,7 +429,7 @@ public sealed partial class Session
             if (!(x.Kind is K.Word or K.QId or K.Temp)) continue;
             using var c = Conn.CreateCommand(); c.CommandText = "SELECT type FROM pragma_table_info($t) WHERE name = $c COLLATE NOCASE";
             c.Parameters.AddWithValue("$t", x.V); c.Parameters.AddWithValue("$c", col);
-            if (c.ExecuteScalar() is string s) return s == "INTEGER" ? Typing.IdentType(this, x.V, col) ?? "bigint" : s;   // an IDENTITY column: int or bigint, as __ident says
+            if (c.ExecuteScalar() is string s) return Typing.Declared(this, x.V, col, s);
         }
         return null;
     }

@@ -36,7 +36,7 @@ public sealed partial class Session
                     {
                         var (sn, _, nx) = Name(t, 2);
                         using var c = Conn.CreateCommand(); c.CommandText = "INSERT INTO __procs(name, kind, def) VALUES ($n, 'SN', $d)";
-                        c.Parameters.AddWithValue("$n", sn); c.Parameters.AddWithValue("$d", string.Concat(t.Skip(nx + 1).Select(x => x.Kind == K.QId ? "[" + x.V + "]" : x.V)));
+                        c.Parameters.AddWithValue("$n", sn); c.Parameters.AddWithValue("$d", Lexer.Join(t.Skip(nx + 1)));
                         c.ExecuteNonQuery(); synonyms = null; return;
                     }
                     return;   // CREATE TYPE/SCHEMA/STATISTICS/...: nothing to do
@@ -604,9 +604,7 @@ public sealed partial class Session
         using var r = c.ExecuteReader();
         while (r.Read())
         {
-            var type = r.GetString(2);
-            if (type == "INTEGER") type = Typing.IdentType(this, tbl, r.GetString(1)) ?? "bigint";
-            l.Add((r.GetInt32(0), r.GetString(1), type));
+            l.Add((r.GetInt32(0), r.GetString(1), Typing.Declared(this, tbl, r.GetString(1), r.GetString(2))));
         }
         if (l.Count == 0) throw new SqlError($"Invalid object name '{tbl}'.", 208);
         return l;

@@ -164,6 +164,9 @@ public static class Typing
 
     static readonly Dictionary<string, Dictionary<string, string>> idents = new(StringComparer.OrdinalIgnoreCase);
     public static void Forget(Session s) { lock (idents) idents.Remove(s.Db); }
+    /// <summary>A column's T-SQL type from its SQLite declaration: an INTEGER (IDENTITY) column is int or bigint, as __ident says.</summary>
+    public static string Declared(Session s, string table, string col, string type) => type == "INTEGER" ? IdentType(s, table, col) ?? "bigint" : type;
+
     public static string IdentType(Session s, string table, string col)
     {
         if (s.TempIdent.TryGetValue(table, out var tt)) return tt;
