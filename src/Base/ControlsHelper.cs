@@ -45,7 +45,7 @@ namespace BelleRia.Base
                 result.AppendFormat("<option value=\"-1\">全选</option>");
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    result.AppendFormat("<option value=\"{0}\">{1}</option>", dt.Rows[i]["ID"].ToString(), dt.Rows[i]["ChargeItemName"].ToString());
+                    result.AppendFormat("<option value=\"{0}\">{1}</option>", dt.Rows[i]["ID"].ToString(), System.Security.SecurityElement.Escape(dt.Rows[i]["ChargeItemName"].ToString()));
                 }
             }
             result.Append("</complete>");
