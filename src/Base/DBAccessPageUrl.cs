@@ -380,7 +380,7 @@ namespace BelleRia.Base
                         || url.ToLower().IndexOf("testonline.aspx") >= 0
                         || url.ToLower().IndexOf("download.aspx") >= 0
                         || url.ToLower().IndexOf("imgshow.aspx") >= 0
-                        || url.ToLower().IndexOf("showfile.aspx ") >= 0))
+                        || url.ToLower().IndexOf("showfile.aspx") >= 0))
                     {
                         string subid = GetDBIDByPrecinctShortName(System.Web.HttpContext.Current.Request.QueryString[PRECINCTSHORTNAME]);
 
