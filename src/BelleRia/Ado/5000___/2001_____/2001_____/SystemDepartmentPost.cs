@@ -140,7 +140,7 @@ namespace BelleRia.Ado
                 this.Parameters.addParameter("@remark", remark);
             }
 
-            this.Parameters.addConditions("AND", "id=" + id);
+            this.Parameters.addConditions("AND", "id=" + long.Parse(id));
             return this.submit(OperatorType.UPDATE, LoggerType.INVISIBLE);
         }
 
