@@ -14,9 +14,11 @@ namespace BelleRia.Ado
 
         public DataTable GetVersion(string condition)
         {
-            Dictionary<string, string> ht = ConditionToDict(condition);
-            string SoftName = ht["SoftName"];
-            string VersionName = ht["VersionName"];
+            Dictionary<string, string> ht = ConditionToDict(condition) ?? new Dictionary<string, string>();
+            string SoftName;
+            string VersionName;
+            ht.TryGetValue("SoftName", out SoftName);
+            ht.TryGetValue("VersionName", out VersionName);
             StringBuilder sbSql = new StringBuilder();
             ParameterList param = new ParameterList();
             sbSql.Append("SELECT a.*,u1.UserName AS CreateUserName,u2.UserName AS UpdateDateUserName, \r\n");
