@@ -339,7 +339,7 @@ namespace BelleRia.Ado
 
                         IF @TimeType='2'
                         BEGIN
-	                        SELECT  CONVERT(nvarchar(10),dateadd(dd,-day(getdate()),dateadd(m,1,getdate())),121) EndDate
+	                        SELECT  CONVERT(nvarchar(10),dateadd(dd,-day(dateadd(m,1,getdate())),dateadd(m,1,getdate())),121) EndDate
                         END
 
                         IF @TimeType='0'
@@ -401,7 +401,7 @@ namespace BelleRia.Ado
 
                         IF @TimeType='2'
                         BEGIN
-	                        SELECT  CONVERT(nvarchar(10),dateadd(dd,-day(getdate()),dateadd(m,1,@EndDate)),121) EndDate
+	                        SELECT  CONVERT(nvarchar(10),dateadd(dd,-day(dateadd(m,1,@EndDate)),dateadd(m,1,@EndDate)),121) EndDate
                         END
 
                         IF @TimeType='0'
