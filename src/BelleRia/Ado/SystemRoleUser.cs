@@ -208,6 +208,8 @@ namespace BelleRia.Ado
             {
                 sql += " Insert Into System_RoleUser(RoleID,UserID)\n"
                     + "Select A.F1," + userId + " UserID From dbo.f_splitstr('" + RoleIDs.Replace("'", "''") + "',',') A ";
+                if (SystemUsers.UserID != 1)
+                    sql += " Where A.F1 IN(Select UR.RoleID From System_UserRoleRight UR Where UR.UserID=" + SystemUsers.UserID + ") \n";
             }
             sql += "commit transaction\n ";
             return DataSource.Execute(sql, null);
