@@ -105,7 +105,7 @@ namespace BelleRia.Ado
         /// <returns></returns>
         public int deleteAll(string IDs)
         {
-            this.Parameters.addConditions("AND", " ID in (" + IDs + ")");
+            this.Parameters.addConditions("AND", " ID in (" + PublicFuction.FormatIN(IDs) + ")");
             return this.submit(OperatorType.DELETE, LoggerType.VISIBLE);
         }
     }
