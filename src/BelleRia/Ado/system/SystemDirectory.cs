@@ -131,7 +131,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
         public int add(string dirName, string fatherDirID, string isLeaf, string type, string linkID, string keyWords, string summary, long OrderID)
         {
             string sql = " DECLARE @dirId  bigint \n DECLARE @layer  int \n SELECT @dirId = ISNULL(MAX(dirId),0)+1 FROM " + TableName + @"
- SELECT @layer = layer + 1 FROM " + TableName + " WHERE dirId = " + fatherDirID + @"
+ SELECT @layer = layer + 1 FROM " + TableName + " WHERE dirId = '" + (fatherDirID ?? "").Replace("'", "''") + @"'
  SELECT dirId = @dirId ,layer = @layer";
             DataTable dt = new DataTable();
             ReturnCode code = DataSource.Query(sql, null, dt);
@@ -164,7 +164,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
                 a = this.submit(OperatorType.INSERT, LoggerType.INVISIBLE);
                 if (a > 0)
                 {
-                    sql = " UPDATE " + this.TableName + " SET FileSum= ISNULL(FileSum,0)+1 WHERE DirId = " + fatherDirID;
+                    sql = " UPDATE " + this.TableName + " SET FileSum= ISNULL(FileSum,0)+1 WHERE DirId = '" + (fatherDirID ?? "").Replace("'", "''") + "'";
                     code = DataSource.Execute(sql, null);
                     a = code.Code;
                 }
@@ -179,7 +179,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
         /// <returns></returns>
         public int delete(string dirId)
         {
-            this.Parameters.addConditions("AND", "dirId=" + Convert.ToString(dirId));
+            this.Parameters.addConditions("AND", "dirId='" + Convert.ToString(dirId).Replace("'", "''") + "'");
             return this.submit(OperatorType.DELETE);
         }
 
@@ -193,7 +193,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
         {
             this.Parameters.addParameter("@dirName", dirName);
             this.Parameters.addParameter("@OrderID", OrderID.ToString());
-            this.Parameters.addConditions("AND", "dirId=" + Convert.ToString(dirId));
+            this.Parameters.addConditions("AND", "dirId='" + Convert.ToString(dirId).Replace("'", "''") + "'");
             return this.submit(OperatorType.UPDATE);
         }
 
@@ -210,7 +210,7 @@ Left Join System_Directory B On A.FatherDirID=B.DirID
             this.Parameters.addParameter("@OrderID", OrderID.ToString());
             this.Parameters.addParameter("@Layer", (layer+1).ToString());
             this.Parameters.addParameter("@FatherDirID", FatherID.ToString());
-            this.Parameters.addConditions("AND", "dirId=" + Convert.ToString(dirId));
+            this.Parameters.addConditions("AND", "dirId='" + Convert.ToString(dirId).Replace("'", "''") + "'");
             return this.submit(OperatorType.UPDATE);
         }
 
