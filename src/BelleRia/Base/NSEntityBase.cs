@@ -145,7 +145,7 @@ namespace BelleRia.Base
                         if (dr[item.Key] != System.DBNull.Value)
                         {
                             object obj = Enum.Parse(item.Value.PropertyType, dr[item.Key].ToString());
-                            t.GetType().GetProperty(item.Key).SetValue(t, dr[item.Key], null);
+                            t.GetType().GetProperty(item.Key).SetValue(t, obj, null);
                         }
                     }
                 }
