@@ -600,7 +600,7 @@ namespace BelleRia.Base
         public string ConvertToBigYuan(string String3, int type)
         {
             string BigStr = "零壹贰叁肆伍陆柒捌玖";
-            string Unit = "元拾佰仟万";
+            string Unit = "元拾佰仟万拾佰仟亿拾佰仟万拾佰仟亿拾佰仟万拾佰仟亿拾佰仟万";
             string UnitJF = "分角";
             //取字符串长度
             int slen = String3.Length;
@@ -683,6 +683,15 @@ namespace BelleRia.Base
                     ReverseArray[ReverseStrLength + r1] = XorToArray[ReverseStrLength + ReverseStrLength - r1 - 1];
                 }
             }
+            else
+            {
+                int ReverseStrLength = PlainStrLength / 2;
+
+                for (int r1 = 0; r1 < ReverseStrLength; r1++)
+                    ReverseArray[r1] = XorToArray[ReverseStrLength - r1 - 1];
+                for (int r2 = ReverseStrLength; r2 < PlainStrLength; r2++)
+                    ReverseArray[r2] = XorToArray[PlainStrLength - 1 - (r2 - ReverseStrLength)];
+            }
             #endregion 
 
             return new string(ReverseArray);
@@ -720,6 +729,15 @@ namespace BelleRia.Base
                     XorToArray[r1] = PlainStrArray[DecryptReverseStrLength - r1 - 1];
                     XorToArray[DecryptReverseStrLength + r1] = PlainStrArray[DecryptReverseStrLength + DecryptReverseStrLength - r1 - 1];
                 }
+            }
+            else
+            {
+                int DecryptReverseStrLength = PlainStrLength / 2;
+
+                for (int r1 = 0; r1 < DecryptReverseStrLength; r1++)
+                    XorToArray[r1] = PlainStrArray[DecryptReverseStrLength - r1 - 1];
+                for (int r2 = DecryptReverseStrLength; r2 < PlainStrLength; r2++)
+                    XorToArray[r2] = PlainStrArray[PlainStrLength - 1 - (r2 - DecryptReverseStrLength)];
             }
             #endregion 
 
