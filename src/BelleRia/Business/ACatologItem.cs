@@ -163,14 +163,14 @@ namespace BelleRia.Business
 		public void load()
 		{
             ACatologItem item=null;
-            string strSql = " SELECT ID,ArchivesID, ArchivesName,FatherArchivesID,Layer-1 AS Layer,IsLeaf,Summary from Administration_Archives where layer>0 ";
+            string strSql = " SELECT ID,ArchivesID, ArchivesName,FatherArchivesID,Layer-1 AS Layer,IsLeaf,Summary from Administration_Archives where layer>0 order by Layer ";
             DataTable table = new DataTable();
             DataSource.Query(strSql,null ,table);
             if (table == null) return;
             foreach (DataRow dr in table.Rows)
             {
                 item = new ACatologItem(dr);
-                if (item.Layer < 1)
+                if (item.Layer < 1 || root.getById(item.ParentId) == null)
                 {
                     root.addChild(item);
                 }
