@@ -54,11 +54,14 @@ namespace BelleRia
         public void RemoveLike(string KeyWord)
         {
             ArrayList list = new ArrayList();
-            foreach (DictionaryEntry de in ht)
+            lock (ht)
             {
-                if (de.Key.ToString().IndexOf(KeyWord) != -1)
+                foreach (DictionaryEntry de in ht)
                 {
-                    list.Add(de.Key.ToString());
+                    if (de.Key.ToString().IndexOf(KeyWord) != -1)
+                    {
+                        list.Add(de.Key.ToString());
+                    }
                 }
             }
             foreach (string key in list)
