@@ -25,7 +25,7 @@ namespace BelleRia.Entities
 		/// <returns></returns>
 		public static ArrayList getResources(string kindId,string condition,string order)
 		{
-            string sql = (kindId != null && !kindId.Equals("")) ? "kindid in ( " + kindId + " ) " : "";
+            string sql = (kindId != null && !kindId.Equals("")) ? "kindid in ( " + BelleRia.Base.PublicFuction.FormatStrIN(kindId) + " ) " : "";
             sql += (sql.Equals("")) ? " State IN ('2','3') " : " AND State IN ('2','3') ";
             sql += (condition != null && !condition.Equals("")) ? condition : "";
             ArrayList arrayList = factory.GetObjectSet(typeof(EWebResource), sql,order);
