@@ -71,7 +71,7 @@ namespace BelleRia.Tools
         public DataTable LoadNew(string FilePath, string SheetName)
         {
             DataTable dt = new DataTable();
-            string connStr = "Provider=Microsoft.ACE.OLEDB.12.0;Excel 8.0;IMEX=1;DATABASE=" + FilePath;
+            string connStr = "Provider=Microsoft.ACE.OLEDB.12.0;Extended Properties='Excel 8.0;IMEX=1';Data Source=" + FilePath;
             OleDbConnection Conn = new OleDbConnection(connStr);
             if (SheetName.Length == 0)
             {
