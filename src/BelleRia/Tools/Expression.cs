@@ -17,6 +17,15 @@ namespace BelleRia.Tools
             ExpressionEntity entity = JsonConvert.DeserializeObject<ExpressionEntity>(DataJson);
             string str = this.getProcedure(entity.ExpressionText);
             str = ChineseToEnglish(str);
+            string fields = "";
+            DataTable fieldTable = new DataTable();
+            DataSource.Query("select FieldName from System_Expression_FieldConfig where FieldName<>''", null, fieldTable);
+            foreach (DataRow row in fieldTable.Rows)
+                fields += "|" + Regex.Escape(row["FieldName"].ToString());
+            if (!Regex.IsMatch(str, @"^(\s|[0-9]|[+\-*/%(),.<>=!]|\b(case|when|then|else|end|and|or|not|round|is|null" + fields + @")\b)*$", RegexOptions.IgnoreCase))
+            {
+                throw new ArgumentException("Invalid expression.");
+            }
             string sql = "select top 1 (" + str + ") a from system_users";
             return ObteLixPackageUtil.GetResponseData(DataSource.Execute(sql, null));
         }
