@@ -138,6 +138,11 @@ namespace BelleRia.Base
 			try
 			{
 				if(con == null || con.State == ConnectionState.Closed) open();
+				if (con==null) 
+				{
+					r.Code = -101;
+					return r;
+				}
 				dtS = DateTime.Now;
 				using(SqlDataAdapter da = CreateDataAdapter(commandText, CommandType.Text, sqlParameters))
 				{
@@ -178,6 +183,11 @@ namespace BelleRia.Base
             try 
             {
                 if(con == null || con.State == ConnectionState.Closed) open();
+                if (con==null) 
+                {
+                    r.Code = -101;
+                    return r;
+                }
                 dtS = DateTime.Now;
                 using(SqlDataAdapter da = CreateDataAdapter(commandText, CommandType.Text, sqlParameters))
                 {
@@ -388,6 +398,11 @@ namespace BelleRia.Base
             try
             {
                 if(con == null || con.State == ConnectionState.Closed) open();
+                if (con==null) 
+                {
+                    r.Code = -101;
+                    return r;
+                }
 
                 SqlDataAdapter da = null;
                 dtS = DateTime.Now;
@@ -445,6 +460,11 @@ namespace BelleRia.Base
             try
             {
                 if(con == null || con.State == ConnectionState.Closed) open();
+                if (con==null) 
+                {
+                    r.Code = -101;
+                    return r;
+                }
                 dtS = DateTime.Now;
                 constr = con.ConnectionString;
                 using(SqlDataAdapter da = CreateDataAdapter(ProcedureName,CommandType.StoredProcedure,sqlParameters,cmdTimeout))
