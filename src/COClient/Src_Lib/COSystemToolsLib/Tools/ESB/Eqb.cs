@@ -21,7 +21,7 @@ namespace BelleRia.Tools
             string[] arr = TableName.Split('.');
             if (arr.Length > 1)
             {
-                TableName = arr[1];
+                TableName = arr.Length > 2 ? TableName : arr[1];
             }
             else
             {
