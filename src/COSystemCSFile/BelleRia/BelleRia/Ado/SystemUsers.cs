@@ -620,8 +620,8 @@ Where A.MobilePhone<>'' And A.UserStatus=1 ", UserID);
 ";
             if (departmentId != null && departmentId != "0" && departmentId != "-99")
             {
-                sql = sql + " And  (e.departmentId = '" + departmentId + "'";
-                sql = sql + " or e.fatherDepartmentId  = '" + departmentId + "' ) \n";
+                sql = sql + " And  (e.departmentId = '" + departmentId.Replace("'", "''") + "'";
+                sql = sql + " or e.fatherDepartmentId  = '" + departmentId.Replace("'", "''") + "' ) \n";
             }
             if (condition != null)
             {
@@ -2269,7 +2269,7 @@ UnderLingName=Case When Isnull(UnderLingName,'')='' Then '{1}' Else UnderLingNam
         {
             string sql = string.Format(@"SELECT COUNT(A.UserID) Cnt FROM System_Users A WITH(NOLOCK) 
                         WHERE A.IsDifficulty IN(1,2) AND ISNULL(FlowStatus,'') <> '61' AND 
-                         A.DepartmentID='{0}' AND A.Post='{1}' AND A.UserID <> {2}", DepartmentID, PostID, UserID);
+                         A.DepartmentID='{0}' AND A.Post='{1}' AND A.UserID <> {2}", PublicFuction.CNullToStr(DepartmentID).Replace("'", "''"), PublicFuction.CNullToStr(PostID).Replace("'", "''"), PublicFuction.CNullToInt64(UserID));
 
             DataTable dt = new DataTable();
             decimal Cnt = 0;
@@ -2280,7 +2280,7 @@ UnderLingName=Case When Isnull(UnderLingName,'')='' Then '{1}' Else UnderLingNam
             }
 
             sql = string.Format(@"SELECT ISNULL(B.PeopleNumber,0) AS FixedPersons FROM System_DepartmentPost B WITH(NOLOCK) 
-                        WHERE  B.DepartmentID='{0}' AND B.PostID='{1}' ", DepartmentID, PostID);
+                        WHERE  B.DepartmentID='{0}' AND B.PostID='{1}' ", PublicFuction.CNullToStr(DepartmentID).Replace("'", "''"), PublicFuction.CNullToStr(PostID).Replace("'", "''"));
             decimal FixedPersons = 0;
 
             DataTable dtP = new DataTable();
@@ -2361,7 +2361,7 @@ UnderLingName=Case When Isnull(UnderLingName,'')='' Then '{1}' Else UnderLingNam
 
                 Update System_UserPermission WITH(ROWLOCK) Set DirectSupervisor={0} Where UserID IN(Select A.UserID From @Add A)
                 Update System_UserPermission WITH(ROWLOCK) Set DirectSupervisor=Null Where UserID IN(Select A.UserID From @Del A)
-                ", UserID, DirectSubordinatesUserID, OldDirectSubordinatesUserID);
+                ", UserID, DirectSubordinatesUserID, PublicFuction.CNullToStr(OldDirectSubordinatesUserID).Replace("'", "''"));
             return DataSource.Execute(sSql, null);
         }
 
