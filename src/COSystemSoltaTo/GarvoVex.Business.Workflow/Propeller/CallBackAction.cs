@@ -30,15 +30,12 @@ namespace BelleRia.Business.Workflow.Propeller
             DataSource.Query("select RowID from CRM_BatchCustomer where BatchNo = @BatchNo", _list, dt);
             string PointsID = string.Empty;
             int i = 0;
-            int rowIndex = 0;
             ParameterList updateList = new ParameterList();
             updateList.addParameter("@PointStatus", SqlDbType.VarChar, 50, Status);
             foreach (DataRow dr in dt.Rows)
             {
                  string CRMPointID=dr[0].ToString();//CRM积分ID
-                 string rowParam = "@RowID" + rowIndex;
-                 rowIndex++;
-                 updateList.addParameter(rowParam, SqlDbType.VarChar, 50, CRMPointID);
+                 string rowParam = "'" + CRMPointID.Replace("'", "''") + "'";
                  PointsID = PointsID + "update CRM_Point set PointStatus = @PointStatus where RowID = " + rowParam + "\r\n";
                 if (Status.Equals("1"))
                 {
