@@ -644,8 +644,10 @@ namespace BelleRia.Ado
             s = condition_string.Split(chr1);
             for (int i = 0; i < s.Length; i++)
             {
-                ss1 = s[i].Split(chr2)[0];
-                ss2 = s[i].Split(chr2)[1];
+                string[] kv = s[i].Split(chr2);
+                if (kv.Length < 2) continue;
+                ss1 = kv[0];
+                ss2 = kv[1];
                 if (need_decode) ss2 = HttpUtility.UrlDecode(ss2);
                 if (ss1.Length == 0) { } else n.Add(ss1, ss2);
             }
