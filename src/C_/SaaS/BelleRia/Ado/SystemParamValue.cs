@@ -812,7 +812,7 @@ namespace BelleRia.Ado
                     sql += @"
 	                select  ParamTypeID,ParamValueID,ParamValue,ParamValueName,CompanyID,GroupID 
                     from System_ParamValue  WITH(NOLOCK) where ParamTypeID = @ParamTypeID and 
-	                ((GroupID =@GroupID and CompanyID='') or (GroupID ='' and ParamValueID not in (
+	                ((GroupID =@GroupID and CompanyID='') or (GroupID ='' and CompanyID='' and ParamValueID not in (
 		                select  ParamValueID from System_ParamValue  WITH(NOLOCK) where ParamTypeID = @ParamTypeID and GroupID =@GroupID)))
                 ";
                 }
@@ -846,11 +846,11 @@ namespace BelleRia.Ado
 	                select ID,ParamValueID from System_ParamValue  WITH(NOLOCK) where ParamTypeID = @ParamTypeID  and CompanyID =@CompanyID
 	
 	                insert into @tbParamValue
-	                select ID,ParamValueID from System_ParamValue  WITH(NOLOCK) where ParamTypeID = @ParamTypeID and GroupID = @GroupID and ParamValueID not in 
+	                select ID,ParamValueID from System_ParamValue  WITH(NOLOCK) where ParamTypeID = @ParamTypeID and GroupID = @GroupID and CompanyID = '' and ParamValueID not in 
 	                (select ParamValueID from @tbParamValue )
 	
 	                insert into @tbParamValue
-	                select ID,ParamValueID from System_ParamValue  WITH(NOLOCK) where ParamTypeID = @ParamTypeID and ParamValueID not in 
+	                select ID,ParamValueID from System_ParamValue  WITH(NOLOCK) where ParamTypeID = @ParamTypeID and GroupID = '' and CompanyID = '' and ParamValueID not in 
 	                (select ParamValueID from @tbParamValue )
 	
 	                select ParamTypeID,ParamValueID,ParamValue,ParamValueName,CompanyID,GroupID  from 
@@ -1237,7 +1237,9 @@ namespace BelleRia.Ado
         public ReturnCode update(System.Collections.Hashtable ht, long ID)
         {
             string sqlText = PublicFunction.GetUpdateSql(ht, "System_ParamValue", ID);
-            return DataSource.Execute(sqlText, null);
+            ReturnCode ret = DataSource.Execute(sqlText, null);
+            this.InitCache();
+            return ret;
         }
 
         public int update3(string paramValueName, string paramValue, string orderId, string precinctID, long id, string paramFlag)
@@ -1621,7 +1623,7 @@ namespace BelleRia.Ado
 
             if (PublicFuction.CNullToStr(ParamValue).Trim() != "")
             {
-                sql = sql + " and a.ParamText like '%" + SqlStr(PublicFuction.CNullToStr(ParamValue).Trim()) + "%' ";
+                sql = sql + " and a.ParamValue like '%" + SqlStr(PublicFuction.CNullToStr(ParamValue).Trim()) + "%' ";
             }
 
             sql = sql +
