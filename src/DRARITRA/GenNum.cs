@@ -523,7 +523,7 @@ namespace BelleRia
                     da.Fill(dt);//将sql语句查询出来的数据填充到dt中
                     conn.Close();
                 }
-                if (dt != null || dt.Rows.Count > 0)
+                if (dt != null && dt.Rows.Count > 0)
                 {
                     bool isAuto = true;
                     string[] array = StepNameList.Split(',');//将字符串分割成数组
@@ -600,7 +600,7 @@ namespace BelleRia
                     da.Fill(dt);//将sql语句查询出来的数据填充到dt中
                     conn.Close();
                 }
-                if (dt != null || dt.Rows.Count > 0)
+                if (dt != null && dt.Rows.Count > 0)
                 {
                     bool isAuto = true;
                     string[] array = StepNameList.Split(',');//将字符串分割成数组
