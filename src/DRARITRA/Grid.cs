@@ -23,7 +23,7 @@ namespace BelleRia
             PageSize = (pageSize > 0) ? pageSize : 20;
             CurrentPage--;
             CurrentPage = (CurrentPage < 0) ? 0 : CurrentPage;
-            BeginRow = (CurrentPage * PageSize > TotalCount) ? TotalCount - TotalCount % PageSize : CurrentPage * PageSize;
+            BeginRow = (CurrentPage * PageSize >= TotalCount) ? ((TotalCount - 1) / PageSize) * PageSize : CurrentPage * PageSize;
             EndRow = ((BeginRow + PageSize) > TotalCount) ? TotalCount : (BeginRow + PageSize);
             TotalCounts = TotalCount;
 
