@@ -392,6 +392,7 @@ namespace BelleRia.Business.Workflow
 											buff = 0;
 											break;
 									}
+									if (buff != 1) break;
 								}
 							}
 						}
@@ -610,7 +611,7 @@ namespace BelleRia.Business.Workflow
 			{
 				ReaUserMessage(this.Info.ProgressID); // 此方法不要随意挪动位置，测试中要用到
 
-				string autoMevent = this.CurrStep.Info.WakeStatus;//自动运行插件
+				string autoMevent = this.CurrStep.Info.WakeStatus ?? "";//自动运行插件
 				short messageType = short.Parse((autoMevent == null || autoMevent.Equals("")) ? ("0") : (autoMevent));
 				long fromuser = this.Info.UserID;
 
@@ -706,7 +707,7 @@ namespace BelleRia.Business.Workflow
 		{
 			ReaUserMessage(this.Info.ProgressID); // 此方法不要随意挪动位置，测试中要用到
 
-			string autoMevent = this.CurrStep.Info.WakeStatus;//自动运行插件
+			string autoMevent = this.CurrStep.Info.WakeStatus ?? "";//自动运行插件
 			short messageType = short.Parse((autoMevent == null || autoMevent.Equals("")) ? ("0") : (autoMevent));
 
 			#region 系统内部提醒
