@@ -231,11 +231,11 @@ namespace BelleRia.BPMWorkFlow
             _selecColumn = regex.Match(selectSql).Value;
 
             //获得from到where之间的文本
-            regex = new System.Text.RegularExpressions.Regex(@"(?<=\s+FROM\s+)(\s|\S)*?(?=\s+WHERE\s+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            regex = new System.Text.RegularExpressions.Regex(@"(?<=\s+FROM\s+)(\s|\S)*?(?=\s+WHERE\s+|\s+ORDER\s+BY\s+|\s*$)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             _mainTableJoin = regex.Match(selectSql).Value;
 
             //获得where到order by之间的文本
-            regex = new System.Text.RegularExpressions.Regex(@"(?<=\s+WHERE\s+)(\s|\S)*(?=\s+ORDER\s+BY\s+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            regex = new System.Text.RegularExpressions.Regex(@"(?<=\s+WHERE\s+)(\s|\S)*?(?=\s+ORDER\s+BY\s+(?!(\s|\S)*\s+ORDER\s+BY\s+)|\s*$)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             _whereCondition = regex.Match(selectSql).Value;
 
             //获得order by to last之间的文本
