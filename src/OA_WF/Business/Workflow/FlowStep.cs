@@ -163,7 +163,7 @@ namespace BelleRia.Business.Workflow
                 String filter = "";
                 if (IsBegin)
                 {
-                    filter = "flowid=" + info.FlowID + " and actionFlag in ('" + (short)ActionFlagType.GoForward + "')";
+                    filter = "flowid=" + info.FlowID + " and jumpstep=" + info.StepID + " and actionFlag in ('" + (short)ActionFlagType.GoForward + "')";
                 }
                 else
                 {
