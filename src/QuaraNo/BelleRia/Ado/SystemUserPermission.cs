@@ -79,7 +79,7 @@ U.UserName As DirectSupervisorUserName FROM System_UserPermission A  WITH(NOLOCK
             }
             if (type != null && !type.Equals(""))
             {
-                sql += " AND A.type = @type";
+                sql += (userId != null && !userId.Equals("") ? " AND" : " WHERE") + " A.type = @type";
                 Param.addParameter("@type", SqlDbType.VarChar, 50, type);
             }
             DataTable dt = new DataTable();
@@ -163,7 +163,7 @@ U.UserName As DirectSupervisorUserName FROM System_UserPermission A  WITH(NOLOCK
             }
             catch (Exception ex)
             {
-                return dt;
+                throw;
             }
         }
 
@@ -201,7 +201,7 @@ U.UserName As DirectSupervisorUserName FROM System_UserPermission A  WITH(NOLOCK
             }
             catch (Exception ex)
             {
-                return dt;
+                throw;
             }
         }
 
