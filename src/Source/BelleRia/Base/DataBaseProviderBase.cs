@@ -125,7 +125,7 @@ namespace BelleRia.Base
                 for (int i = 0; i < parameters.Count; i++)
                 {
                     SqlParameter parameter = (SqlParameter)parameters[i];
-                    if (!parameter.ParameterName.ToLower().Equals("id"))
+                    if (!parameter.ParameterName.Substring(1).ToLower().Equals("id"))
                     {
                         names += "[" + parameter.ParameterName.Substring(1) + "],";
                         values += parameter.ParameterName + ",";
@@ -148,7 +148,7 @@ namespace BelleRia.Base
                 for (int i = 0; i < parameters.Count; i++)
                 {
                     SqlParameter parameter = (SqlParameter)parameters[i];
-                    if (!parameter.ParameterName.ToLower().Equals("id"))
+                    if (!parameter.ParameterName.Substring(1).ToLower().Equals("id"))
                     {
                         text += "[" + parameter.ParameterName.Substring(1) + "]=" + parameter.ParameterName + ",";
                     }
@@ -267,12 +267,14 @@ namespace BelleRia.Base
 
         public ParameterList Copy()
         {
-            ParameterList paramList = new ParameterList();
+            ParameterList paramList = new ParameterList(tableName);
+            paramList.conditions = (ArrayList)conditions.Clone();
+            paramList.orderBys = (ArrayList)orderBys.Clone();
             for (int i = 0; i < Parameters.Count; i++)
             {
                 SqlParameter para = Parameters[i] as SqlParameter;
 
-                paramList.addParameter(para.ParameterName, para.SqlDbType, para.Size, para.Value);
+                paramList.addParameter(MakeParam(para.ParameterName, para.SqlDbType, para.Size, para.Direction, para.Value));
 
             }
             return paramList;
