@@ -261,7 +261,7 @@ namespace BelleRia.Ado
         /// <param name="strBackupPath">备份的数据库文件的路经</param>
         /// <returns></returns>
         public int backupDatebase(string DatabaseName, string strBackupPath) {
-            string backString = " BACKUP DATABASE " + DatabaseName + " TO DISK='" + (strBackupPath == null ? null : strBackupPath.Replace("'", "''")) + "' WITH INIT ";
+            string backString = " BACKUP DATABASE [" + (DatabaseName == null ? null : DatabaseName.Replace("]", "]]")) + "] TO DISK='" + (strBackupPath == null ? null : strBackupPath.Replace("'", "''")) + "' WITH INIT ";
             return submit(backString,OperatorType.Query);
         }
         
