@@ -78,7 +78,7 @@ namespace BelleRia.Base
 
 		public static int getSqlDbTypeOrder( SqlDbType type )
 		{
-			return map[type.GetHashCode()];
+			return map[type.GetHashCode() < map.Length ? type.GetHashCode() : (int)SqlDbType.Variant];
 		}
 	}
 }
