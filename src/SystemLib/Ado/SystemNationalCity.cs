@@ -28,7 +28,7 @@ namespace BelleRia.Ado
             DataTable dt = new DataTable();
             System.Text.StringBuilder sql = new System.Text.StringBuilder();
             sql.AppendLine("declare @ChildMaxOrderID int");
-            sql.AppendLine("select  @ChildMaxOrderID=isnull(MAX(OrderID),0) from System_Area a where a.AreaCode=@AreaCode");
+            sql.AppendLine("select  @ChildMaxOrderID=isnull(MAX(OrderID),0) from System_Area a where a.ParentAreaCode=@AreaCode");
             sql.AppendLine("select a.*,@ChildMaxOrderID ChildMaxOrderID ,b.AreaName as ParentAreaName  ");
             sql.AppendLine("from System_Area a ");
             sql.AppendLine("     left join System_Area b on a.ParentAreaCode=b.AreaCode ");
@@ -179,6 +179,17 @@ namespace BelleRia.Ado
             {
                 result.Code = -1;
                 result.Summary = "拓展管理项目拓展有引用该城市，请先修改!";
+                return result;
+            }
+            DataTable dt3 = new DataTable();
+            string Sql6 = "select top 1 * from System_Area WHERE ParentAreaCode = @AreaCode";
+            ParameterList pl6 = new ParameterList();
+            pl6.addParameter("@AreaCode", System.Data.SqlDbType.VarChar, 20, AreaCode);
+            DataSource.Query(Sql6, pl6, dt3);
+            if (dt3.Rows.Count > 0)
+            {
+                result.Code = -1;
+                result.Summary = "该城市下存在子节点，请先删除子节点!";
                 return result;
             }
             string Sql = "delete from System_Area where AreaCode = @AreaCode ";
