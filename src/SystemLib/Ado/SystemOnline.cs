@@ -392,7 +392,7 @@ Where A.UserStatus=1
             if (dt.Rows.Count > 0)
             {
                 HttpContext.Current.Session["LogID"] = dt.Rows[0][0].ToString();
-                if (dt.Columns.Count >= 2)
+                if (dt.Columns.Count >= 3)
                 {
                     DateTime UpdatePowerTime = PublicFuction.CNullToDate(dt.Rows[0][1]);
                     DateTime ExecPowerTime = PublicFuction.CNullToDate(dt.Rows[0][2]);
