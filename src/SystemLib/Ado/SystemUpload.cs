@@ -54,7 +54,7 @@ namespace BelleRia.Ado
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            if (Request.Files.Count > 0) uploadFile();
+            if (Request.Files.Count > 0 && !uploadFile()) throw new HttpException(500, "File upload failed.");
         }
     }
 }
