@@ -213,6 +213,7 @@ namespace BelleRia.Ado
             switch (iCatalog)
             {
                 case 0: //收件箱
+                default:
                     sql = sql + " WHERE ToUserId = @UserID";
                     break;
                 case 1: //发件箱
@@ -295,7 +296,7 @@ Select IsNull(@MessageID,1) As MessageID
         {
             this.Parameters.clareConditions();
             this.Parameters.clareParameters();
-            this.Parameters.addConditions("AND", "ID=" + id);
+            this.Parameters.addConditions("AND", "ID=" + PublicFuction.CNullToInt64(id));
             return this.submit(OperatorType.DELETE);
         }
 
