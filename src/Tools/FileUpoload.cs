@@ -340,7 +340,8 @@ namespace BelleRia.Tools
             if (AllowExt.Equals(string.Empty)) return true;
             for (int i = 0; i < hf.Count; i++)
             {
-                if (!CheckAllowExt(System.IO.Path.GetExtension(hf[i].FileName).ToLower()))
+                string ext = System.IO.Path.GetExtension(hf[i].FileName).ToLower().Replace(".", string.Empty);
+                if (string.IsNullOrEmpty(ext) || AllowExt.ToLower().IndexOf(ext) < 0)
                 {
                     return false;
                 }
