@@ -155,7 +155,10 @@ namespace BelleRia
                     foreach (string p1 in param.Split('§'))
                     {
                         string[] Arr = p1.Split('=');
-                        Ht[Arr[0]] = Arr[1];
+                        if (Arr.Length > 1)
+                        {
+                            Ht[Arr[0]] = Arr[1];
+                        }
                     }
                 }
                 else
@@ -181,7 +184,7 @@ namespace BelleRia
                     }
                     else if (Gx.Equals("i"))
                     {
-                        SqlRet = SqlRet + " and " + TableName + "." + ColName + " in (" + v + ")";
+                        SqlRet = SqlRet + " and " + TableName + "." + ColName + " in (" + PublicFuction.FormatIN(v) + ")";
                     }
                     else if (Gx.Equals("more"))
                     {
@@ -196,7 +199,7 @@ namespace BelleRia
                         }
                         else if (Kas[1].StartsWith("i"))
                         {
-                            ValChange = " and " + TableName + "." + ColName + " >= " + v + "";
+                            ValChange = " and " + TableName + "." + ColName + " >= " + PublicFuction.CStrToInt64(v) + "";
                         }
                         SqlRet = SqlRet + ValChange;
                     }
@@ -213,7 +216,7 @@ namespace BelleRia
                         }
                         else if (Kas[1].StartsWith("i"))
                         {
-                            ValChange = " and " + TableName + "." + ColName + " <= " + v + "";
+                            ValChange = " and " + TableName + "." + ColName + " <= " + PublicFuction.CStrToInt64(v) + "";
                         }
                         SqlRet = SqlRet + ValChange;
                     }
@@ -226,7 +229,7 @@ namespace BelleRia
                         }
                         else if (Kas[1].StartsWith("i"))
                         {
-                            ValChange = " and " + TableName + "." + ColName + " = " + v + "";
+                            ValChange = " and " + TableName + "." + ColName + " = " + PublicFuction.CStrToInt64(v) + "";
                         }
                         SqlRet = SqlRet + ValChange;
                     }
@@ -313,7 +316,7 @@ namespace BelleRia
                                                 Ret = Ret + PublicFuction.CStrToInt64(TmpArray2[j]).ToString();
                                             }
                                         }
-                                        Ret += ") ";
+                                        Ret = Ret.TrimEnd(',') + ") ";
                                         break;
                                     case "NOT IN":
                                         if (WhereInfo[4].ToUpper().IndexOf("NULL".ToUpper()) >= 0)
@@ -341,7 +344,7 @@ namespace BelleRia
                                                 Ret = Ret + PublicFuction.CStrToInt64(TmpArray3[j]).ToString();
                                             }
                                         }
-                                        Ret += ") ";
+                                        Ret = Ret.TrimEnd(',') + ") ";
                                         break;
                                     default:
                                         Ret = Ret + " And " + WhereInfo[0] + "." + WhereInfo[1] + " " + WhereInfo[3] + " ";
@@ -589,7 +592,7 @@ namespace BelleRia
                                         {
                                             case 8:
                                                 Ret = Ret + "Select " + WhereInfo[5].Replace("-", "_") + " From " + WhereInfo[6].Replace("-", "_");
-                                                Ret = Ret + " Where " + WhereInfo[7].Replace("-", "_") + " " + WhereInfo[3] + " (";
+                                                Ret = Ret + " Where " + WhereInfo[7].Replace("-", "_") + " IN (";
                                                 string[] TmpArray3 = WhereInfo[4].Split(',');
                                                 for (int j = 0; j < TmpArray3.Length; j++)
                                                 {
