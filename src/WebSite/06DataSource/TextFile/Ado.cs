@@ -257,9 +257,9 @@ End ";
         {
             ReturnCode rc = new ReturnCode();
             StringBuilder sb = new StringBuilder();
-            sb.Append(@"Delete System_UserDesk Where TabID=" + ID + @" 
+            sb.Append(@"Delete System_UserDesk Where TabID=" + ID + @" And UserID=" + HttpContext.Current.Session["UserID"].ToString() + @" 
 ");
-            sb.Append(@"Delete System_UserTabs Where ID=" + ID + @" 
+            sb.Append(@"Delete System_UserTabs Where ID=" + ID + @" And UserID=" + HttpContext.Current.Session["UserID"].ToString() + @" 
 ");
             return DataSource.Execute(sb.ToString(), null);
         }
@@ -531,7 +531,7 @@ End
             }
             InID = InID.Length > 0 ? InID.Substring(0, InID.Length - 1) : "-1";
             sql += @"Delete System_RoleDesk Where RoleID=" + RoleID + @" And ModuleID NOT IN("+InID+@")
-Delete System_UserDesk Where ModuleID NOT IN(" + InID + @") 
+Delete System_UserDesk Where ModuleID NOT IN(" + InID + @") And IsNull(UserModuleID,0) IN(0) 
 And UserID IN(Select UserID From  System_RoleUser Where RoleID=" + RoleID + @" ) 
 End 
 
