@@ -16,7 +16,7 @@ namespace BelleRia.Ado
             string sql = @"
 SELECT * FROM (
 	SELECT a.*, b.ResName AS PrecinctName, c.ParamValueName AS StatusName,d.UserName,
-		   ROW_NUMBER() OVER(ORDER BY b.ID DESC) _index 
+		   ROW_NUMBER() OVER(ORDER BY b.ID DESC, a.ID DESC) _index 
 	FROM System_App_Feedback a 
 		LEFT JOIN dbo.CRM_HouseInfo b ON a.PrecinctID = b.ID
 		LEFT JOIN System_ParamValue c ON a.Status = c.ParamValue AND ParamTypeID = 90100705
