@@ -174,7 +174,7 @@ namespace BelleRia.Ado
         /// <returns>Int32</returns>
         public Int32 delete(string id)
         {
-            Parameters.addConditions("AND", "id=" + id);
+            Parameters.addConditions("AND", "id='" + id.Replace("'", "''") + "'");
             return this.submit(BusinessBase.OperatorType.DELETE);
         }
         /// <summary>
@@ -201,7 +201,7 @@ namespace BelleRia.Ado
                 Parameters.addParameter("@startData", startData);
             if (validData != null)
                 Parameters.addParameter("@validData", validData);
-            Parameters.addConditions("AND", "id=" + id);
+            Parameters.addConditions("AND", "id='" + id.Replace("'", "''") + "'");
 
             return this.submit(BusinessBase.OperatorType.UPDATE, BusinessBase.LoggerType.RELATION_UPDATE);
         }
