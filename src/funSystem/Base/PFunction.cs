@@ -27,8 +27,8 @@ namespace BelleRia.Base
             Str = Str.Replace("\r\n", "<br>");
             Str = Str.Replace("\n", "<br>");
             Str = Str.Replace("\"", "&quot;");
-            Str = Str.Replace("//", "\\/\\/");
             Str = Str.Replace("\\", "\\\\");
+            Str = Str.Replace("//", "\\/\\/");
 
             return Str;
         }
@@ -963,8 +963,8 @@ namespace BelleRia.Base
                 //互换
                 for (int z = 0; z < dt.Columns.Count; z++)
                 {
-                    string tempStr = null;
-                    tempStr = dt.Rows[i][z].ToString();
+                    object tempStr = null;
+                    tempStr = dt.Rows[i][z];
                     dt.Rows[i][z] = dt.Rows[temp][z];
                     dt.Rows[temp][z] = tempStr;
                 }
