@@ -220,6 +220,7 @@ namespace BelleRia
             if (this.IsEmpty)
             {
                 this.currPoint = 0;
+                return;
             }
             int num = this.dataSet.Tables[SystemConst.DefaultTableName].Rows.Count - 1;
             this.currPoint = (this.currPoint + point) < num ? (this.currPoint + point) : num;
@@ -230,6 +231,7 @@ namespace BelleRia
             if (this.IsEmpty)
             {
                 this.currPoint = 0;
+                return;
             }
             int num = this.dataSet.Tables[SystemConst.DefaultTableName].Rows.Count - 1;
             this.currPoint = (this.currPoint < num) ? (++this.currPoint) : num;
