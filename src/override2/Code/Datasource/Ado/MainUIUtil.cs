@@ -365,9 +365,12 @@ Order by b.MenuID ";
         /// <param name="SessionID"></param>
         public static void Session_End(string SessionID)
         {
-            if (Session_Online[SessionID] != null)
+            lock (Session_Online.SyncRoot)
             {
-                Session_Online.Remove(SessionID);
+                if (Session_Online[SessionID] != null)
+                {
+                    Session_Online.Remove(SessionID);
+                }
             }
         }
 
@@ -377,9 +380,12 @@ Order by b.MenuID ";
         /// <param name="SessionID"></param>
         public static void Session_Start(string SessionID)
         {
-            if (Session_Online[SessionID] == null && HttpContext.Current != null && HttpContext.Current.Session != null && HttpContext.Current.Session["UserID"] != null)
+            lock (Session_Online.SyncRoot)
             {
-                Session_Online.Add(SessionID, HttpContext.Current.Session["UserID"].ToString());
+                if (Session_Online[SessionID] == null && HttpContext.Current != null && HttpContext.Current.Session != null && HttpContext.Current.Session["UserID"] != null)
+                {
+                    Session_Online.Add(SessionID, HttpContext.Current.Session["UserID"].ToString());
+                }
             }
         }        
 
