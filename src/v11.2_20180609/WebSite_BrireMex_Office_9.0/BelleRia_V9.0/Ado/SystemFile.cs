@@ -51,7 +51,7 @@ namespace BelleRia.Ado
         {
             StringBuilder strHTML = new StringBuilder();
             //防止返回值FileSize为null
-            strHTML.Append(string.Format("<span class=\"FileName\">{0}{2}</span><span class=\"FileSize\">({1})</span>", dr["FileName"].ToString(), GetFileSize(PublicFuction.CNullToInt64(dr["FileSize"])), !(dr["FilePoint"].ToString().Equals("-2") || dr["FilePoint"].ToString().Equals(string.Empty)) ? "(上传未完成)" : string.Empty));
+            strHTML.Append(string.Format("<span class=\"FileName\">{0}{2}</span><span class=\"FileSize\">({1})</span>", HttpUtility.HtmlEncode(dr["FileName"].ToString()), GetFileSize(PublicFuction.CNullToInt64(dr["FileSize"])), !(dr["FilePoint"].ToString().Equals("-2") || dr["FilePoint"].ToString().Equals(string.Empty)) ? "(上传未完成)" : string.Empty));
             return strHTML;
         }
 
@@ -251,6 +251,8 @@ namespace BelleRia.Ado
                 strHTML.Append(GetFileName(oDT.Rows[i]));
                 if (del == 1)
                     strHTML.Append("</a> <a href=\"#\" id=F" + oDT.Rows[i]["ID"].ToString() + " onclick=\"_File.Del('" + oDT.Rows[i]["ID"].ToString() + "',event)\">删除</a></div>");
+                else
+                    strHTML.Append("</a></div>");
             }
             return strHTML.ToString();
         }
@@ -309,11 +311,11 @@ namespace BelleRia.Ado
             StringBuilder strHTML = new StringBuilder();
             if (IsPic(dr["FileName"].ToString()))
             {
-                strHTML.Append("<a href=\"#\" id=F" + dr["ID"].ToString() + " onclick=\"_File.InsertPic({FCKID:'" + FCKEditor + "',FileID:" + FileID + "},'" + dr["FileName"].ToString() + "')\">添加到内容</a>");
+                strHTML.Append("<a href=\"#\" id=F" + dr["ID"].ToString() + " onclick=\"_File.InsertPic({FCKID:'" + FCKEditor + "',FileID:" + FileID + "},'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(dr["FileName"].ToString())) + "')\">添加到内容</a>");
             }
             else if (IsFlv(dr["FileName"].ToString()))
             {
-                strHTML.Append("<a href=\"#\" id=F" + dr["ID"].ToString() + " onclick=\"_File.InsertFlv({FCKID:'" + FCKEditor + "',FileID:" + FileID + "},'" + dr["FileName"].ToString() + "')\">添加到内容</a>");
+                strHTML.Append("<a href=\"#\" id=F" + dr["ID"].ToString() + " onclick=\"_File.InsertFlv({FCKID:'" + FCKEditor + "',FileID:" + FileID + "},'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(dr["FileName"].ToString())) + "')\">添加到内容</a>");
             }
             else if (IsWord(dr["FileName"].ToString()))
             {
@@ -321,7 +323,7 @@ namespace BelleRia.Ado
                 int CompanyID = new SystemCompany().CompanyID;
                 if (CompanyID == 81)
                 {
-                    strHTML.Append("<a href=\"#\" id=F" + dr["ID"].ToString() + " onclick=\"_File.InsertDown({FCKID:'" + FCKEditor + "',FileID:" + FileID + "},'" + dr["FileName"].ToString() + "')\">添加到内容</a>");
+                    strHTML.Append("<a href=\"#\" id=F" + dr["ID"].ToString() + " onclick=\"_File.InsertDown({FCKID:'" + FCKEditor + "',FileID:" + FileID + "},'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(dr["FileName"].ToString())) + "')\">添加到内容</a>");
                 }
             }
             return strHTML.ToString();
@@ -361,7 +363,7 @@ namespace BelleRia.Ado
             for (int i = 0; i < oDT.Rows.Count; i++)
             {
                 string En_FileID = PublicFuction.Encrypt(oDT.Rows[i]["ID"].ToString()); //加密
-                strHTML.Append("<div><a href=\"#\" class=\"File\" oncontextmenu=\"return _File.Mousedown(event);\" onmouseover=\"_File.onmouseover(event)\" id=\"" + En_FileID + "\" url=\"" + oDT.Rows[i]["url"].ToString() + "\" onclick=\"_File.iWebDownload('" + En_FileID + "','" + oDT.Rows[i]["FileName"].ToString() + "')\"><span class=\"ico\" style=\"background-image:url(" + ApplicationPath + "/images/file/" + GetFileType(oDT.Rows[i]["FileName"].ToString()) + ");\"></span>");
+                strHTML.Append("<div><a href=\"#\" class=\"File\" oncontextmenu=\"return _File.Mousedown(event);\" onmouseover=\"_File.onmouseover(event)\" id=\"" + En_FileID + "\" url=\"" + oDT.Rows[i]["url"].ToString() + "\" onclick=\"_File.iWebDownload('" + En_FileID + "','" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(oDT.Rows[i]["FileName"].ToString())) + "')\"><span class=\"ico\" style=\"background-image:url(" + ApplicationPath + "/images/file/" + GetFileType(oDT.Rows[i]["FileName"].ToString()) + ");\"></span>");
                 strHTML.Append(GetFileName(oDT.Rows[i]));
                 strHTML.Append("</a> <a href=\"#\" id=F" + oDT.Rows[i]["ID"].ToString() + " onclick=\"_File.Del('" + oDT.Rows[i]["ID"].ToString() + "',event)\">删除</a></div>");
             }
@@ -381,12 +383,16 @@ namespace BelleRia.Ado
             for (int i = 0; i < oDT.Rows.Count; i++)
             {
                 string En_FileID = PublicFuction.Encrypt(oDT.Rows[i]["ID"].ToString()); //加密
-                strHTML.Append("<div><a href=\"#\" class=\"File\" oncontextmenu=\"return _File.Mousedown(event);\" onmouseover=\"_File.onmouseover(event)\" id=\"" + En_FileID + "\" url=\"" + oDT.Rows[i]["url"].ToString() + "\" onclick=\"_File.iWebDownload('" + En_FileID + "','" + oDT.Rows[i]["FileName"].ToString() + "')\"><span class=\"ico\" style=\"background-image:url(" + ApplicationPath + "/images/file/" + GetFileType(oDT.Rows[i]["FileName"].ToString()) + ");\"></span>");
+                strHTML.Append("<div><a href=\"#\" class=\"File\" oncontextmenu=\"return _File.Mousedown(event);\" onmouseover=\"_File.onmouseover(event)\" id=\"" + En_FileID + "\" url=\"" + oDT.Rows[i]["url"].ToString() + "\" onclick=\"_File.iWebDownload('" + En_FileID + "','" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(oDT.Rows[i]["FileName"].ToString())) + "')\"><span class=\"ico\" style=\"background-image:url(" + ApplicationPath + "/images/file/" + GetFileType(oDT.Rows[i]["FileName"].ToString()) + ");\"></span>");
                 strHTML.Append(GetFileName(oDT.Rows[i]));
                 //判断如果是在线文档里添加的对应附件则可以删除，如果是单据中附件则只能下载
                 if (oDT.Rows[i]["CreateUserID"].ToString().Equals(UserID.ToString()))
                 {
                     strHTML.Append("</a> <a href=\"#\" id=F" + oDT.Rows[i]["ID"].ToString() + " onclick=\"_File.Del('" + oDT.Rows[i]["ID"].ToString() + "',event)\">删除</a></div>");
+                }
+                else
+                {
+                    strHTML.Append("</a></div>");
                 }
             }
             return strHTML.ToString();
