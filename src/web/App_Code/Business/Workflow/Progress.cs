@@ -625,7 +625,7 @@ namespace BelleRia.Business.Workflow
                 {//该单是预约单
                     isBuild = true;
                     dtService = new DataTable();
-                    BelleRia.DataSource.Query("select count(*) from SR_Services where ID=" + RelateServiceID + "and NWCode='2520'", null, dtService);
+                    BelleRia.DataSource.Query("select ID from SR_Services where ID=" + RelateServiceID + " and NWCode='2520'", null, dtService);
                     if (dtService != null && dtService.Rows.Count <= 0) return;
                 }
                 else if (dtService.Rows.Count > 1 && PublicFuction.CNullToInt64(dtService.Rows[1]["RelateID"]) > 0)
