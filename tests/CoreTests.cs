@@ -30,6 +30,9 @@ namespace BelleRia.Tests
             Assert.True(Convert.ToInt64(proc.getParameter(3).Value) > 0);
 
             Assert.True(DataSource.Execute("INSERT INTO NoSuchTable VALUES (1)", null).Code < 0);
+
+            pl.addConditions("AND", "ParamTypeID = 7001");
+            Assert.Equal(pl.ConditionText, pl.Copy().ConditionText);   // a routed query runs on a copy
         }
 
         [Fact]
@@ -94,6 +97,7 @@ namespace BelleRia.Tests
         public void J76_money_in_chinese_capitals()
         {
             Assert.Equal("壹佰贰拾叁圆肆角伍分", new PublicFuction().ToMoneyCN(123.45m));
+            Assert.Equal("壹拾贰万叁仟肆佰伍拾陆元柒角捌分", new PublicFuction().ToMoneyCNOld(123456.78m));
         }
 
         [Fact]
@@ -106,6 +110,11 @@ namespace BelleRia.Tests
             Assert.Equal("a%b", PublicFunction.unescape(PublicFunction.escape("a%b")));
             Assert.False(PublicFuction.CheckString("'or 1=1"));
             Assert.Equal("({ObteLix_Json_Index:0,Name:\"a\\\"b\"})", PublicFunction.Entity2Json(new { Name = "a\"b" }));
+            DataTable dt = new DataTable();
+            dt.Columns.Add("Quota", typeof(decimal));
+            dt.Rows.Add(DBNull.Value);
+            dt.Rows.Add(2m);
+            Assert.Equal(DBNull.Value, PublicFunction.TableSort(dt, "Quota", "DESC").Rows[1][0]);
         }
 
         [Fact]
