@@ -109,6 +109,8 @@ namespace BelleRia.Tests
             Assert.Contains("INSERT", sql.ToUpper());
             Assert.Equal("a%b", PublicFunction.unescape(PublicFunction.escape("a%b")));
             Assert.False(PublicFuction.CheckString("'or 1=1"));
+            Assert.Equal(" and T.Name like '%a%'", new PublicFrame().ParamToSql("T_sName_l=a§"));
+            Assert.Equal(" And IsNull(T.C,0) IN( 1) ", PublicFrame.FormatCondition(new[] { "T_C_I_IN_1,NULL" }));
             Assert.Equal("({ObteLix_Json_Index:0,Name:\"a\\\"b\"})", PublicFunction.Entity2Json(new { Name = "a\"b" }));
             DataTable dt = new DataTable();
             dt.Columns.Add("Quota", typeof(decimal));

@@ -157,6 +157,8 @@ namespace BelleRia.Tests
         {
             TestSite.Request(1);
             User(7201); User(7202);
+            Assert.Single(new SystemUserPermission().findByUser("", "1").Select("UserID=7201"));   // by type alone
+            Assert.Empty(new SystemUserPermission().findByUser("", "0").Select("UserID=7201"));
             new SystemUserPermission().SetUserPower(new Hashtable { { "@DepartmentID", "1" }, { "@UserIDs", "7201,7202" }, { "@ColumnName", "DocDepartmentsID" } });
             Assert.Equal("'1'", new SystemUserPermission().getDocDepartmentsID("7201"));
             new SystemUserPermission().DelUserPower(new Hashtable { { "@DepartmentID", "1" }, { "@UserIDs", "7202" }, { "@ColumnName", "DocDepartmentsID" } });
@@ -218,6 +220,13 @@ namespace BelleRia.Tests
             Assert.Equal(91, LoginSetting.LoginType + LoginSetting.ChargePWDCycle);
             Assert.True(LoginSetting.IsFineReportLogin && MainUIUtil.ShowMenuTree && !MainUIUtil.NeedLoginThirdSystem);
             Assert.Contains("门户V9", MainUIUtil.ShowLinkTextV9);
+
+            TestSite.Request(7301);
+            string mine = new SystemRoleDesk().AddModule(new Hashtable { { "ModuleName", "Mine" } });
+            new SystemRoleDesk().UserModuleSet(mine, "2", tab);                       // the user's own module on the desk
+            TestSite.Request(1);
+            Assert.Equal(100, new SystemRoleDesk().Save("<R><Item RoleID='" + role + "' ModuleID='2' Area='0' Flag='1' Order='1'/></R>"));
+            Assert.Single(Rows("SELECT 1 FROM System_UserDesk WHERE UserID=7301 AND UserModuleID=" + mine).Rows);   // the role's layout keeps it
         }
     }
 }

@@ -109,6 +109,9 @@ namespace BelleRia.Tests
             Assert.Equal(-1, nc.TreeDelete(sz).Code);
             Sql("UPDATE System_Users SET City=NULL WHERE UserID=1");
             Assert.Equal(100, nc.TreeDelete(sz).Code);
+            Assert.Equal(100, nc.TreeAdd(gd, "广州市", 2, 1).Code);
+            Assert.Equal("2", nc.Get(gd).Rows[0]["ChildMaxOrderID"].ToString());   // the highest order of its cities
+            Assert.Equal(-1, nc.TreeDelete(gd).Code);                              // a province with cities stays
         }
 
         [Fact]
