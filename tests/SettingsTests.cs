@@ -62,6 +62,8 @@ namespace BelleRia.Tests
             DataTable dt = new SystemParamValue().GetParamItem("555", 2, "", "7", true);
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal("b", dt.Select("ParamValueID=1")[0]["ParamValue"]);
+            Sql("INSERT INTO System_ParamValue (ParamTypeID, ParamValueID, ParamValue, CompanyID) VALUES (555, 3, 'x', '8')");
+            Assert.Equal(2, new SystemParamValue().GetParamItem("555", 2, "", "7", true).Rows.Count);   // not company 8's value
         }
 
         [Fact]
@@ -153,6 +155,7 @@ namespace BelleRia.Tests
             SystemVersion sv = new SystemVersion();
             Assert.Equal(100, sv.AddVersion("物业通", "1.0.1", "2", 501, "/app/1.0.1.apk", 1, "首发").Code);
             DataTable v = sv.GetVersion("SoftName∝物业通§VersionName∝");
+            Assert.True(sv.GetVersion("").Rows.Count > 0);
             long id = Convert.ToInt64(v.Rows[0]["ID"]);
             Assert.Equal(100, sv.UpdateVersion(id.ToString(), "物业通", "1.0.2", "2", 0, "", 0, "修复").Code);
             Assert.Equal("1.0.2", sv.GetVersion(id).Rows[0]["VersionName"]);
@@ -174,6 +177,8 @@ namespace BelleRia.Tests
             ws.GetWakeSetting(1, out timeType, out days);
             Assert.Equal(10, days);
             Assert.Equal(1, ws.DeskOverviewProc("1").Rows[0]["WakeCount"]);
+            Assert.Equal(100, ws.add("56", "9", "管理员", "2", ""));
+            Assert.Equal(new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1).AddDays(-1).ToString("yyyy-MM-dd"), ws.GetContractWakeEndDate("56", "1"));
         }
 
         [Fact]
