@@ -146,6 +146,8 @@ namespace BelleRia.Tests
             DirItem root = new DirTree("View", null).Root.Childs[0];
             Assert.Equal("制度文件", root.Childs[0].DirName);
             Assert.Equal(1, root.FileSum);
+            Sql("INSERT INTO Administration_Archives (ArchivesID, ArchivesName, FatherArchivesID, Layer) VALUES (2802, N'合同', 2801, 2), (2801, N'行政', 0, 1)");
+            Assert.Equal("合同", new ACatologTree().Root.getById(2801).Childs[0].ArchivesName);   // 子目录先于父目录读出
         }
 
         [Fact]

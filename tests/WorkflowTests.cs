@@ -127,6 +127,7 @@ namespace BelleRia.Tests
             Assert.True(GenNum.JudgeAutoAudit(t[0], "部门审批,财务复核", "财务复核", "同意原文意见"));
             Assert.False(GenNum.JudgeAutoAudit(t[0], "部门审批,财务复核", "财务复核", "请补充发票"));
             Assert.True(GenNum.JudgeAutoAuditSpecial(t[0], "部门审批,参与评审部门意见", "参与评审部门意见", ""));   // 参与评审可不写意见
+            Assert.False(GenNum.JudgeAutoAudit(t[0], "会签,总经理审批", "总经理审批", "同意原文意见"));   // 前序步骤未办理
         }
 
         [Fact]
@@ -171,6 +172,8 @@ namespace BelleRia.Tests
             Assert.True(BPMDataSource.Query("SELECT StepID, NodeName FROM BPMInstProcSteps WHERE TaskID = " + t[0] + " ORDER BY StepID", "StepID", 2, 2, out dt, out total).Code >= 0);
             Assert.Equal(3, total);
             Assert.Equal("财务复核", dt.Rows[0]["NodeName"]);
+            Assert.True(BPMDataSource.Query("SELECT StepID, NodeName FROM BPMInstProcSteps WHERE TaskID = " + t[0] + " AND StepID > " + t[1], "StepID", 1, 10, out dt, out total).Code >= 0);
+            Assert.Equal(2, total);   // 无 ORDER BY 时条件仍在
             Assert.Equal(" BPMDB..", BPMDBSetting.DBNameSql);
             BelleRia.Matrix.BPMDB.GetData(dt = new DataTable(), "SELECT COUNT(*) FROM BPMInstTasks WHERE TaskID = " + t[0]);
             Assert.Equal(1, Convert.ToInt32(dt.Rows[0][0]));
