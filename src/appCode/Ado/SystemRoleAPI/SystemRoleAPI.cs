@@ -51,7 +51,7 @@ namespace BelleRia.Ado
         /// <returns></returns>
         public string GetCodesByModule(string moduleNo)
         {
-            string ass = String.Empty;
+            string codes = String.Empty;
 
             moduleNo = moduleNo.Replace("-", "");
             
@@ -64,10 +64,10 @@ namespace BelleRia.Ado
 
             if (dt != null && dt.Rows.Count > 0)
             {
-                ass = PublicFuction.CNullToStr(dt.Rows[0][0]);
+                codes = PublicFuction.CNullToStr(dt.Rows[0][0]);
             }
 
-            return ass;
+            return codes;
         }
 
         public ReturnCode SaveRoleAPIRight(int roleId, string ids)
