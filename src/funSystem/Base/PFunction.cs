@@ -192,8 +192,8 @@ namespace BelleRia.Base
 
         public static string Str2Date(string Str)
         {
-            if (PublicFuction.CNullToDate((object)Str, "HH:mm:ss").Equals("00:00:00"))
-                return PublicFuction.CNullToDate((object)Str, "yyyy-MM-dd");
+            if (PublicFuction.CNullToDate(Str, "HH:mm:ss").Equals("00:00:00"))
+                return PublicFuction.CNullToDate(Str, "yyyy-MM-dd");
             return Str;
         }
 
@@ -251,12 +251,12 @@ namespace BelleRia.Base
         {
             if (dr.Table.Columns[i].DataType.Name.Equals("DateTime"))
             {
-                if (PublicFuction.CNullToDate((object)dr[i], "HH:mm:ss").Equals("00:00:00") || PublicFuction.CNullToDate((object)dr[i], "yyyy-MM-dd").Equals(string.Empty))
-                    return PublicFuction.CNullToDate((object)dr[i], "yyyy-MM-dd");
-                else if (PublicFuction.CNullToDate((object)dr[i], "ss").Equals("00"))
-                    return PublicFuction.CNullToDate((object)dr[i], "yyyy-MM-dd HH:mm");
+                if (PublicFuction.CNullToDate(dr[i], "HH:mm:ss").Equals("00:00:00") || PublicFuction.CNullToDate(dr[i], "yyyy-MM-dd").Equals(string.Empty))
+                    return PublicFuction.CNullToDate(dr[i], "yyyy-MM-dd");
+                else if (PublicFuction.CNullToDate(dr[i], "ss").Equals("00"))
+                    return PublicFuction.CNullToDate(dr[i], "yyyy-MM-dd HH:mm");
                 else
-                    return PublicFuction.CNullToDate((object)dr[i], "yyyy-MM-dd HH:mm:ss");
+                    return PublicFuction.CNullToDate(dr[i], "yyyy-MM-dd HH:mm:ss");
             }
             else
                 return dr[i].ToString();
@@ -266,12 +266,12 @@ namespace BelleRia.Base
         {
             if (dr.Table.Columns.Contains(ColumnName) && dr.Table.Columns[ColumnName].DataType.Name.Equals("DateTime"))
             {
-                if (PublicFuction.CNullToDate((object)dr[ColumnName], "HH:mm:ss").Equals("00:00:00") || PublicFuction.CNullToDate((object)dr[ColumnName], "yyyy-MM-dd").Equals(string.Empty))
-                    return PublicFuction.CNullToDate((object)dr[ColumnName], "yyyy-MM-dd");
-                else if (PublicFuction.CNullToDate((object)dr[ColumnName], "ss").Equals("00"))
-                    return PublicFuction.CNullToDate((object)dr[ColumnName], "yyyy-MM-dd HH:mm");
+                if (PublicFuction.CNullToDate(dr[ColumnName], "HH:mm:ss").Equals("00:00:00") || PublicFuction.CNullToDate(dr[ColumnName], "yyyy-MM-dd").Equals(string.Empty))
+                    return PublicFuction.CNullToDate(dr[ColumnName], "yyyy-MM-dd");
+                else if (PublicFuction.CNullToDate(dr[ColumnName], "ss").Equals("00"))
+                    return PublicFuction.CNullToDate(dr[ColumnName], "yyyy-MM-dd HH:mm");
                 else
-                    return PublicFuction.CNullToDate((object)dr[ColumnName], "yyyy-MM-dd HH:mm:ss");
+                    return PublicFuction.CNullToDate(dr[ColumnName], "yyyy-MM-dd HH:mm:ss");
             }
             else
                 return dr[ColumnName].ToString();

@@ -55,7 +55,7 @@ namespace BelleRia.Business.Workflow
 			get
 			{
 				int flag = info==null?0:short.Parse(info.ActionFlag.ToString());
-				return (ActionFlagType)(short)flag;
+				return (ActionFlagType)flag;
 			}
 		}
 
@@ -109,7 +109,7 @@ namespace BelleRia.Business.Workflow
 			{
 				if(IsChangeStatus)
 				{
-					return (OperatorStatusType)(short)info.JumpStep;
+					return (OperatorStatusType)info.JumpStep;
 				}
 				else if(IsGoForward)
 				{

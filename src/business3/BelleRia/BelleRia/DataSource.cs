@@ -2088,7 +2088,7 @@ namespace BelleRia
             string[] dbIDArray = dbIDs.Split(',');
             for (int i = 0; i < dbIDArray.Length; i++)
             {
-                long dbId = (Int64)Convert.ToInt64(dbIDArray[i]);
+                long dbId = Convert.ToInt64(dbIDArray[i]);
                 if (!dbIdList.Contains(dbId))
                 {
                     dbIdList.Add(dbId);

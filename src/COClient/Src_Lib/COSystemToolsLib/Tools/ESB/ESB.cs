@@ -175,7 +175,7 @@ namespace BelleRia.Tools
                 //同步开始 
                 HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(url);
                 request.Method = "POST";
-                request.ContentLength = (long)data.Length;
+                request.ContentLength = data.Length;
                 request.ContentType = "text/xml";
                 request.AllowAutoRedirect = false; //禁止重定向  
                 using (System.IO.Stream requestStream = request.GetRequestStream())
