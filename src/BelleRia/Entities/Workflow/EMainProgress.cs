@@ -9,7 +9,7 @@ namespace BelleRia.Entities.Workflow
     [Table("WF_MainProgress")]
     public class EMainProgress
     {
-        public EMainProgress() { Title = ""; ProgressStatus = 1; BeginDate = DateTime.Now; } // 1 = 等待办理
+        public EMainProgress() { Title = ""; ProgressStatus = (short)Business.Workflow.ProgressStatusType.Wait; BeginDate = DateTime.Now; }
         public long ID { get; set; }
         public long ProgressID { get; set; }
         public long FlowID { get; set; }
