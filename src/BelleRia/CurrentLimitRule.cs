@@ -65,11 +65,11 @@ namespace BelleRia
         /// <summary>
         /// 限流ID
         /// </summary>
-        private long kb;
+        private long _limitID;
         private long LimitID
         {
-            get { return kb; }
-            set { kb = value; }
+            get { return _limitID; }
+            set { _limitID = value; }
         }
 
         /// <summary>
