@@ -117,49 +117,49 @@ namespace BelleRia.Ado
         /// <returns></returns>
         public static string[] PhoneSubGroup(string Phone)
         {
-            string[] buff = new string[10000];
-            long time = 0;
-            string[] strArray;
+            string[] phones = new string[10000];
+            long count = 0;
+            string[] commaParts;
             int i;
-            string[] strArray1;
+            string[] barParts;
             int j;
-            string[] strArray2;
-            string[] strArrays2;
+            string[] semicolonParts;
+            string[] spaceParts;
             int k;
-            char[] str1;
-            str1 = new char[1];
-            str1[0] = ',';
-            strArray = Phone.Split(str1);
-            for (i = 0; i < strArray.Length; i++)
+            char[] separator;
+            separator = new char[1];
+            separator[0] = ',';
+            commaParts = Phone.Split(separator);
+            for (i = 0; i < commaParts.Length; i++)
             {
-                string ss;
-                ss = strArray[i];
+                string commaPart;
+                commaPart = commaParts[i];
 
-                str1 = new char[1];
-                str1[0] = '|';
+                separator = new char[1];
+                separator[0] = '|';
 
-                strArray1 = ss.Split(str1);
-                for (j = 0; j < strArray1.Length; j++)
+                barParts = commaPart.Split(separator);
+                for (j = 0; j < barParts.Length; j++)
                 {
-                    string ss1;
-                    ss1 = strArray1[j];
+                    string barPart;
+                    barPart = barParts[j];
 
-                    str1 = new char[1];
-                    str1[0] = ';';
-                    strArray2 = ss1.Split(str1);
-                    for (k = 0; k < strArray2.Length; k++)
+                    separator = new char[1];
+                    separator[0] = ';';
+                    semicolonParts = barPart.Split(separator);
+                    for (k = 0; k < semicolonParts.Length; k++)
                     {
-                        string ss2;
-                        ss2 = strArray2[k];
-                        str1 = new char[1];
-                        str1[0] = ' ';
-                        strArrays2 = ss2.Split(str1);
-                        strArrays2.CopyTo(buff, time);
-                        time += strArrays2.Length;
+                        string semicolonPart;
+                        semicolonPart = semicolonParts[k];
+                        separator = new char[1];
+                        separator[0] = ' ';
+                        spaceParts = semicolonPart.Split(separator);
+                        spaceParts.CopyTo(phones, count);
+                        count += spaceParts.Length;
                     }
                 }
             }
-            return buff;
+            return phones;
 
         }
 
