@@ -97,26 +97,24 @@ namespace BelleRia.Tools
         public string getProcedure(string expression)
         {
             string pattern = @"\[(.*?)\]";
-            HashSet<string> set = new HashSet<string>();
+            HashSet<string> fields = new HashSet<string>();
             foreach (Match match in Regex.Matches(expression, pattern))
             {
-                set.Add(match.Groups[0].Value);
+                fields.Add(match.Groups[0].Value);
             }
             pattern = @"\'(.*?)\'";
-            HashSet<string> set2 = new HashSet<string>();
-            foreach (Match match2 in Regex.Matches(expression, pattern))
+            HashSet<string> literals = new HashSet<string>();
+            foreach (Match match in Regex.Matches(expression, pattern))
             {
-                set2.Add(match2.Groups[0].Value);
+                literals.Add(match.Groups[0].Value);
             }
-            foreach (string str2 in set)
+            foreach (string field in fields)
             {
-                string oldValue = str2;
-                expression = expression.Replace(oldValue, "1");
+                expression = expression.Replace(field, "1");
             }
-            foreach (string str3 in set2)
+            foreach (string literal in literals)
             {
-                string str4 = str3;
-                expression = expression.Replace(str4, "2");
+                expression = expression.Replace(literal, "2");
             }
             return expression;
         }
