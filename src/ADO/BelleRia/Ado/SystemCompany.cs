@@ -419,11 +419,11 @@ namespace BelleRia.Ado
 
         public ReturnCode SystemConfig(Hashtable ht)
         {
-            IDictionaryEnumerator ID = ht.GetEnumerator();
+            IDictionaryEnumerator enumerator = ht.GetEnumerator();
             ParameterList param = new ParameterList();
-            while (ID.MoveNext())
+            while (enumerator.MoveNext())
             {
-                param.addParameter(ID.Key.ToString(), SqlDbType.VarChar, 1000, ID.Value.ToString());
+                param.addParameter(enumerator.Key.ToString(), SqlDbType.VarChar, 1000, enumerator.Value.ToString());
             }
             param.addParameter("@UserID", SqlDbType.VarChar, 1000, System.Web.HttpContext.Current.Session["UserID"].ToString());
             return DataSource.RunProc("System_Config",param);
