@@ -1217,13 +1217,13 @@ Select @DepartmentID=Convert(varchar(20),DepartmentID) From System_Department  W
         {
             StringBuilder strSB = new StringBuilder();
             string Sql = "Update System_Department Set ";
-            System.Collections.IDictionaryEnumerator dete = ht.GetEnumerator();
-            while (dete.MoveNext())
+            System.Collections.IDictionaryEnumerator enumerator = ht.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                strSB.Append("\n [" + dete.Key.ToString() + "]=");
-                if (!dete.Value.ToString().Trim().Equals(""))
+                strSB.Append("\n [" + enumerator.Key.ToString() + "]=");
+                if (!enumerator.Value.ToString().Trim().Equals(""))
                 {
-                    strSB.Append("'" + dete.Value.ToString().Replace("'", "''") + "',");
+                    strSB.Append("'" + enumerator.Value.ToString().Replace("'", "''") + "',");
                 }
                 else
                 {
@@ -1258,13 +1258,13 @@ Select @DepartmentID=Convert(varchar(20),DepartmentID) From System_Department  W
         {
             StringBuilder strSB = new StringBuilder();
             string Sql = "Update System_Department Set ";
-            System.Collections.IDictionaryEnumerator dete = ht.GetEnumerator();
-            while (dete.MoveNext())
+            System.Collections.IDictionaryEnumerator enumerator = ht.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                strSB.Append("\n [" + dete.Key.ToString() + "]=");
-                if (!dete.Value.ToString().Trim().Equals(""))
+                strSB.Append("\n [" + enumerator.Key.ToString() + "]=");
+                if (!enumerator.Value.ToString().Trim().Equals(""))
                 {
-                    strSB.Append("'" + dete.Value.ToString().Replace("'", "''") + "',");
+                    strSB.Append("'" + enumerator.Value.ToString().Replace("'", "''") + "',");
                 }
                 else
                 {
