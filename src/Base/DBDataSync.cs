@@ -2288,7 +2288,6 @@ values ('" + tableName + "_LastSyncTime',getdate())";
         private DataTable GetPrecinctID(string connStr)
         {
             SqlConnection conn = new SqlConnection(connStr);
-            List<long> lPID = new List<long>();
 
             string sql = "SELECT ID FROM dbo.CRM_HouseInfo WITH(NOLOCK) WHERE ResKind=1 AND ISNULL(IsDelete,0) = 0 AND ISNULL(IsStop,0)=0";
 

@@ -162,7 +162,7 @@ namespace BelleRia
             //由异步调用你想执行的任务，任务将在线程池中运行
             if (LimitID > 0)
             {
-                Task<ReturnCode> exceptOne = Task.Factory.StartNew(() => EndWork(LimitID, USERID));
+                Task.Factory.StartNew(() => EndWork(LimitID, USERID));
             }
             response.Code = 100;
             return response;
