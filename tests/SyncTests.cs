@@ -230,6 +230,21 @@ namespace BelleRia.Tests
             Assert.Contains("Initial Catalog=BelleRia_History", DBAccessPageUrl.GetConnectionString());
             TestSite.Post(1, "newseeserver.aspx", "{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Expression_Validate\"},\"Data\":{\"IsHistoryArchive\":\"1\"}}}");
             Assert.Contains("Initial Catalog=BelleRia_History", DBAccessPageUrl.GetConnectionString());
+            // encrypted, under the server key that System_ServerConfig sets (read again, as after a restart)
+            System.Reflection.FieldInfo serverKey = typeof(DBAccessPageUrl).GetField("_GetServerConfig", BindingFlags.NonPublic | BindingFlags.Static);
+            Sql(1, "INSERT INTO System_ServerConfig (EncryptKey) VALUES ('abcdefghijabcdefghijabcdefghij12')");
+            serverKey.SetValue(null, "");
+            try
+            {
+                TestSite.Post(1, "newseeserver.aspx", Uri.EscapeDataString(PublicFunction.AppEncrypt("{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Expression_Validate\"},\"Data\":{\"IsHistoryArchive\":\"1\"}}}", "abcdefghijabcdefghijabcdefghij12")));
+                Assert.Contains("Initial Catalog=BelleRia_History", DBAccessPageUrl.GetConnectionString());
+                Assert.Equal(PublicFunction.AppEncrypt("x", "abcdefghijabcdefghijabcdefghij12"), PublicFunction.AppEncrypt("x"));
+            }
+            finally
+            {
+                Sql(1, "DELETE FROM System_ServerConfig");
+                serverKey.SetValue(null, "");
+            }
             TestSite.Post(1, "newseeserver.aspx", "{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Expression_Validate\"},\"Data\":{}}}");
             Assert.Equal(Conn[1], DBAccessPageUrl.GetConnectionString());
 

@@ -21,6 +21,9 @@ namespace BelleRia.Tests
             log4net.Config.XmlConfigurator.Configure(); // as Global.Application_Start
             SysConfig.OnApplicationStart(AppDomain.CurrentDomain.BaseDirectory);
             TestDatabase.Ensure();
+            // the DES key (appSettings DESKey/DESIV) is read before the first request starts Mono's web configuration, which finds no Web.config here
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(BelleRia.Service.MemberService).TypeHandle);
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(BelleRia.Ado.OADes).TypeHandle);
         }
 
         public static StringWriter Output;

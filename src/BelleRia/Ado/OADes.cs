@@ -10,7 +10,7 @@ namespace BelleRia.Ado
     /// </summary>
     public class OADes
     {
-        private const string DEFAULT_KEY = "CHANGEME";
+        private static readonly string DEFAULT_KEY = System.Configuration.ConfigurationManager.AppSettings["DESKey"];
 
         public string EncryStrHex(string str)
         {

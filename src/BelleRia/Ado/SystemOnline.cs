@@ -183,7 +183,7 @@ Where A.UserStatus=1
             }
         }
 
-        private static string KEY_64 = string.Format("CHANGEME{0}", SystemCompany.Company.CompanyID);
+        private static string KEY_64 = string.Format("{0}{1}", System.Configuration.ConfigurationManager.AppSettings["DESKey"], SystemCompany.Company.CompanyID);
         /// <summary>
         /// 取当前用户登录的安全Token
         /// </summary>

@@ -684,7 +684,7 @@ namespace BelleRia.Base
             dataDecrypt = dataDecrypt.Replace("+", "%2B").Replace(" ", "%20");
 
             string strRec = System.Web.HttpContext.Current.Server.UrlDecode(dataDecrypt);
-            string key = "01234567890123456789012345678901";
+            string key = GetServerConfig();
 
             if (string.IsNullOrEmpty(strRec))
             {

@@ -1562,13 +1562,13 @@ namespace BelleRia.Base
 
         public static string AppEncrypt(string toEncrypt)
         {
-            string key = "01234567890123456789012345678901";
+            string key = DBAccessPageUrl.GetServerConfig();
             return AppEncrypt(toEncrypt, key);
         }
 
         public static string AppDecrypt(string toDecrypt)
         {
-            string key = "01234567890123456789012345678901";
+            string key = DBAccessPageUrl.GetServerConfig();
             return AppDecrypt(toDecrypt, key);
         }
 
@@ -1611,8 +1611,8 @@ namespace BelleRia.Base
         }
 
         public static string AESDecryptWithCBC(string toDecrypt){
-            string key = "12345678900000001234567890000000";
-            string iv = "1234567890000000";
+            string key = System.Configuration.ConfigurationManager.AppSettings["AESKey"];
+            string iv = System.Configuration.ConfigurationManager.AppSettings["AESIV"];
             return DecryptByAES(toDecrypt, key, iv);
         }
 

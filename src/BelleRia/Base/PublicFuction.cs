@@ -17,8 +17,8 @@ namespace BelleRia.Base
     /// </summary>
     public class PublicFuction
     {
-        const string KEY_64 = "CHANGEME";// 注意了，是8个字符，可以改变
-        const string IV_64 = "CHANGEME";
+        static readonly string KEY_64 = System.Configuration.ConfigurationManager.AppSettings["DESKey"];// 注意了，是8个字符，可以改变 (Web.config)
+        static readonly string IV_64 = System.Configuration.ConfigurationManager.AppSettings["DESIV"];
         readonly char[] chnGenText = { '零', '一', '二', '三', '四', '五', '六', '七', '八', '九' };
         readonly char[] chnGenDigit = { '十', '百', '千', '万', '亿' };
         readonly char[] chnRMBText = { '零', '壹', '贰', '叁', '肆', '伍', '陆', '柒', '捌', '玖' };

@@ -16,8 +16,8 @@ namespace BelleRia.Service
             //Constructor
         }
 
-        private const string KEY_64 = "CHANGEME";
-        private const string IV_64 = "CHANGEME";
+        private static readonly string KEY_64 = System.Configuration.ConfigurationManager.AppSettings["DESKey"];
+        private static readonly string IV_64 = System.Configuration.ConfigurationManager.AppSettings["DESIV"];
 
         // 加密
 
