@@ -45,6 +45,14 @@ namespace BelleRia.Tests
             Assert.False(up.IsExists(url, out size));
             Assert.Equal(100, sf.Del("a.txt", fileID).Code);
             Assert.Equal("报告.doc", sf.QueryFile(fileID).Rows.Cast<DataRow>().Single()["FileName"]);
+
+            // two uploads at once: the logo keeps its own folder while another request uploads a plain file
+            HttpContext logo = TestSite.Request(1, query: "Path=upload/logo/");
+            new FileUoload();
+            TestSite.Request(1);
+            new FileUoload();
+            HttpContext.Current = logo;
+            Assert.StartsWith("upload/logo/", FileUoload.FilePath);
         }
 
         [Fact]
@@ -68,6 +76,9 @@ namespace BelleRia.Tests
             TestSite.Request(1, query: "ProjectID=99");     // a project without a database of its own: the main one
             Assert.Equal(100, new SystemFile().Add(new System.Collections.Hashtable { { "FileID", first }, { "FileName", "p.txt" } }).Code);
             Assert.Equal("p.txt", new SystemFile().QueryFileNew(first, 99).Rows[0]["FileName"]);
+            TestSite.Request(0, query: "UserID=5");         // no one logged in; the page names another user
+            Assert.Equal(100, new SystemFile().Add(new System.Collections.Hashtable { { "FileID", first }, { "FileName", "q.txt" } }).Code);
+            Assert.Equal("0", new SystemFile().QueryFileNew(first, 0).Select("FileName = 'q.txt'")[0]["CreateUserID"].ToString());
         }
 
         [SshdFact]

@@ -1150,7 +1150,7 @@ namespace BelleRia.Ado
                 strSql.Append("Begin Transaction \nInsert Into System_File\n(");
                 if (ht["CreateUserID"] == null)
                 {
-                    ht.Add("CreateUserID", HttpContext.Current.Session["UserID"] != null ? HttpContext.Current.Session["UserID"].ToString() : HttpContext.Current.Request.QueryString["UserID"] != null ? HttpContext.Current.Request.QueryString["UserID"].ToString() : HttpContext.Current.Request.Form["UserID"] != null ? HttpContext.Current.Request.Form["UserID"].ToString() : "0");
+                    ht.Add("CreateUserID", HttpContext.Current.Session["UserID"] != null ? HttpContext.Current.Session["UserID"].ToString() : "0");
                 }
                 IDictionaryEnumerator enu = ht.GetEnumerator();
                 while (enu.MoveNext())

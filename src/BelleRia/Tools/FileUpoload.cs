@@ -151,9 +151,13 @@ namespace BelleRia.Tools
         }
 
         /// <summary>
-        /// 文件上传基本路径
+        /// 文件上传基本路径（本次请求的，同时上传的请求互不影响）
         /// </summary>
-        public static string ServerDir = "upload/file/";
+        public static string ServerDir
+        {
+            get { return (HttpContext.Current.Items["FileUoload.ServerDir"] as string) ?? _DefaultServerDir; }
+            set { HttpContext.Current.Items["FileUoload.ServerDir"] = value; }
+        }
         /// <summary>
         /// 默认WEB上传路径
         /// </summary>
@@ -172,7 +176,14 @@ namespace BelleRia.Tools
 
         public bool EncryptFlag = true;//2014-9-19，上传WEB服务器加密文件
 
-        private static bool IsPath = false;
+        /// <summary>
+        /// 是否用指定的路径（本次请求的）
+        /// </summary>
+        private static bool IsPath
+        {
+            get { return HttpContext.Current.Items["FileUoload.IsPath"] != null && (bool)HttpContext.Current.Items["FileUoload.IsPath"]; }
+            set { HttpContext.Current.Items["FileUoload.IsPath"] = value; }
+        }
 
         private static string _SavePath = null;
         public static string _KnowledgePath = null;
