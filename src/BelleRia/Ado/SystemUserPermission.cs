@@ -509,7 +509,7 @@ Where U.UserID Is Not Null And U.UserStatus=1 And U.IsDifficulty IN(0,-1,1,2)
       Select B.ID from (      
       select Distinct ID ,AncestorID from crm_HouseInfo Where
    DepartmentID Not IN( Select ID From System_Department Where DepartmentID IN(  
-"+ (ManageDepartmentsID.Equals(string.Empty) ? "0" : ManageDepartmentsID) + @") ) and ParentID=0 
+"+ (ManageDepartmentsID.Equals(string.Empty) ? "0" : PublicFuction.FormatStrIN(ManageDepartmentsID)) + @") ) and ParentID=0 
 ) A Left Join crm_HouseInfo B On B.AncestorID+Convert(varchar(20),B.ID)+'|' like A.AncestorID+Convert(varchar(20),A.ID)+'|%' 
   ) And A.operatorcode=@UserID    
  Insert Into CRM_OperatorHouseBak(UserID,HouseID,ActionDate,ActionUserID) 
