@@ -173,7 +173,7 @@ namespace BelleRia
                 string k = di.Key.ToString();
                 string v = di.Value.ToString();
                 string[] Kas = k.Split('_');
-                if (Kas.Length == 3)
+                if (Kas.Length == 3 && IsSqlName(Kas[0]) && IsSqlName(Kas[1]))
                 {
                     string TableName = Kas[0];
                     string ColName = Kas[1].Substring(1);
@@ -258,7 +258,7 @@ namespace BelleRia
                 if (!string.IsNullOrEmpty(AndString[m]))
                 {
                     string[] WhereInfo = AndString[m].Split('_');
-                    if (WhereInfo.Length > 2)
+                    if (WhereInfo.Length > 2 && IsSqlCondition(WhereInfo))
                     {
                         switch (WhereInfo[2].ToUpper())
                         {
@@ -679,6 +679,29 @@ namespace BelleRia
                 }
             }
             return Ret;
+        }
+
+        /// <summary>
+        /// 条件中的表名、列名只能是名称（OUT 子查询的 - 即 _），比较方式只能是比较符
+        /// </summary>
+        private static bool IsSqlCondition(string[] WhereInfo)
+        {
+            string type = WhereInfo[2].ToUpper();
+            for (int i = 0; i < WhereInfo.Length; i++)
+            {
+                bool isName = i < 2 || (type == "+" && (i == 3 || i == 4)) || (type == "OUT" && (i == 5 || i == 6 || i == 7 || (i >= 8 && i % 2 == 0)));
+                if (isName && !IsSqlName(i >= 5 ? WhereInfo[i].Replace("-", "_") : WhereInfo[i]))
+                {
+                    return false;
+                }
+            }
+            return type == "NULL" || type == "+" || WhereInfo.Length < 4
+                || System.Text.RegularExpressions.Regex.IsMatch(WhereInfo[3], @"^(=|<>|!=|>|>=|<|<=|LIKE|NOT LIKE|IN|NOT IN)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        }
+
+        private static bool IsSqlName(string Name)
+        {
+            return System.Text.RegularExpressions.Regex.IsMatch(Name, @"^[\w\^\.]+$");
         }
 
         /// <summary>
