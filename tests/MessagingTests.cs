@@ -122,6 +122,8 @@ namespace BelleRia.Tests
             Assert.Equal(2, n);
             Assert.Equal("扫描日期变更", log.QueryCar(" AND A.UserID=8401", 1, 10, out n, null).Rows[0]["Summary"]);
             Assert.Equal(1, n);
+            log.add("8401", "1040051056", "10.0.0.1", "7");     // the scan date of an output query: its business id
+            Assert.Equal("1040051056|10.0.0.1|7", string.Join("|", Sql("SELECT Summary, IP, BusinessID FROM System_OperationLog WHERE UserID=8401 AND Summary='1040051056'").Rows[0].ItemArray));
             Sql("INSERT INTO System_Users (UserID, Account) VALUES (8401, 'u8401')");
             new SystemOnline().UserLogin(8401);
             new SystemOnline().UserLogin(8401);

@@ -369,7 +369,7 @@ namespace BelleRia.Ado
             if (summary == "1040051056")//在产量数据查询变更了时间参数
             {
                 //由于收费时关联CAR，扫描日期相当于收费日期
-                return this.add(userId, summary, ip, PublicFuction.CNullToInt64(typeid)).Code;
+                return this.add(userId, summary, ip, null, PublicFuction.CNullToInt64(typeid)).Code;
             }
             else
             {
