@@ -3361,6 +3361,11 @@ Where A.UserID=@UserID And P.CheckCode=@Code ";
             SystemCompany sCompany = new SystemCompany();
             string subject = string.Format("重新设置【{0}】登录密码", sCompany.SysTitle);
             string code2 = NewCheckCode();
+            rc = UserForget(dr, code2);
+            if (rc.Code < 0)
+            {
+                return rc;
+            }
             code2 = PublicFuction.Encrypt(code2);
             string code = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(code2, "MD5").ToLower();
             string URL = HttpContext.Current.Request.Url.ToString().Replace("CallData.aspx", "")
