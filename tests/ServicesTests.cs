@@ -43,6 +43,9 @@ namespace BelleRia.Tests
             Assert.Equal(Month + "000002", new GenNum().GetWorkOrderID());             // the main database sees BPMDB's forms (synonym)
             Assert.Equal(Month + "000002", GenNum.GetServicesID());
             Assert.Equal("1", GenNum.GetComplaintsCountByHouseID("5"));
+            Sql("INSERT INTO BPMDB..BPM_投诉处理单 (WorkOrderID, ServicesID) VALUES ('" + g.GetWorkOrderID() + "', '" + GenNum.GetServicesID() + "')");
+            Sql("DELETE FROM BPMDB..BPM_投诉处理单 WHERE ServicesID = '" + Month + "000001'");   // a form deleted this month
+            Assert.Equal(Month + "000003", GenNum.GetServicesID());
         }
 
         [Fact]

@@ -96,7 +96,7 @@ namespace BelleRia
             string CreateNumber = "";
             SqlConnection conn = new SqlConnection(str);
             conn.Open();
-            string GetCreateNumber = "select count(*) + 1 as newnum  from BPM_CompFW where left(Isnull(Number,''),4) = Convert(varchar(4),GETDATE(),112)";
+            string GetCreateNumber = "select Isnull(max(Convert(int,right(Number,4))),0) + 1 as newnum  from BPM_CompFW where left(Isnull(Number,''),4) = Convert(varchar(4),GETDATE(),112)";
             SqlCommand cmd1 = new SqlCommand(GetCreateNumber, conn);
             string Number = cmd1.ExecuteScalar().ToString();
             switch (Number.Length)
@@ -158,7 +158,7 @@ namespace BelleRia
             string CreateNumber = "";
             SqlConnection conn = new SqlConnection(str);
             conn.Open();
-            string GetCreateNumber = "select count(*) + 1 as newnum  from BPM_投诉处理单 where left(Isnull(ServicesID,''),6) = Convert(varchar(6),GETDATE(),112)";
+            string GetCreateNumber = "select Isnull(max(Convert(int,right(ServicesID,6))),0) + 1 as newnum  from BPM_投诉处理单 where left(Isnull(ServicesID,''),6) = Convert(varchar(6),GETDATE(),112)";
             SqlCommand cmd1 = new SqlCommand(GetCreateNumber, conn);
             string Number = cmd1.ExecuteScalar().ToString();
             switch (Number.Length)
@@ -207,7 +207,7 @@ namespace BelleRia
             string CreateNumber = "";
             SqlConnection conn = new SqlConnection(str);
             conn.Open();
-            string GetCreateNumber = "select count(*) + 1 as newnum  from BPM_CommentsHandle where left(Isnull(ServicesID,''),6) = Convert(varchar(6),GETDATE(),112)";
+            string GetCreateNumber = "select Isnull(max(Convert(int,right(ServicesID,6))),0) + 1 as newnum  from BPM_CommentsHandle where left(Isnull(ServicesID,''),6) = Convert(varchar(6),GETDATE(),112)";
             SqlCommand cmd1 = new SqlCommand(GetCreateNumber, conn);
             string Number = cmd1.ExecuteScalar().ToString();
             switch (Number.Length)
@@ -255,7 +255,7 @@ namespace BelleRia
             string CreateNumber = "";
             SqlConnection conn = new SqlConnection(str);
             conn.Open();
-            string GetCreateNumber = "select count(*) + 1 as newnum  from BPM_Consult where left(Isnull(ServicesID,''),6) = Convert(varchar(6),GETDATE(),112)";
+            string GetCreateNumber = "select Isnull(max(Convert(int,right(ServicesID,6))),0) + 1 as newnum  from BPM_Consult where left(Isnull(ServicesID,''),6) = Convert(varchar(6),GETDATE(),112)";
             SqlCommand cmd1 = new SqlCommand(GetCreateNumber, conn);
             string Number = cmd1.ExecuteScalar().ToString();
             switch (Number.Length)
@@ -303,7 +303,7 @@ namespace BelleRia
             string CreateNumber = "";
             SqlConnection conn = new SqlConnection(str);
             conn.Open();
-            string GetCreateNumber = "select count(*) + 1 as newnum  from BPM_AdviceForm where left(Isnull(ServicesID,''),6) = Convert(varchar(6),GETDATE(),112)";
+            string GetCreateNumber = "select Isnull(max(Convert(int,right(ServicesID,6))),0) + 1 as newnum  from BPM_AdviceForm where left(Isnull(ServicesID,''),6) = Convert(varchar(6),GETDATE(),112)";
             SqlCommand cmd1 = new SqlCommand(GetCreateNumber, conn);
             string Number = cmd1.ExecuteScalar().ToString();
             switch (Number.Length)
@@ -351,7 +351,7 @@ namespace BelleRia
             string CreateNumber = "";
             SqlConnection conn = new SqlConnection(str);
             conn.Open();
-            string GetCreateNumber = "select count(*) + 1 as newnum  from BPM_OtherHandle where left(Isnull(ServicesID,''),6) = Convert(varchar(6),GETDATE(),112)";
+            string GetCreateNumber = "select Isnull(max(Convert(int,right(ServicesID,6))),0) + 1 as newnum  from BPM_OtherHandle where left(Isnull(ServicesID,''),6) = Convert(varchar(6),GETDATE(),112)";
             SqlCommand cmd1 = new SqlCommand(GetCreateNumber, conn);
             string Number = cmd1.ExecuteScalar().ToString();
             switch (Number.Length)
@@ -399,7 +399,7 @@ namespace BelleRia
             string CreateNumber = "";
             SqlConnection conn = new SqlConnection(str);
             conn.Open();
-            string GetCreateNumber = "select count(*) + 1 as newnum  from BPM_ComplaintReport where left(Isnull(Number,''),6) = Convert(varchar(6),GETDATE(),112)";
+            string GetCreateNumber = "select Isnull(max(Convert(int,right(Number,6))),0) + 1 as newnum  from BPM_ComplaintReport where left(Isnull(Number,''),6) = Convert(varchar(6),GETDATE(),112)";
             SqlCommand cmd1 = new SqlCommand(GetCreateNumber, conn);
             string Number = cmd1.ExecuteScalar().ToString();
 
