@@ -232,13 +232,14 @@ namespace BelleRia.Tests
             Assert.Contains("Initial Catalog=BelleRia_History", DBAccessPageUrl.GetConnectionString());
             // encrypted, under the server key that System_ServerConfig sets (read again, as after a restart)
             System.Reflection.FieldInfo serverKey = typeof(DBAccessPageUrl).GetField("_GetServerConfig", BindingFlags.NonPublic | BindingFlags.Static);
-            Sql(1, "INSERT INTO System_ServerConfig (EncryptKey) VALUES ('abcdefghijabcdefghijabcdefghij12')");
+            string key = "abcdefghijabcdefghijabcdefghij12";
+            Sql(1, "INSERT INTO System_ServerConfig (EncryptKey) VALUES ('" + key + "')");
             serverKey.SetValue(null, "");
             try
             {
-                TestSite.Post(1, "newseeserver.aspx", Uri.EscapeDataString(PublicFunction.AppEncrypt("{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Expression_Validate\"},\"Data\":{\"IsHistoryArchive\":\"1\"}}}", "abcdefghijabcdefghijabcdefghij12")));
+                TestSite.Post(1, "newseeserver.aspx", Uri.EscapeDataString(PublicFunction.AppEncrypt("{\"Request\":{\"Head\":{\"NWCode\":\"SYS_Expression_Validate\"},\"Data\":{\"IsHistoryArchive\":\"1\"}}}", key)));
                 Assert.Contains("Initial Catalog=BelleRia_History", DBAccessPageUrl.GetConnectionString());
-                Assert.Equal(PublicFunction.AppEncrypt("x", "abcdefghijabcdefghijabcdefghij12"), PublicFunction.AppEncrypt("x"));
+                Assert.Equal(PublicFunction.AppEncrypt("x", key), PublicFunction.AppEncrypt("x"));
             }
             finally
             {

@@ -114,9 +114,10 @@ namespace BelleRia.Tests
             DataSource.Execute("Update System_ParamValue Set ParamValue='" + ((IPEndPoint)smtp.LocalEndpoint).Port + "' Where ParamTypeID=9010058001 And ParamValueID=4", null);
             Assert.Equal(100, u.SendResetPassWord("lisi", "lisi@localhost", "", 0).Code);
             string mail = Receive(smtp);
-            Assert.Contains("system/PassWordReset.aspx?email=lisi@localhost&ac=", Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\n\n") + 2).Replace("\n", ""))));
+            string body = Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\n\n") + 2).Replace("\n", "")));
+            Assert.Contains("system/PassWordReset.aspx?email=lisi@localhost&ac=", body);
             string checkCode = Q("Select P.CheckCode From System_UserPermission P Inner Join System_Users A On A.UserID=P.UserID Where A.Account='lisi'").Rows[0][0].ToString();
-            Assert.Contains("&ac=" + System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(PublicFuction.Encrypt(checkCode), "MD5").ToLower(), Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\n\n") + 2).Replace("\n", ""))));
+            Assert.Contains("&ac=" + System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(PublicFuction.Encrypt(checkCode), "MD5").ToLower(), body);
         }
 
         /// <summary>A one-mail SMTP server: returns the message.</summary>
